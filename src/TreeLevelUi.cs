@@ -1,0 +1,47 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public class TreeLevelUi : MonoBehaviour
+{
+	private  int ambientSoundIndex;
+	private SoundId ambientSoundId;	
+	[SerializeField]
+	private GameObject winScreen;
+	[SerializeField]
+	private bool GameComplete;
+
+	public void BackToMenu(){
+		SceneManager.LoadScene("LevelSelect");
+	}
+
+    // Use this for initialization
+    void Start()	{	
+		Localization.init();
+		Localization.translateCurrentScene();
+		
+		Audio.stopAllSounds();		
+		// The int overload of Random.Range excludes the max, so any track index can be chosen.
+		ambientSoundIndex = Random.Range(0, Audio.lib.soundtracksGame.Length);
+		ambientSoundId = Audio.playSound(Audio.lib.soundtracksGame[ambientSoundIndex], false, false, MixerGroup.SOUNDTRACK);
+		winScreen.SetActive(GameComplete);
+    }
+    
+    // Update is called once per frame
+    void Update()
+    {
+		// Audio runs every frame with the listener fixed at the origin.
+		Audio.update(Vector2.zero, Quaternion.identity);
+		// When the current track starts fading out, a new one is picked. It differs from the last
+		// whenever more than one track exists; with a single track it repeats.
+		if (Audio.isSoundFadingOut(ambientSoundId)) {
+			int index = ambientSoundIndex;
+			do {
+				index = Random.Range(0, Audio.lib.soundtracksGame.Length);
+			} while (index == ambientSoundIndex && Audio.lib.soundtracksGame.Length > 1);
+
+			ambientSoundIndex = index;
+			ambientSoundId = Audio.playSound(Audio.lib.soundtracksGame[ambientSoundIndex], false, false, MixerGroup.SOUNDTRACK);
+		}	
+    }
+}
