@@ -54,8 +54,8 @@ public class Game : MonoBehaviour
 
     private float inventoryItemPickupTime = 0.35f;
     private Vector3[] inventoryItemCurrentPositionVelocities = new Vector3[10];
-    private Vector3[] inventoryItemCurrentScaleVelocities = new Vector3[5];
-    private float[] inventoryItemCurrentRotationVelocities = new float[5];
+    private Vector3[] inventoryItemCurrentScaleVelocities = new Vector3[6];
+    private float[] inventoryItemCurrentRotationVelocities = new float[6];
     private Vector3[] item2dCurrentVelocity = new Vector3[]{ Vector3.zero, Vector3.zero, Vector3.zero, Vector3.zero, Vector3.zero, Vector3.zero };
 
     //-----------------
@@ -2311,7 +2311,7 @@ public Camera sceneCamera;
             }
         }
 
-        hintAdsSeen = new bool[10];
+        hintAdsSeen = new bool[LevelBase.questNames.Length];
 
         Cursor.lockState = CursorLockMode.Confined;
 
@@ -2883,7 +2883,7 @@ public Camera sceneCamera;
 
         // Game mode counts as active only once fading has finished and, in normal mode, the intro
         // is over.
-        bool inGameMode = fadeScreenRefrence.state == FadingState.NoFade && (PlayerSave.current.gameMode == GameMode.AR || cameraInIntroModeTimer <= 0.0f);
+        bool inGameMode = fadeScreenRefrence.state == FadeState.Idle && (PlayerSave.current.gameMode == GameMode.AR || cameraInIntroModeTimer <= 0.0f);
         // ask for app review on level 5
         if (inGameMode && currentSelectedLevel == 4 && !storeReviewRequested)
         {

@@ -394,7 +394,7 @@ public class Level1002 : LevelBase1002
         }
         if (LevelBase1002.puffBack.visible)
         {
-            LevelBase.setVisible(LevelBase1002.puffBack, visi: false);
+            LevelBase.setVisible(LevelBase1002.puffBack, visible: false);
             LevelBase.setVisible(LevelBase1002.smileBack);
             LevelBase.play(LevelBase1002.door1);
             LevelBase.play(LevelBase1002.door2);
@@ -402,7 +402,7 @@ public class Level1002 : LevelBase1002
         }
         else if (LevelBase1002.smileBack.visible)
         {
-            LevelBase.setVisible(LevelBase1002.smileBack, visi: false);
+            LevelBase.setVisible(LevelBase1002.smileBack, visible: false);
             LevelBase.setVisible(LevelBase1002.browsBack);
             LevelBase.play(LevelBase1002.door1);
             LevelBase.play(LevelBase1002.door2);
@@ -410,7 +410,7 @@ public class Level1002 : LevelBase1002
         }
         else if (LevelBase1002.browsBack.visible)
         {
-            LevelBase.setVisible(LevelBase1002.browsBack, visi: false);
+            LevelBase.setVisible(LevelBase1002.browsBack, visible: false);
             LevelBase.play(LevelBase1002.owlBox);
             LevelBase.play(LevelBase1002.hintsHeadGlow_1, 5f, -1, 0f, 0);
         }
@@ -458,14 +458,14 @@ public class Level1002 : LevelBase1002
         {
             // Either coin fits either slot. Each slot's zoom is made unusable once filled, so the
             // same slot can't take a second coin.
-            if (LevelBase.checkItemPlaced(LevelBase1002.itemCoin1, LevelBase1002.putCoin1Zoom, optional: false) || LevelBase.checkItemPlaced(LevelBase1002.itemCoin2, LevelBase1002.putCoin1Zoom, optional: false))
+            if (LevelBase.checkItemPlaced(LevelBase1002.itemCoin1, LevelBase1002.putCoin1Zoom, keepSelectedItem: false) || LevelBase.checkItemPlaced(LevelBase1002.itemCoin2, LevelBase1002.putCoin1Zoom, keepSelectedItem: false))
             {
                 LevelBase.setVisible(LevelBase1002.c1placed1);
                 LevelBase.setVisible(LevelBase1002.c1placed2);
                 LevelBase1002.putCoin1Zoom.usable = false;
                 LevelBase.play(LevelBase1002.empC1placed);
             }
-            if (LevelBase.checkItemPlaced(LevelBase1002.itemCoin1, LevelBase1002.putCoin2Zoom, optional: false) || LevelBase.checkItemPlaced(LevelBase1002.itemCoin2, LevelBase1002.putCoin2Zoom, optional: false))
+            if (LevelBase.checkItemPlaced(LevelBase1002.itemCoin1, LevelBase1002.putCoin2Zoom, keepSelectedItem: false) || LevelBase.checkItemPlaced(LevelBase1002.itemCoin2, LevelBase1002.putCoin2Zoom, keepSelectedItem: false))
             {
                 LevelBase.setVisible(LevelBase1002.c2placed1);
                 LevelBase.setVisible(LevelBase1002.c2placed2);
@@ -510,7 +510,7 @@ public class Level1002 : LevelBase1002
                         {
                             faceDetectorTimer = 0f;
                             LevelBase.play(LevelBase1002.hintRoto);
-                            LevelBase.setVisible(LevelBase1002.hint1, visi: false);
+                            LevelBase.setVisible(LevelBase1002.hint1, visible: false);
                             LevelBase.setVisible(LevelBase1002.hint3);
                         }
                     }
@@ -532,7 +532,7 @@ public class Level1002 : LevelBase1002
                         {
                             faceDetectorTimer = 0f;
                             LevelBase.play(LevelBase1002.hintRoto, 1f, -1, 0f, 0);
-                            LevelBase.setVisible(LevelBase1002.hint2, visi: false);
+                            LevelBase.setVisible(LevelBase1002.hint2, visible: false);
                             LevelBase.setVisible(LevelBase1002.hint4);
                         }
                     }
@@ -551,7 +551,7 @@ public class Level1002 : LevelBase1002
                         {
                             faceDetectorTimer = 0f;
                             LevelBase.play(LevelBase1002.hintRoto);
-                            LevelBase.setVisible(LevelBase1002.hint3, visi: false);
+                            LevelBase.setVisible(LevelBase1002.hint3, visible: false);
                             LevelBase.setVisible(LevelBase1002.keyBox);
                         }
                     }

@@ -674,7 +674,7 @@ public class Level1007 : LevelBase1007
 	{
 		// The text is hidden while a menu is open or a screen fade runs. Its alpha is kept for
 		// when it returns.
-		if(Game.isAnyMenuOpen() == false && Game.instance.fadeScreenRefrence.state == FadeScreenReference.State.None)
+		if(Game.isAnyMenuOpen() == false && Game.instance.fadeScreenRefrence.state == FadeState.Idle)
 		{
 			if(showTutorialText == true)
 			{
@@ -731,7 +731,7 @@ public class Level1007 : LevelBase1007
 	{
 		UnityEngine.UI.Image unzoomImage = Game.instance.unzoomButtonHighlight;
 		if(backButtonHintIsShown == true && Game.isAnyMenuOpen() == false &&
-			Game.instance.fadeScreenRefrence.state == FadeScreenReference.State.None)
+			Game.instance.fadeScreenRefrence.state == FadeState.Idle)
 		{
 			unzoomImage.gameObject.SetActive(true);
 			backButtonHintTimer += Time.deltaTime;
@@ -869,7 +869,7 @@ public class Level1007 : LevelBase1007
 		// One drag image is shared by the three hints. It stays active while any of them is set
 		// and no menu or fade is showing.
 		Game.instance.tutorialDrag.gameObject.SetActive(Game.isAnyMenuOpen() == false &&
-			Game.instance.fadeScreenRefrence.state == FadeScreenReference.State.None &&
+			Game.instance.fadeScreenRefrence.state == FadeState.Idle &&
 			((itemPlaceGhostItem != null && itemPlaceGhostPlace != null) || ghostFollowElement != null || rotateCamGhostDirection != 0));
 	}
 }

@@ -279,29 +279,29 @@ public class Level21 : LevelBase21 {
         setArea( springMade, springMadeZoom );
 
         // Square keys stay hidden until the dragon coin is seated on the lever box.
-        setVisible( squarePickup_1, false, shouldPlayAnimation: false );
-        setVisible( squarePickup_2, false, shouldPlayAnimation: false );
-        setVisible( squarePickup_3, false, shouldPlayAnimation: false );
+        setVisible( squarePickup_1, false, playSound: false );
+        setVisible( squarePickup_2, false, playSound: false );
+        setVisible( squarePickup_3, false, playSound: false );
 
         eye1Part.usable = false;
         crossPickup.usable = false;
         // The forged spring stays hidden until the smasher has crushed the cross.
-        setVisible( springMade, false, shouldPlayAnimation: false );
+        setVisible( springMade, false, playSound: false );
         coinPickupMain.usable = false;
-        setVisible( numberHint_1, false, shouldPlayAnimation: false );
-        setVisible( numberHint_2, false, shouldPlayAnimation: false );
-        setVisible( numberHint_3, false, shouldPlayAnimation: false );
-        setVisible( numberHint_4, false, shouldPlayAnimation: false );
+        setVisible( numberHint_1, false, playSound: false );
+        setVisible( numberHint_2, false, playSound: false );
+        setVisible( numberHint_3, false, playSound: false );
+        setVisible( numberHint_4, false, playSound: false );
         Key.usable = false;
 
-        setVisible( crossPlaced, false, shouldPlayAnimation: false );
-        setVisible( eye1Placed, false, shouldPlayAnimation: false );
-        setVisible( eye2Placed, false, shouldPlayAnimation: false );
-        setVisible( mainCoinPlaced, false, shouldPlayAnimation: false );
-        setVisible( fourSquarePlaced, false, shouldPlayAnimation: false );
-        setVisible( eyeSquarePlaced, false, shouldPlayAnimation: false );
-        setVisible( buttonsSquarePlaced, false, shouldPlayAnimation: false );
-        setVisible( spring2Placed, false, shouldPlayAnimation: false );
+        setVisible( crossPlaced, false, playSound: false );
+        setVisible( eye1Placed, false, playSound: false );
+        setVisible( eye2Placed, false, playSound: false );
+        setVisible( mainCoinPlaced, false, playSound: false );
+        setVisible( fourSquarePlaced, false, playSound: false );
+        setVisible( eyeSquarePlaced, false, playSound: false );
+        setVisible( buttonsSquarePlaced, false, playSound: false );
+        setVisible( spring2Placed, false, playSound: false );
         eye2Part.usable = false;
 
 
@@ -324,9 +324,9 @@ public class Level21 : LevelBase21 {
     public static void processEvent(InteractionEvent type) {
         currentEventType = type;
         
-        // The wand is given on every event with puzzle logic off, so the player always holds it
-        // without triggering item checks.
-        takeItem(null, itemWand, shouldPlayTakeAnimation: true, shouldRunPuzzleLogic: false);
+        // The wand is given silently on every event while nothing is selected, so the player
+        // always holds it; once in the inventory it is not added again.
+        takeItem(null, itemWand, emptyHanded: true, playSound: false);
         
         //greetings/intro
         processCagePlaceAnimationNew(helloCageList, topMask, cageBlack, CageBaseEmpty, hiddenBase);
@@ -768,7 +768,7 @@ public class Level21 : LevelBase21 {
         // Spell smasher. It is active from the moment the eye box has turned until the spring is
         // taken, independent of the eye puzzle.
         if(!springCreateSolved && isAtEnd( eyeBox )) {
-            updateWandTarget( itemWand, castForceZoom, shouldIgnoreController: false );
+            updateWandTarget( itemWand, castForceZoom, overrideBool: false );
 
             // A Force spell drops the smasher. The hint animation is played back only if a cross
             // is already in place.
@@ -1046,7 +1046,7 @@ public class Level21 : LevelBase21 {
     static void processGems() {
         //gem 1
         if(pressed( gem1 )) {
-            pickupGem(gem1, 0, gem1Placed, mainCage, 1 * gem1.gameObject.transform.forward, shouldCameraReset: true, shimmerParticles: gem1.gameObject.GetComponentInChildren<ParticleSystem>());
+            pickupGem(gem1, 0, gem1Placed, mainCage, 1 * gem1.gameObject.transform.forward, unzoomCamera: true, particles: gem1.gameObject.GetComponentInChildren<ParticleSystem>());
         }
 
         //gem 2
@@ -1055,11 +1055,11 @@ public class Level21 : LevelBase21 {
         // The door follows the rotator directly. Once the rotator settles at its end, gem 2 can be
         // picked up.
         gem2door.current = gem2Rotator.current;
-        if(animateToEnd( gem2Rotator, .4f, 1, negativeDirection: true, shouldRotate180: false, shouldRotate180Fixed: false, shouldResetPosition: false )) {
+        if(animateToEnd( gem2Rotator, .4f, 1, makeUnusable: true, ignoreUsable: false, ignoreFocused: false, ignoreAnimating: false )) {
             gem2.usable = true;
         }
         if(pressed( gem2 )) {
-            pickupGem(gem2, 1, gem2Placed, mainCage, 1 * gem2.gameObject.transform.forward + gem2.gameObject.transform.right, shouldCameraReset: true, shimmerParticles: gem2.gameObject.GetComponentInChildren<ParticleSystem>());
+            pickupGem(gem2, 1, gem2Placed, mainCage, 1 * gem2.gameObject.transform.forward + gem2.gameObject.transform.right, unzoomCamera: true, particles: gem2.gameObject.GetComponentInChildren<ParticleSystem>());
         }
 
         //gem 3
@@ -1074,7 +1074,7 @@ public class Level21 : LevelBase21 {
             gem3.usable = true;
         }
         if(pressed( gem3 )) {
-            pickupGem(gem3, 2, gem3Placed, mainCage, 1 * gem3.gameObject.transform.forward, shouldCameraReset: true, shimmerParticles: gem3.gameObject.GetComponentInChildren<ParticleSystem>());
+            pickupGem(gem3, 2, gem3Placed, mainCage, 1 * gem3.gameObject.transform.forward, unzoomCamera: true, particles: gem3.gameObject.GetComponentInChildren<ParticleSystem>());
         }
     }
 

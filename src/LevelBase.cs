@@ -433,7 +433,7 @@ public class LevelBase
         levelCompleted = true;
     }
 
-    public static void setVisible(Element element, bool visible, bool playSound = true)
+    public static void setVisible(Element element, bool visible = true, bool playSound = true)
     {
         // Sound plays only on an actual change from hidden to visible.
         if (element.visible != visible)
@@ -2930,6 +2930,14 @@ public class LevelBase
     }
 
     // MARK: Movers
+
+    /// <summary>
+    /// Offsets by the frame's time, so filling from 0 to 1 takes one second.
+    /// </summary>
+    public static float offset(Element element)
+    {
+        return offset(element, Time.deltaTime);
+    }
 
     /// <summary>
     /// Sets current by additionally the specified delta. Returns delta to be used to calculate common value.

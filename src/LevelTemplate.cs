@@ -24,5 +24,11 @@ public class LevelTemplate : LevelBase19
     private static bool noteDoorOpened = false;
 
 	public static void init(){
+        initBase();
+        initLevel();
+    }
+
+    public static void processEvent(InteractionEvent type) {
+        currentEventType = type;
     }
 }

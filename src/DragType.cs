@@ -1,0 +1,5 @@
+/// <summary>
+/// Kind of drag of an element.
+/// </summary>
+public enum DragType {
+}

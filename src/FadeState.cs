@@ -1,0 +1,11 @@
+/// <summary>
+/// States of the FadeScreen; Idle is no fade.
+/// </summary>
+public enum FadeState {
+    Idle,
+    FromBlack,
+    ToBlack,
+    ShowingNote,
+    DismissingNote,
+    LoadingNextLevel
+}

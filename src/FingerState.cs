@@ -1,0 +1,9 @@
+/// <summary>
+/// Pointer state of a frame; stored as a byte in walkthrough recordings.
+/// </summary>
+public enum FingerState {
+    None,
+    Down,
+    Moving,
+    Up
+}

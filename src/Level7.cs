@@ -1,0 +1,2 @@
+// Stand-in of level 7, whose code and scene are not in this part: the bare LevelTemplate frame, not the real level.
+public class Level7 : LevelTemplate { }

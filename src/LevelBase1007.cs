@@ -1,0 +1,111 @@
+// Stand-in of the generated element class of the level 1007 scene (LevelBase1007), one object per field under a blank cage: not the real scene.
+using UnityEngine;
+
+public class LevelBase1007 : LevelBase
+{
+    public static Element baseRotationCollider;
+    public static Element box1;
+    public static Element box2;
+    public static Element boxDoor1;
+    public static Element boxZoom1;
+    public static Element boxZoom2;
+    public static Element CageBaseEmpty;
+    public static Element cageBlack;
+    public static Element camBox1;
+    public static Element camBox2;
+    public static Element camDoor;
+    public static Element camWholeCage;
+    public static Element doorCage;
+    public static Element doorZoom;
+    public static Element empRo1;
+    public static Element empRo2;
+    public static Element emptyFinishedParticles;
+    public static Element ghostShutters;
+    public static Element ghostSmile;
+    public static Element helloCage_1;
+    public static Element helloCage_2;
+    public static Element helloCage_3;
+    public static Element helloCage_4;
+    public static Element hiddenBase;
+    public static Element itemKey;
+    public static Element itemRotator;
+    public static Element itemShutter;
+    public static Element key;
+    public static Element keyHole;
+    public static Element keyPickup;
+    public static Element keySolved;
+    public static Element rotatorCage;
+    public static Element rotatorPickup;
+    public static Element rotatorPlace;
+    public static Element rotatorShutterPlace;
+    public static Element shutter_0;
+    public static Element shutter_1;
+    public static Element shutter_2;
+    public static Element shutter_3;
+    public static Element shutter_4;
+    public static Element shutter_5;
+    public static Element shutterPickup;
+    public static Element shutterPlace;
+    public static Element topMask;
+    public static Element woodGlowFrame;
+    public static Element woodGlowFrame_1;
+    public static Element woodGlowFrame_2;
+
+    public static Element[] helloCageList;
+    public static Element[] shutter_List;
+    public static Element[] woodGlowFrame_List;
+
+    public static void initLevel()
+    {
+        baseRotationCollider = registerElement("baseRotationCollider");
+        box1 = registerElement("box1");
+        box2 = registerElement("box2");
+        boxDoor1 = registerElement("boxDoor1");
+        boxZoom1 = registerElement("boxZoom1");
+        boxZoom2 = registerElement("boxZoom2");
+        CageBaseEmpty = registerElement("CageBaseEmpty");
+        cageBlack = registerElement("cageBlack");
+        camBox1 = registerElement("camBox1");
+        camBox2 = registerElement("camBox2");
+        camDoor = registerElement("camDoor");
+        camWholeCage = registerElement("camWholeCage");
+        doorCage = registerElement("doorCage");
+        doorZoom = registerElement("doorZoom");
+        empRo1 = registerElement("empRo1");
+        empRo2 = registerElement("empRo2");
+        emptyFinishedParticles = registerElement("emptyFinishedParticles");
+        ghostShutters = registerElement("ghostShutters");
+        ghostSmile = registerElement("ghostSmile");
+        helloCage_1 = registerElement("helloCage_1");
+        helloCage_2 = registerElement("helloCage_2");
+        helloCage_3 = registerElement("helloCage_3");
+        helloCage_4 = registerElement("helloCage_4");
+        hiddenBase = registerElement("hiddenBase");
+        itemKey = registerElement("itemKeyParent/itemKey");
+        itemRotator = registerElement("itemRotatorParent/itemRotator");
+        itemShutter = registerElement("itemShutterParent/itemShutter");
+        key = registerElement("key");
+        keyHole = registerElement("keyHole");
+        keyPickup = registerElement("keyPickup");
+        keySolved = registerElement("keySolved");
+        rotatorCage = registerElement("rotatorCage");
+        rotatorPickup = registerElement("rotatorPickup");
+        rotatorPlace = registerElement("rotatorPlace");
+        rotatorShutterPlace = registerElement("rotatorShutterPlace");
+        shutter_0 = registerElement("shutter_0");
+        shutter_1 = registerElement("shutter_1");
+        shutter_2 = registerElement("shutter_2");
+        shutter_3 = registerElement("shutter_3");
+        shutter_4 = registerElement("shutter_4");
+        shutter_5 = registerElement("shutter_5");
+        shutterPickup = registerElement("shutterPickup");
+        shutterPlace = registerElement("shutterPlace");
+        topMask = registerElement("topMask");
+        woodGlowFrame = registerElement("woodGlowFrame");
+        woodGlowFrame_1 = registerElement("woodGlowFrame_1");
+        woodGlowFrame_2 = registerElement("woodGlowFrame_2");
+        helloCageList = new Element[4] { helloCage_1, helloCage_2, helloCage_3, helloCage_4 };
+        shutter_List = new Element[6] { shutter_0, shutter_1, shutter_2, shutter_3, shutter_4, shutter_5 };
+        woodGlowFrame_List = new Element[2] { woodGlowFrame_1, woodGlowFrame_2 };
+    }
+}
