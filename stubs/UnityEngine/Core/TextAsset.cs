@@ -15,6 +15,8 @@ namespace UnityEngine
             m_Bytes = Encoding.UTF8.GetBytes(text ?? "");
         }
 
+        public TextAsset(System.ReadOnlySpan<byte> bytes) : this("", bytes.ToArray()) { }
+
         internal TextAsset(string name, byte[] bytes)
         {
             m_Name = name;
