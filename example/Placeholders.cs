@@ -101,6 +101,7 @@ public static class Placeholders
             return go;
         }
         var holder = new GameObject(name + "Parent");
+        holder.AddComponent<RectTransform>();
         go.transform.SetParent(holder.transform, false);
         holder.SetActive(false);
         made.Add(holder);
