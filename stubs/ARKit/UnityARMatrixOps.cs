@@ -16,7 +16,7 @@ namespace UnityEngine.XR.iOS
 
         public static Quaternion GetRotation(Matrix4x4 matrix)
         {
-            Quaternion q = QuaternionFromMatrix(matrix);
+            Quaternion q = matrix.rotation;
             q.x = -q.x;
             q.y = -q.y;
             return q;
@@ -35,55 +35,6 @@ namespace UnityEngine.XR.iOS
             return new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
         }
 
-        // Rotation of the upper 3x3 (columns normalized to drop scale), as a unit quaternion.
-        static Quaternion QuaternionFromMatrix(Matrix4x4 m)
-        {
-            float sx = Mathf.Sqrt(m.m00 * m.m00 + m.m10 * m.m10 + m.m20 * m.m20);
-            float sy = Mathf.Sqrt(m.m01 * m.m01 + m.m11 * m.m11 + m.m21 * m.m21);
-            float sz = Mathf.Sqrt(m.m02 * m.m02 + m.m12 * m.m12 + m.m22 * m.m22);
-            if (sx <= 0f || sy <= 0f || sz <= 0f)
-                return new Quaternion { x = 0f, y = 0f, z = 0f, w = 1f };
-            float m00 = m.m00 / sx, m10 = m.m10 / sx, m20 = m.m20 / sx;
-            float m01 = m.m01 / sy, m11 = m.m11 / sy, m21 = m.m21 / sy;
-            float m02 = m.m02 / sz, m12 = m.m12 / sz, m22 = m.m22 / sz;
-
-            float x, y, z, w;
-            float trace = m00 + m11 + m22;
-            if (trace > 0f)
-            {
-                float s = Mathf.Sqrt(trace + 1f) * 2f;
-                w = 0.25f * s;
-                x = (m21 - m12) / s;
-                y = (m02 - m20) / s;
-                z = (m10 - m01) / s;
-            }
-            else if (m00 > m11 && m00 > m22)
-            {
-                float s = Mathf.Sqrt(1f + m00 - m11 - m22) * 2f;
-                w = (m21 - m12) / s;
-                x = 0.25f * s;
-                y = (m01 + m10) / s;
-                z = (m02 + m20) / s;
-            }
-            else if (m11 > m22)
-            {
-                float s = Mathf.Sqrt(1f + m11 - m00 - m22) * 2f;
-                w = (m02 - m20) / s;
-                x = (m01 + m10) / s;
-                y = 0.25f * s;
-                z = (m12 + m21) / s;
-            }
-            else
-            {
-                float s = Mathf.Sqrt(1f + m22 - m00 - m11) * 2f;
-                w = (m10 - m01) / s;
-                x = (m02 + m20) / s;
-                y = (m12 + m21) / s;
-                z = 0.25f * s;
-            }
-            float n = Mathf.Sqrt(x * x + y * y + z * z + w * w);
-            return new Quaternion { x = x / n, y = y / n, z = z / n, w = w / n };
-        }
 
         static Matrix4x4 TRS(Vector3 p, Quaternion q)
         {

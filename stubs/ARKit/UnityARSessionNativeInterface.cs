@@ -105,14 +105,7 @@ namespace UnityEngine.XR.iOS
             float near = nearClipPlane > 0f ? nearClipPlane : 0.01f;
             float far = farClipPlane > near ? farClipPlane : 30f;
             float aspect = Screen.height > 0 ? (float)Screen.width / Screen.height : 1f;
-            float f = 1f / Mathf.Tan(30f * Mathf.Deg2Rad);
-            Matrix4x4 m = new Matrix4x4();
-            m.m00 = f / aspect;
-            m.m11 = f;
-            m.m22 = -(far + near) / (far - near);
-            m.m23 = -2f * far * near / (far - near);
-            m.m32 = -1f;
-            return m;
+            return Matrix4x4.Perspective(60f, aspect, near, far);
         }
 
         // The anchor gets a new identifier (a native string, as the plug-in's) and is kept until

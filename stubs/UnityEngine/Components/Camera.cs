@@ -53,7 +53,7 @@ namespace UnityEngine
 
         public Matrix4x4 projectionMatrix
         {
-            get { return m_CustomProjection ? m_ProjectionMatrix : Perspective(m_FieldOfView, aspect, m_Near, m_Far); }
+            get { return m_CustomProjection ? m_ProjectionMatrix : Matrix4x4.Perspective(m_FieldOfView, aspect, m_Near, m_Far); }
             set { m_ProjectionMatrix = value; m_CustomProjection = true; }
         }
 
@@ -102,18 +102,6 @@ namespace UnityEngine
             double vw = inv[12] * x + inv[13] * y + inv[14] * z + inv[15];
             if (vw == 0.0) vw = 1e-12;
             return new Vector3((float)(vx / vw), (float)(vy / vw), (float)(-vz / vw));
-        }
-
-        static Matrix4x4 Perspective(float fov, float aspect, float near, float far)
-        {
-            float f = 1f / (float)Math.Tan(fov * Math.PI / 360.0);
-            Matrix4x4 m = new Matrix4x4();
-            m.m00 = f / aspect;
-            m.m11 = f;
-            m.m22 = -(far + near) / (far - near);
-            m.m23 = -2f * far * near / (far - near);
-            m.m32 = -1f;
-            return m;
         }
 
         static double[] ToArray(Matrix4x4 m)

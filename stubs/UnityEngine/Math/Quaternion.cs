@@ -182,44 +182,11 @@ namespace UnityEngine
             double yy = zz * xx - zx * xz;
             double yz = zx * xy - zy * xx;
             // Columns of the rotation matrix are the right (x), up (y) and forward (z) axes.
-            double m00 = xx, m10 = xy, m20 = xz;
-            double m01 = yx, m11 = yy, m21 = yz;
-            double m02 = zx, m12 = zy, m22 = zz;
-            double trace = m00 + m11 + m22;
-            double qx, qy, qz, qw;
-            if (trace > 0.0)
-            {
-                double s = Math.Sqrt(trace + 1.0) * 2.0;
-                qw = 0.25 * s;
-                qx = (m21 - m12) / s;
-                qy = (m02 - m20) / s;
-                qz = (m10 - m01) / s;
-            }
-            else if (m00 > m11 && m00 > m22)
-            {
-                double s = Math.Sqrt(1.0 + m00 - m11 - m22) * 2.0;
-                qw = (m21 - m12) / s;
-                qx = 0.25 * s;
-                qy = (m01 + m10) / s;
-                qz = (m02 + m20) / s;
-            }
-            else if (m11 > m22)
-            {
-                double s = Math.Sqrt(1.0 + m11 - m00 - m22) * 2.0;
-                qw = (m02 - m20) / s;
-                qx = (m01 + m10) / s;
-                qy = 0.25 * s;
-                qz = (m12 + m21) / s;
-            }
-            else
-            {
-                double s = Math.Sqrt(1.0 + m22 - m00 - m11) * 2.0;
-                qw = (m10 - m01) / s;
-                qx = (m02 + m20) / s;
-                qy = (m12 + m21) / s;
-                qz = 0.25 * s;
-            }
-            return Normalize(new Quaternion((float)qx, (float)qy, (float)qz, (float)qw));
+            Matrix4x4 m = new Matrix4x4();
+            m.m00 = (float)xx; m.m10 = (float)xy; m.m20 = (float)xz;
+            m.m01 = (float)yx; m.m11 = (float)yy; m.m21 = (float)yz;
+            m.m02 = (float)zx; m.m12 = (float)zy; m.m22 = (float)zz;
+            return m.rotation;
         }
 
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
