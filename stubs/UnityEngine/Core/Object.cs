@@ -328,7 +328,7 @@ namespace UnityEngine
                 }
             }
 
-            if (t.IsSerializable && t.Assembly != typeof(object).Assembly && t.Assembly != typeof(Uri).Assembly)
+            if (t.IsDefined(typeof(SerializableAttribute), false) && t.Assembly != typeof(object).Assembly && t.Assembly != typeof(Uri).Assembly)
             {
                 object copy = s_MemberwiseClone.Invoke(v, null);
                 visited[v] = copy;
