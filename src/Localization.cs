@@ -55,7 +55,7 @@ public static class Localization
 			if (line.Trim().Length == 0 || line.TrimStart().StartsWith("#")) continue;
 
 			int separator = line.IndexOf('=');
-			if (separator <= 0) continue;
+			if (separator < 0) continue;
 
 			string key = line.Substring(0, separator).Trim();
 			string text = line.Substring(separator + 1).Replace("\\n", "\n");

@@ -1147,10 +1147,10 @@ public class Menu : MonoBehaviour {
   }
 
   public void showSecretNotesForPack(int pack) {
+    secretNotesScreen.gameObject.SetActive(true);
     secretNotesScreen.GetComponentInChildren<NotePageScroll>().endPosition = 0;
     secretNotesScreen.GetComponent<NotesScreen>().packToFill = pack;
     secretNotestPicker.gameObject.SetActive(false);
-    secretNotesScreen.gameObject.SetActive(true);
   }
 
   public void hideSecretNotes() {

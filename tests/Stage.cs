@@ -20,6 +20,8 @@ public static class Stage
         Program.setUp(data);
         EngineLoop.streamingAssetsPath = Path.Combine(data, "StreamingAssets");
         PlayerSave.current = null;
+        // Audio's sound object lives for the app's life, and the engine reset above destroyed it.
+        Audio.lib = null;
         UnityEngine.Purchasing.StandInStore.Reset();
         UnityEngine.Monetization.Monetization.Reset();
         GooglePlayGames.PlayGamesPlatform.Reset();

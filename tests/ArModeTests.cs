@@ -1,0 +1,104 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.XR.iOS;
+using Xunit;
+
+public class ArModeTests : System.IDisposable
+{
+    public void Dispose() { Audio.lib = null; }
+
+    static readonly string[] screenParts = { "placeCageScreen", "placeCageText", "arLookLocation", "placeCageButton", "moveCageText", "arCagePosition", "playButton" };
+
+    // Level 21 with its place-cage screen, started in the given mode.
+    static (Game, PlaceCageScreen) level(GameMode mode)
+    {
+        Stage.begin();
+        Audio.lib = null;
+        PlayerSave.init();
+        PlayerSave.current.gameMode = mode;
+        Game game = Stage.level(typeof(LevelBase21), 20);
+        PlaceCageScreen screen = Placeholders.create<PlaceCageScreen>("PlaceCageScreen");
+        game.placeCageScreenRefrence = screen.gameObject.AddComponent<RectTransform>();
+        // The AR camera of the level scene.
+        game.sceneCamera.gameObject.AddComponent<UnityARVideo>();
+        return (game, screen);
+    }
+
+    static string shown(PlaceCageScreen screen)
+    {
+        return string.Join(" ", screenParts.Where(part => Program.field<GameObject>(screen, part).activeSelf));
+    }
+
+    [Fact]
+    public void InArModeTheCageIsPlacedThroughTheSetupStates()
+    {
+        var (game, screen) = level(GameMode.AR);
+        Stage.frames(30);
+
+        // The AR session runs, but no surface is found without a device: the cage waits hidden.
+        Assert.True(UnityARSessionNativeInterface.isRunning);
+        Assert.Equal(SetupState.LookingForLocation, Game.currentSetupState);
+        Assert.False(game.cage.activeSelf);
+        Assert.True(game.placeCageScreenRefrence.gameObject.activeSelf);
+        Assert.Equal(0.25f, game.cage.transform.localScale.x);
+
+        // As when a surface has been found and the cage put on it.
+        Game.currentSetupState = SetupState.CageReady;
+        Stage.frames(1);
+        Assert.Equal("placeCageScreen placeCageButton", shown(screen));
+
+        screen.Play();
+        Assert.Equal(SetupState.AnimatingCage, Game.currentSetupState);
+        Stage.frames(240);
+        Assert.True(game.cage.activeSelf);
+        Assert.Equal(SetupState.MovingCage, Game.currentSetupState);
+        Assert.Equal("placeCageScreen moveCageText arCagePosition playButton", shown(screen));
+
+        screen.Play();
+        Stage.frames(2);
+        Assert.Equal(SetupState.SetupDone, Game.currentSetupState);
+        Assert.False(screen.gameObject.activeSelf);
+        Assert.Single(UnityARSessionNativeInterface.userAnchors);
+        Assert.DoesNotContain(EngineLoop.log, l => l.StartsWith("Exception"));
+
+        // Back to the menu: the cage has to be placed again next time.
+        game.BackToMainMenu();
+        Assert.Equal(SetupState.LookingForLocation, Game.currentSetupState);
+        Assert.Empty(UnityARSessionNativeInterface.userAnchors);
+        Assert.False(game.cage.activeSelf);
+    }
+
+    [Theory]
+    [InlineData(SetupState.LookingForLocation, "placeCageScreen placeCageText arLookLocation")]
+    [InlineData(SetupState.PlacingCage, "placeCageScreen placeCageText")]
+    [InlineData(SetupState.CageReady, "placeCageScreen placeCageButton")]
+    [InlineData(SetupState.AnimatingCage, "placeCageScreen")]
+    [InlineData(SetupState.MovingCage, "placeCageScreen moveCageText arCagePosition playButton")]
+    public void ThePlaceCageScreenShowsWhatEachStateNeeds(SetupState state, string expected)
+    {
+        var (game, screen) = level(GameMode.AR);
+        Stage.frames(2);
+        Game.currentSetupState = state;
+        Stage.frames(1);
+        Assert.Equal(expected, shown(screen));
+    }
+
+    [Fact]
+    public void WithoutArSupportTheMenuPlaysInNormalMode()
+    {
+        Stage.begin();
+        Audio.lib = null;
+        PlayerSave.init();
+        PlayerSave.current.gameMode = GameMode.AR;
+        SceneManager.LoadScene("LevelSelect");
+        EngineLoop.RunFrame();
+        Menu menu = Placeholders.create<Menu>("Menu", Program.menuScene);
+        Stage.frames(2);
+
+        Assert.False(PineAR.IsSupported());
+        Assert.Equal(GameMode.Normal, PlayerSave.current.gameMode);
+        Assert.False(menu.toggleGroup.gameObject.activeSelf);
+        Assert.True(menu.normalToggle.isOn);
+    }
+}

@@ -1,0 +1,161 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.UI;
+using Xunit;
+
+public class DebugToolTests : System.IDisposable
+{
+    public void Dispose() { Audio.lib = null; }
+
+    static void set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+    }
+
+    [Fact]
+    public void FpsDisplayShowsTheRateOfTheTimedWorkOnly()
+    {
+        Stage.begin();
+        FpsDisplay fps = Placeholders.create<FpsDisplay>("Fps");
+        Text fpsText = Program.field<Text>(fps, "fpsText");
+
+        fps.startTiming();
+        EngineLoop.RunFrame(0.004f);
+        fps.stopTiming();
+        fps.updateDisplay();
+        Assert.Equal("250", fpsText.text);
+
+        fps.resetTimer();
+        fps.startTiming();
+        EngineLoop.RunFrame(0.01f);
+        fps.stopTiming();
+        fps.updateDisplay();
+        Assert.Equal("100", fpsText.text);
+    }
+
+    [Theory]
+    [InlineData(0, 0, "Max", "Off")]
+    [InlineData(1, 1, "1/2", "Hard")]
+    [InlineData(2, 2, "1/4", "Soft")]
+    [InlineData(5, 9, "1/8", "Soft")]
+    public void QualityTesterAppliesAndShowsTheSettings(int textureLevel, int shadowLevel, string texture, string shadows)
+    {
+        Stage.begin();
+        QualityTester tester = Placeholders.create<QualityTester>("Quality");
+        tester.setAaTo(4);
+        tester.setTexTo(textureLevel);
+        tester.setShadowsTo(shadowLevel);
+        Assert.Equal(4, QualitySettings.antiAliasing);
+        Assert.Equal(textureLevel, QualitySettings.masterTextureLimit);
+        Assert.Equal("4", Program.field<Text>(tester, "aaText").text);
+        Assert.Equal(texture, Program.field<Text>(tester, "texText").text);
+        Assert.Equal(shadows, Program.field<Text>(tester, "shText").text);
+    }
+
+    [Fact]
+    public void QualityTesterCountsFramesPerPeriodAndTogglesItsPanel()
+    {
+        Stage.begin();
+        QualityTester tester = Placeholders.create<QualityTester>("Quality", q => set(q, "fpsMeasurePeriod", 0.5f));
+        for (int i = 0; i < 6; i++) EngineLoop.RunFrame(0.125f);
+        Assert.Equal("8 FPS", Program.field<Text>(tester, "fpsText").text);
+
+        GameObject panel = Program.field<GameObject>(tester, "optionsPanel");
+        tester.toggleOptionsPanel();
+        Assert.False(panel.activeSelf);
+        tester.toggleOptionsPanel();
+        Assert.True(panel.activeSelf);
+    }
+
+    [Fact]
+    public void PerformanceTesterTogglesOneGroupOfObjects()
+    {
+        Stage.begin();
+        PerformanceTester tester = Placeholders.create<PerformanceTester>("Performance");
+        Stage.frames(1);
+        GameObject[] leafs = Program.field<GameObject[]>(tester, "leafs");
+
+        tester.Toggle(2);
+        Assert.All(leafs, leaf => Assert.False(leaf.activeSelf));
+        Assert.True(Program.field<GameObject>(tester, "birds").activeSelf);
+        tester.Toggle(2);
+        Assert.All(leafs, leaf => Assert.True(leaf.activeSelf));
+    }
+
+    [Fact]
+    public void DebugLogWritesTheHintVideoOnceForEachChange()
+    {
+        Stage.begin();
+        Game.currentSelectedLevel = 4;
+        Game.currentPuzzle = 2;
+        new GameObject("Debug").AddComponent<DebugLog>();
+        Stage.frames(5);
+        Game.currentPuzzle = 3;
+        Stage.frames(5);
+        Assert.Equal(new[] { "Current hint video: Level5: 2", "Current hint video: Level5: 3" },
+            EngineLoop.log.Where(l => l.StartsWith("Current hint video")));
+    }
+
+    [Fact]
+    public void CameraFlyMovesAlongItsViewAndTurnsWithTheMouse()
+    {
+        Stage.begin();
+        var camera = new GameObject("FlyCamera").AddComponent<CameraFly>();
+        EngineLoop.SetKey(KeyCode.W, true);
+        Stage.frames(120);
+        EngineLoop.SetKey(KeyCode.W, false);
+        Stage.frames(120);
+        Vector3 forward = camera.transform.position;
+        Assert.Equal(0f, forward.x, 3);
+        Assert.Equal(2f, forward.z, 1);
+
+        EngineLoop.axes["Mouse X"] = 90;
+        Stage.frames(1);
+        EngineLoop.axes["Mouse X"] = 0;
+        Stage.frames(240);
+        Assert.Equal(90f, camera.transform.rotation.eulerAngles.y, 1);
+    }
+
+    [Fact]
+    public void CameraOrbitTurnsWithATouchDragThenAutoRotatesAfterItsDelay()
+    {
+        Stage.begin();
+        CameraOrbit orbit = Placeholders.create<CameraOrbit>("Orbit", o =>
+        {
+            set(o, "cameraFollowTime", 0.01f);
+            set(o, "manualRotation", true);
+            set(o, "manualRotateSpeed", 360f);
+            set(o, "minHeight", 0f);
+            set(o, "maxHeight", 60f);
+            set(o, "autoRotation", true);
+            set(o, "autoRotationSpeedRotation", 10f);
+            set(o, "autoRotationDelayAfterManual", 2f);
+        });
+        Transform rotator = Program.field<Transform>(orbit, "cameraRotator");
+        Stage.frames(1);
+
+        EngineLoop.touches.Add(new Touch { phase = TouchPhase.Moved, deltaPosition = new Vector2(270, -192) });
+        Stage.frames(1);
+        EngineLoop.touches.Clear();
+        Stage.frames(60);
+        Assert.Equal(90f, orbit.transform.localRotation.eulerAngles.y, 0);
+        Assert.Equal(36f, Quaternion.Angle(Quaternion.identity, rotator.localRotation), 0);
+
+        Stage.frames(120);   // auto rotation resumes 2 s after the drag: 10 degrees a second
+        Assert.InRange(orbit.transform.localRotation.eulerAngles.y, 99f, 101f);
+    }
+
+    [Fact]
+    public void EveryRegisteredElementCarriesAnInspectorOfItself()
+    {
+        Stage.begin();
+        Audio.lib = null;
+        Stage.level(typeof(LevelBase21), 20);
+        Stage.frames(1);
+        Assert.True(LevelBase.elementCount > 0);
+        for (int i = 0; i < LevelBase.elementCount; i++)
+            Assert.Same(LevelBase.elements[i], LevelBase.elements[i].gameObject.GetComponent<ElementInspector>().targetElement);
+    }
+}

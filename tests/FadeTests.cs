@@ -1,0 +1,89 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class FadeTests : IDisposable
+{
+    // Audio keeps its sound object across engines: let the next test make its own.
+    public void Dispose() => Audio.lib = null;
+
+    static FadeScreen fade(int level)
+    {
+        Stage.begin();
+        Game.currentSelectedLevel = level;
+        FadeScreen fade = Placeholders.create<FadeScreen>("Fade");
+        Stage.frames(1);
+        return fade;
+    }
+
+    [Theory]
+    [InlineData(4, "5", "")]
+    [InlineData(500, "", "")]
+    [InlineData(999, "1000", "Tutorial")]
+    [InlineData(1000, "1001", "Secret Level")]
+    [InlineData(1003, "F3", "F3")]
+    public void IntroTitle(int level, string start, string complete)
+    {
+        FadeScreen screen = fade(level);
+        Assert.Equal(start, screen.levelStartTxt.text);
+        Assert.Equal(complete, screen.levelCompleteTxt.text);
+    }
+
+    [Fact]
+    public void IntroWaitsUntilUnpausedThenClears()
+    {
+        FadeScreen screen = fade(4);
+        Stage.frames(300);
+        Assert.Equal(FadeState.FromBlack, screen.state);
+
+        screen.fadingPaused = false;
+        Stage.frames(300);
+        Assert.Equal(FadeState.Idle, screen.state);
+        Assert.False(screen.background.gameObject.activeSelf);
+    }
+
+    [Theory]
+    [InlineData(3, FadeTo.NextLevel, "Complete", "Ads")]
+    [InlineData(25, FadeTo.NextLevel, "Complete", "LevelSelect")]
+    [InlineData(502, FadeTo.NextLevel, "Thanks for playing!", "LevelSelect")]
+    [InlineData(3, FadeTo.Menu, "Complete", "LevelSelect")]
+    public void FadeToBlackLoadsTheNextScene(int level, FadeTo to, string text, string scene)
+    {
+        FadeScreen screen = fade(level);
+        screen.fadingPaused = false;
+        AdsScreen.fromMenu = true;
+        screen.fadeToBlack(to, false, 0, false);
+        Assert.Equal(text, screen.levelCompleteTxt.text);
+        Stage.frames(60);
+        Assert.Equal("", SceneManager.GetActiveScene().name);
+        Stage.frames(300);
+        Assert.Equal(scene, SceneManager.GetActiveScene().name);
+        Assert.Equal(scene != "Ads", AdsScreen.fromMenu);
+    }
+
+    [Fact]
+    public void StoryNoteShownBeforeTheNextLevel()
+    {
+        Stage.begin();
+        Audio.lib = null;
+        Game game = Stage.level(typeof(LevelBase21), 20);
+        Stage.frames(2);
+        FadeScreen screen = game.fadeScreenRefrence;
+        screen.noteImages = Enumerable.Range(0, 27).Select(i => { Sprite s = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero); s.name = "n" + i; return s; }).ToArray();
+
+        screen.fadeToBlack(FadeTo.NextLevel, false, 0);
+        Stage.frames(300);
+        Assert.Equal(FadeState.ShowingNote, screen.state);
+        Assert.Equal("note22", screen.noteText.text);
+        Assert.Equal("n21", screen.noteImage.sprite.name);
+        Assert.True(screen.notePanel.gameObject.activeSelf);
+
+        screen.dismissNote();
+        Stage.frames(30);
+        Assert.False(screen.notePanel.gameObject.activeSelf);
+        Assert.Equal("Ads", SceneManager.GetActiveScene().name);
+        Assert.DoesNotContain(EngineLoop.log, l => l.StartsWith("Exception"));
+    }
+}

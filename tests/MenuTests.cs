@@ -1,0 +1,228 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class MenuTests : IDisposable
+{
+    // Audio keeps its sound object across engines: let the next test make its own.
+    public void Dispose() => Audio.lib = null;
+
+    // The menu scene as the example builds it, on a fresh save that `prepare` may change first.
+    public static Menu open(Action<PlayerSave> prepare = null, Action<Menu> scene = null)
+    {
+        Stage.begin();
+        Audio.lib = null; // the sound player's object went with the last engine
+        Game.gameToMenu = Game.gameToMenuStartScreen();
+        typeof(Menu).GetField("cameraAvailable", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        PlayerSave.init();
+        if (prepare != null) prepare(PlayerSave.current);
+        SceneManager.LoadScene("LevelSelect");
+        EngineLoop.RunFrame();
+        Menu menu = Placeholders.create<Menu>("Menu", m =>
+        {
+            Program.menuScene(m);
+            // The scene's dialogs start closed.
+            foreach (GameObject dialog in m.packFinishDialog.Concat(new[] { m.levelDialog, m.gemsDialog, m.gameFinishDialog, m.epilogueFinishDialog }))
+                dialog.SetActive(false);
+            if (scene != null) scene(m);
+        });
+        Stage.frames(2);
+        return menu;
+    }
+
+    static GameObject screen(Menu menu, string name) => Program.field<GameObject>(menu, name);
+
+    static void click(Menu menu, int button) =>
+        Program.field<LevelButton[]>(menu, "levelSelectButtons")[button].GetComponent<Button>().onClick.Invoke();
+
+    [Fact]
+    public void StartScreenThenFadeToOptions()
+    {
+        Menu menu = open();
+        Assert.True(menu.startScreen.activeSelf);
+        Assert.False(screen(menu, "optionsScreen").activeSelf);
+
+        menu.FadeToScreen(3);
+        Stage.frames(2);
+        Assert.True(screen(menu, "optionsScreen").activeSelf);
+        Assert.False(menu.startScreen.activeSelf);
+    }
+
+    [Fact]
+    public void LevelButtonGoesToTheTutorialFirstThenToTheLevel()
+    {
+        Menu menu = open();
+        Program.call(menu, "showLevelDialog", "1");
+        Assert.True(menu.levelDialog.activeSelf);
+        Assert.Equal("Crow Pack", menu.packTitle.text);
+        Assert.Equal("7", Program.field<LevelButton[]>(menu, "levelSelectButtons")[1].title.text);
+
+        click(menu, 1);
+        Stage.frames(2);
+        Assert.Equal(999, Game.currentSelectedLevel);
+        Assert.Equal(6, Game.levelAfterTutorial);
+        Assert.Equal("Ads", SceneManager.GetActiveScene().name);
+        Assert.True(AdsScreen.fromMenu);
+
+        menu = open(save => save.tutorialFinished = true);
+        Program.call(menu, "showLevelDialog", "0");
+        click(menu, 3);
+        Stage.frames(2);
+        Assert.Equal(3, Game.currentSelectedLevel);
+        Assert.Equal("Ads", SceneManager.GetActiveScene().name);
+    }
+
+    [Theory]
+    [InlineData(false, 74, false)]
+    [InlineData(false, 75, true)]
+    [InlineData(true, 0, true)]
+    public void SecretLevelNeedsAllGemsOrVip(bool vip, int gems, bool plays)
+    {
+        Menu menu = open(save => { save.tutorialFinished = true; save.vipUnlocked = vip; });
+        for (int i = 0; i < gems; i++) PlayerSave.current.gemsCollected[i] = 1;
+        menu.levelButtonClick(1000);
+        Stage.frames(2);
+        Assert.Equal(!plays, menu.gemsDialog.activeSelf);
+        Assert.Equal(plays ? "Ads" : "LevelSelect", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void FacePackOpensWithTheCameraAndLocksPacksNotBought()
+    {
+        Menu menu = open();
+        Program.call(menu, "showLevelDialog", "5");
+        Assert.False(menu.levelDialog.activeSelf);
+
+        menu.CameraPermissionCallback("true");
+        Program.call(menu, "showLevelDialog", "5");
+        Assert.True(menu.levelDialog.activeSelf);
+        Assert.Equal("Face Pack", menu.packTitle.text);
+
+        click(menu, 3);
+        Assert.True(menu.cantPlayFacePanel.activeSelf);
+        Assert.Equal("Finish the Icegon Pack to play this level.", menu.cantPlayFaceText.text);
+        Assert.Equal("LevelSelect", SceneManager.GetActiveScene().name);
+
+        click(menu, 1);
+        Stage.frames(2);
+        Assert.Equal(1007, Game.currentSelectedLevel);
+        Assert.Equal(Game.faceMapping[1], Game.levelAfterTutorial);
+        Assert.Equal("Ads", SceneManager.GetActiveScene().name);
+    }
+
+    public static TheoryData<Action<GameToMenu>, string> Dialogs => new TheoryData<Action<GameToMenu>, string>
+    {
+        { g => g.packFinishDialog = 2, "packFinishDialog_2" },
+        { g => g.gameFinishDialog = true, "gameFinishDialog" },
+        { g => g.epilogueFinishDialog = true, "epilogueFinishDialog" },
+        { g => g.packShowDialog = 1, "levelDialog" },
+    };
+
+    [Theory]
+    [MemberData(nameof(Dialogs))]
+    public void ALevelLeavesADialogOpenOnTheLevelSelect(Action<GameToMenu> fromLevel, string dialog)
+    {
+        Menu menu = open(save => fromLevel(Game.gameToMenu));
+        Assert.True(screen(menu, "levelSelectScreen").activeSelf);
+        Assert.False(menu.startScreen.activeSelf);
+        Assert.True(GameObject.Find(dialog).activeSelf);
+        Assert.False(Game.gameToMenu.gameFinishDialog || Game.gameToMenu.epilogueFinishDialog);
+    }
+
+    [Fact]
+    public void SecretNotesOfOnePack()
+    {
+        Menu menu = open(save => save.secretNotesCollected[5 + 1] = 1, m =>
+        {
+            Stage.child<NotePageScroll>(m.secretNotesScreen).gameObject.AddComponent<ScrollRect>();
+            Stage.child<Text>(m.secretNotesScreen.notePanelPrefab.AddComponent<Image>());
+        });
+        menu.showSecretNotesForPack(1);
+        Stage.frames(1);
+        Assert.False(menu.secretNotestPicker.activeSelf);
+        Text[] shown = menu.secretNotesScreen.content.gameObject.GetComponentsInChildren<Text>();
+        Assert.Equal(new[] { "secretNoteWhat2" }, shown.Select(t => t.text));
+
+        menu.hideSecretNotes();
+        Stage.frames(1);
+        Assert.True(menu.secretNotestPicker.activeSelf);
+        Assert.Empty(menu.secretNotesScreen.content.gameObject.GetComponentsInChildren<Text>());
+    }
+
+    [Theory]
+    [InlineData("DebugUnlockAllButOneLevel", 24, 1)]
+    [InlineData("DebugUnlockAllButOneGem", 1, 74)]
+    [InlineData("DebugUnlockAll", 25, 75)]
+    [InlineData("DebugClearAll", 0, 0)]
+    public void DebugButtonsSaveProgress(string handler, int levels, int gems)
+    {
+        Menu menu = open(save => { save.levelsFinished[3] = 1; save.gemsCollected[5] = 1; });
+        Program.call(menu, handler, null);
+        PlayerSave.current = null;
+        PlayerSave.init();
+        Assert.Equal(levels, PlayerSave.current.levelsFinished.Take(25).Count(b => b != 0));
+        Assert.Equal(gems, PlayerSave.getCollectedGemCount());
+    }
+
+    // The promo addresses of Resources/ServicesSettings answered by a local server: images and links.
+    [Fact]
+    public void PromoLinksOpen()
+    {
+        var server = new HttpListener();
+        server.Prefixes.Add("http://127.0.0.1:8765/");
+        for (int tries = 0; !server.IsListening; tries++)
+        {
+            try { server.Start(); }
+            catch (HttpListenerException) when (tries < 50) { Thread.Sleep(100); server = new HttpListener(); server.Prefixes.Add("http://127.0.0.1:8765/"); }
+        }
+        new Thread(() =>
+        {
+            try
+            {
+                while (true)
+                {
+                    HttpListenerContext request = server.GetContext();
+                    string path = request.Request.Url.AbsolutePath;
+                    byte[] png = { 0x89, 0x50, 0x4E, 0x47, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 2, 0, 0, 0, 2 };
+                    byte[] body = path.EndsWith(".txt") ? System.Text.Encoding.UTF8.GetBytes("\nhttp://127.0.0.1:8765" + path.Replace("-link.txt", "-game") + "\n") : png;
+                    request.Response.OutputStream.Write(body, 0, body.Length);
+                    request.Response.Close();
+                }
+            }
+            catch (Exception) { }
+        }) { IsBackground = true }.Start();
+        Services.coverPromo = Services.moreGamesPromo = null;
+        try
+        {
+            Menu menu = open();
+            for (int i = 0; i < 300 && !(Services.coverPromo.valid && Services.moreGamesPromo.valid); i++) { Stage.frames(1); Thread.Sleep(10); }
+            Stage.frames(1);
+            Assert.NotNull(Program.field<Image>(menu, "coverPromo").sprite);
+            Assert.True(Program.field<Button>(menu, "moreGamesButton").gameObject.activeSelf);
+            menu.openPromoLink();
+            menu.openMoreGamesPromoLink();
+            menu.openCrossPromoLink();
+            Assert.Equal(new[] { "http://127.0.0.1:8765/promo/cover-game", "http://127.0.0.1:8765/promo/moregames-game", "http://127.0.0.1:8765/bc1" }, EngineLoop.openedUrls);
+        }
+        finally
+        {
+            server.Stop();
+            Services.coverPromo = Services.moreGamesPromo = null;
+        }
+    }
+
+    [Fact]
+    public void TreeScene()
+    {
+        Menu menu = open();
+        menu.loadTreeScene();
+        Stage.frames(1);
+        Assert.Equal("Level0", SceneManager.GetActiveScene().name);
+    }
+}

@@ -1,0 +1,148 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
+using GooglePlayGames;
+using UnityEngine;
+using UnityEngine.Monetization;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class ServicesTests : System.IDisposable
+{
+    public void Dispose() { Audio.lib = null; }
+
+    // A PNG header is all the engine needs for the image's size.
+    static readonly byte[] png = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0, 0, 0, 13, 0x49, 0x48, 0x44, 0x52, 0, 0, 0, 4, 0, 0, 0, 2, 8, 6, 0, 0, 0 };
+
+    // A fresh engine; Audio keeps its objects from the last engine unless told to start again.
+    static void begin()
+    {
+        Stage.begin();
+        Audio.lib = null;
+    }
+
+    // The menu scene as the app starts it; its Start runs Services.init.
+    static Menu menu()
+    {
+        SceneManager.LoadScene("LevelSelect");
+        EngineLoop.RunFrame();
+        Menu menu = Placeholders.create<Menu>("Menu", Program.menuScene);
+        Stage.frames(1);
+        return menu;
+    }
+
+    // Runs frames until both promos' requests have ended and the next update has looked at them.
+    static void awaitPromos()
+    {
+        var clock = Stopwatch.StartNew();
+        while (clock.ElapsedMilliseconds < 10000 && !(Services.coverPromo.imgRequest.isDone && Services.coverPromo.linksRequest.isDone
+            && Services.moreGamesPromo.imgRequest.isDone && Services.moreGamesPromo.linksRequest.isDone))
+        {
+            Stage.frames(1);
+            Thread.Sleep(5);
+        }
+        Stage.frames(2);
+    }
+
+    [Fact]
+    public void PromosShowInTheMenuOnlyOnceTheirServerAnswers()
+    {
+        begin();
+        if (Services.coverPromo != null) awaitPromos();
+        try
+        {
+            Menu noServer = menu();
+            awaitPromos();
+            Assert.False(Services.coverPromo.valid);
+            Assert.Contains(EngineLoop.log, l => l.StartsWith("promo fetch failed"));
+            noServer.openPromoLink();
+            Assert.Empty(EngineLoop.openedUrls);
+
+            using var server = new HttpListener();
+            server.Prefixes.Add("http://127.0.0.1:8765/promo/");
+            server.Start();
+            var serving = new Thread(() =>
+            {
+                try
+                {
+                    while (server.IsListening)
+                    {
+                        HttpListenerContext context = server.GetContext();
+                        string path = context.Request.Url.AbsolutePath;
+                        byte[] body = path.EndsWith(".png") ? png : Encoding.UTF8.GetBytes("\n  https://example.org/" + Path.GetFileNameWithoutExtension(path) + "\nignored\n");
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception) { }
+            });
+            serving.Start();
+
+            // The next scene start fetches the failed promos again.
+            Menu withServer = menu();
+            awaitPromos();
+            server.Stop();
+            serving.Join(2000);
+
+            Assert.True(Services.coverPromo.valid);
+            Image cover = Program.field<Image>(withServer, "coverPromo");
+            Assert.Equal(4, cover.sprite.texture.width);
+            Assert.True(Program.field<Button>(withServer, "moreGamesButton").gameObject.activeSelf);
+            withServer.openPromoLink();
+            withServer.openMoreGamesPromoLink();
+            Assert.Equal(new[] { "https://example.org/cover-link", "https://example.org/moregames-link" }, EngineLoop.openedUrls);
+        }
+        finally
+        {
+            Services.coverPromo = Services.moreGamesPromo = null;
+        }
+    }
+
+    [Fact]
+    public void SignInIsRefusedSoNothingReachesTheService()
+    {
+        begin();
+        Menu menu = ServicesTests.menu();
+        PlayerSave.current.useGameServices = 1;
+
+        menu.googlePlayServicesLogin();
+        Services.saveAchievement("ACHIEVEMENT_ID_ALL_GEMS");
+        PlayerSave.flush();
+        Stage.frames(2);
+
+        Assert.Equal(1, PlayGamesPlatform.signInRequests);
+        Assert.Equal(0u, PlayerSave.current.useGameServices);
+        PlayerSave.current = null;
+        PlayerSave.init();
+        Assert.Equal(0u, PlayerSave.current.useGameServices);
+        Assert.Contains("Google Play sign-in refused", Services.logLines);
+        Assert.Contains("Google Play sign-in refused", EngineLoop.log);
+        Assert.Empty(PlayGamesPlatform.reportedAchievements);
+        // The cloud buffer is kept for a later sign-in, not sent.
+        Assert.Empty(PlayGamesPlatform.cloudSaves);
+        Assert.NotNull(Services.dataToWriteToCloud);
+    }
+
+    [Fact]
+    public void RewardedVideoStartsOnlyWhenReadyAndReportsOnTheNextUpdate()
+    {
+        begin();
+        ShowResult? result = null;
+        Assert.False(Services.showRewardedVideo(r => result = r));
+        Assert.False(Services.showInterstitial());
+
+        Monetization.MakeReady(Services.REWARDED_VIDEO_PLACEMENT, ShowResult.Skipped);
+        Assert.True(Services.showRewardedVideo(r => result = r));
+        Assert.Null(result);
+        Services.update();
+        Assert.Equal(ShowResult.Skipped, result);
+
+        Monetization.MakeReady(Services.INTERSTITIAL_PLACEMENT, ShowResult.Finished);
+        Assert.True(Services.showInterstitial());
+    }
+
+}
