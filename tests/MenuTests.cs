@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Reflection;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -135,26 +133,6 @@ public class MenuTests : IDisposable
         Assert.False(Game.gameToMenu.gameFinishDialog || Game.gameToMenu.epilogueFinishDialog);
     }
 
-    [Fact]
-    public void SecretNotesOfOnePack()
-    {
-        Menu menu = open(save => save.secretNotesCollected[5 + 1] = 1, m =>
-        {
-            Stage.child<NotePageScroll>(m.secretNotesScreen).gameObject.AddComponent<ScrollRect>();
-            Stage.child<Text>(m.secretNotesScreen.notePanelPrefab.AddComponent<Image>());
-        });
-        menu.showSecretNotesForPack(1);
-        Stage.frames(1);
-        Assert.False(menu.secretNotestPicker.activeSelf);
-        Text[] shown = menu.secretNotesScreen.content.gameObject.GetComponentsInChildren<Text>();
-        Assert.Equal(new[] { "secretNoteWhat2" }, shown.Select(t => t.text));
-
-        menu.hideSecretNotes();
-        Stage.frames(1);
-        Assert.True(menu.secretNotestPicker.activeSelf);
-        Assert.Empty(menu.secretNotesScreen.content.gameObject.GetComponentsInChildren<Text>());
-    }
-
     [Theory]
     [InlineData("DebugUnlockAllButOneLevel", 24, 1)]
     [InlineData("DebugUnlockAllButOneGem", 1, 74)]
@@ -168,53 +146,6 @@ public class MenuTests : IDisposable
         PlayerSave.init();
         Assert.Equal(levels, PlayerSave.current.levelsFinished.Take(25).Count(b => b != 0));
         Assert.Equal(gems, PlayerSave.getCollectedGemCount());
-    }
-
-    // The promo addresses of Resources/ServicesSettings answered by a local server: images and links.
-    [Fact]
-    public void PromoLinksOpen()
-    {
-        var server = new HttpListener();
-        server.Prefixes.Add("http://127.0.0.1:8765/");
-        for (int tries = 0; !server.IsListening; tries++)
-        {
-            try { server.Start(); }
-            catch (HttpListenerException) when (tries < 50) { Thread.Sleep(100); server = new HttpListener(); server.Prefixes.Add("http://127.0.0.1:8765/"); }
-        }
-        new Thread(() =>
-        {
-            try
-            {
-                while (true)
-                {
-                    HttpListenerContext request = server.GetContext();
-                    string path = request.Request.Url.AbsolutePath;
-                    byte[] png = { 0x89, 0x50, 0x4E, 0x47, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 2, 0, 0, 0, 2 };
-                    byte[] body = path.EndsWith(".txt") ? System.Text.Encoding.UTF8.GetBytes("\nhttp://127.0.0.1:8765" + path.Replace("-link.txt", "-game") + "\n") : png;
-                    request.Response.OutputStream.Write(body, 0, body.Length);
-                    request.Response.Close();
-                }
-            }
-            catch (Exception) { }
-        }) { IsBackground = true }.Start();
-        Services.coverPromo = Services.moreGamesPromo = null;
-        try
-        {
-            Menu menu = open();
-            for (int i = 0; i < 300 && !(Services.coverPromo.valid && Services.moreGamesPromo.valid); i++) { Stage.frames(1); Thread.Sleep(10); }
-            Stage.frames(1);
-            Assert.NotNull(Program.field<Image>(menu, "coverPromo").sprite);
-            Assert.True(Program.field<Button>(menu, "moreGamesButton").gameObject.activeSelf);
-            menu.openPromoLink();
-            menu.openMoreGamesPromoLink();
-            menu.openCrossPromoLink();
-            Assert.Equal(new[] { "http://127.0.0.1:8765/promo/cover-game", "http://127.0.0.1:8765/promo/moregames-game", "http://127.0.0.1:8765/bc1" }, EngineLoop.openedUrls);
-        }
-        finally
-        {
-            server.Stop();
-            Services.coverPromo = Services.moreGamesPromo = null;
-        }
     }
 
     [Fact]

@@ -94,7 +94,8 @@ public class ServicesTests : System.IDisposable
             Assert.True(Program.field<Button>(withServer, "moreGamesButton").gameObject.activeSelf);
             withServer.openPromoLink();
             withServer.openMoreGamesPromoLink();
-            Assert.Equal(new[] { "https://example.org/cover-link", "https://example.org/moregames-link" }, EngineLoop.openedUrls);
+            withServer.openCrossPromoLink();
+            Assert.Equal(new[] { "https://example.org/cover-link", "https://example.org/moregames-link", "http://127.0.0.1:8765/bc1" }, EngineLoop.openedUrls);
         }
         finally
         {
