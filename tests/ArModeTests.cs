@@ -4,17 +4,14 @@ using UnityEngine.SceneManagement;
 using UnityEngine.XR.iOS;
 using Xunit;
 
-public class ArModeTests : System.IDisposable
+public class ArModeTests
 {
-    public void Dispose() { Audio.lib = null; }
-
     static readonly string[] screenParts = { "placeCageScreen", "placeCageText", "arLookLocation", "placeCageButton", "moveCageText", "arCagePosition", "playButton" };
 
     // Level 21 with its place-cage screen, started in the given mode.
     static (Game, PlaceCageScreen) level(GameMode mode)
     {
         Stage.begin();
-        Audio.lib = null;
         PlayerSave.init();
         PlayerSave.current.gameMode = mode;
         Game game = Stage.level(typeof(LevelBase21), 20);
@@ -88,7 +85,6 @@ public class ArModeTests : System.IDisposable
     public void WithoutArSupportTheMenuPlaysInNormalMode()
     {
         Stage.begin();
-        Audio.lib = null;
         PlayerSave.init();
         PlayerSave.current.gameMode = GameMode.AR;
         SceneManager.LoadScene("LevelSelect");

@@ -4,14 +4,11 @@ using UnityEngine;
 using UnityEngine.Playables;
 using Xunit;
 
-public class BirdTests : System.IDisposable
+public class BirdTests
 {
-    public void Dispose() { Audio.lib = null; }
-
     static Game level21()
     {
         Stage.begin();
-        Audio.lib = null;
         Game game = Stage.level(typeof(LevelBase21), 20);
         Stage.frames(10);
         return game;

@@ -5,10 +5,8 @@ using UnityEngine.Rendering;
 using UnityEngine.UI;
 using Xunit;
 
-public class DebugToolTests : System.IDisposable
+public class DebugToolTests
 {
-    public void Dispose() { Audio.lib = null; }
-
     static void set(object target, string field, object value)
     {
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
@@ -151,7 +149,6 @@ public class DebugToolTests : System.IDisposable
     public void EveryRegisteredElementCarriesAnInspectorOfItself()
     {
         Stage.begin();
-        Audio.lib = null;
         Stage.level(typeof(LevelBase21), 20);
         Stage.frames(1);
         Assert.True(LevelBase.elementCount > 0);

@@ -4,11 +4,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-public class FadeTests : IDisposable
+public class FadeTests
 {
-    // Audio keeps its sound object across engines: let the next test make its own.
-    public void Dispose() => Audio.lib = null;
-
     static FadeScreen fade(int level)
     {
         Stage.begin();
@@ -67,7 +64,6 @@ public class FadeTests : IDisposable
     public void StoryNoteShownBeforeTheNextLevel()
     {
         Stage.begin();
-        Audio.lib = null;
         Game game = Stage.level(typeof(LevelBase21), 20);
         Stage.frames(2);
         FadeScreen screen = game.fadeScreenRefrence;

@@ -10,16 +10,12 @@ using UnityEngine.Monetization;
 using UnityEngine.Purchasing;
 using Xunit;
 
-public class HintTests : IDisposable
+public class HintTests
 {
-    // Audio keeps its sound object across engines: let the next test make its own.
-    public void Dispose() => Audio.lib = null;
-
     // Level 21 started, with its hints bundle holding a recording of puzzle 0 when one is given.
     static Game level21(byte[] recording = null)
     {
         string data = Stage.begin();
-        Audio.lib = null; // the sound player's object went with the last engine
         if (recording != null)
         {
             string folder = Path.Combine(EngineLoop.streamingAssetsPath, "Walkthroughs");

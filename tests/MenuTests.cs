@@ -6,16 +6,12 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-public class MenuTests : IDisposable
+public class MenuTests
 {
-    // Audio keeps its sound object across engines: let the next test make its own.
-    public void Dispose() => Audio.lib = null;
-
     // The menu scene as the example builds it, on a fresh save that `prepare` may change first.
     public static Menu open(Action<PlayerSave> prepare = null, Action<Menu> scene = null)
     {
         Stage.begin();
-        Audio.lib = null; // the sound player's object went with the last engine
         Game.gameToMenu = Game.gameToMenuStartScreen();
         typeof(Menu).GetField("cameraAvailable", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         PlayerSave.init();

@@ -6,10 +6,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-public class NotesTests : System.IDisposable
+public class NotesTests
 {
-    public void Dispose() { Audio.lib = null; }
-
     // A level's tap on its note, as a level's processEvent passes it on.
     class NoteLevel : LevelBase
     {
@@ -19,7 +17,6 @@ public class NotesTests : System.IDisposable
     static void begin()
     {
         Stage.begin();
-        Audio.lib = null;
     }
 
     // The panel a NotesScreen clones for each note: an image and a text.

@@ -4,11 +4,8 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 
-public class PurchaseTests : IDisposable
+public class PurchaseTests
 {
-    // Audio keeps its sound object across engines: let the next test make its own.
-    public void Dispose() => Audio.lib = null;
-
     const string vip = "com.elretra.thebirdcage2.vip";
 
     static PlayerSave saved()

@@ -11,10 +11,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-public class ServicesTests : System.IDisposable
+public class ServicesTests
 {
-    public void Dispose() { Audio.lib = null; }
-
     // A PNG header is all the engine needs for the image's size.
     static readonly byte[] png = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0, 0, 0, 13, 0x49, 0x48, 0x44, 0x52, 0, 0, 0, 4, 0, 0, 0, 2, 8, 6, 0, 0, 0 };
 
@@ -22,7 +20,6 @@ public class ServicesTests : System.IDisposable
     static void begin()
     {
         Stage.begin();
-        Audio.lib = null;
     }
 
     // The menu scene as the app starts it; its Start runs Services.init.

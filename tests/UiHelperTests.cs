@@ -5,10 +5,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-public class UiHelperTests : System.IDisposable
+public class UiHelperTests
 {
-    public void Dispose() { Audio.lib = null; }
-
     static RectTransform rect(string name, float width = 0, float height = 0)
     {
         var go = new GameObject(name);
@@ -275,7 +273,6 @@ public class UiHelperTests : System.IDisposable
     public void TreeSceneShowsTheWinScreenWhenTheGameIsComplete()
     {
         Stage.begin();
-        Audio.lib = null;
         SceneManager.LoadScene("LevelSelect");
         EngineLoop.RunFrame();
         Placeholders.create<Menu>("Menu", Program.menuScene);

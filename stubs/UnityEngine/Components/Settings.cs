@@ -27,5 +27,10 @@ namespace UnityEngine
         {
             s_QualityLevel = index;
         }
+
+        public static int GetQualityLevel()
+        {
+            return s_QualityLevel;
+        }
     }
 }

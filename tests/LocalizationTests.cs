@@ -1,0 +1,84 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class LocalizationTests
+{
+    static Text text(string value)
+    {
+        Text text = new GameObject("Text").AddComponent<Text>();
+        text.text = value;
+        return text;
+    }
+
+    [Fact]
+    public void MenuStartTranslatesTheTextsOfItsScene()
+    {
+        Stage.begin();
+        SceneManager.LoadScene("LevelSelect");
+        EngineLoop.RunFrame();
+        Text pack = text("owlPack");
+        Text plain = text("Level 3");
+        Placeholders.create<Menu>("Menu", Program.menuScene);
+        Stage.frames(2);
+        Assert.Equal("Owl Pack", pack.text);
+        Assert.Equal("Level 3", plain.text);
+    }
+
+    [Theory]
+    [InlineData("qualityHigh", "Quality: High")]
+    [InlineData("tutorialSwipe", "Swipe to look around the cage.")]
+    [InlineData("noSuchKey", "noSuchKey")]
+    public void LookupGivesTheTextOrTheKey(string key, string expected)
+    {
+        Stage.begin();
+        Localization.init();
+        Assert.Equal(expected, Localization.lookupInDictionary(key));
+    }
+
+    // A text the last call translated is translated again from its key; one set since is taken as
+    // it is, or translated if it is a key itself.
+    [Fact]
+    public void LaterCallsFollowTextsSetSince()
+    {
+        Stage.begin();
+        Text kept = text("epilogue");
+        Text changedToKey = text("options");
+        Text changedToPlain = text("complete");
+        Localization.translateCurrentScene();
+        Assert.Equal("Epilogue", kept.text);
+        Assert.Equal("Options", changedToKey.text);
+
+        changedToKey.text = "secretLevel";
+        changedToPlain.text = "3 / 5";
+        Localization.translateCurrentScene();
+        Assert.Equal("Epilogue", kept.text);
+        Assert.Equal("Secret Level", changedToKey.text);
+        Assert.Equal("3 / 5", changedToPlain.text);
+    }
+
+    [Theory]
+    [InlineData(false, "Options ($4.99)")]
+    [InlineData(true, "$4.99")]
+    public void SyncPriceShowsTheStorePrice(bool simple, string expected)
+    {
+        Stage.begin();
+        Products.priceConverter.Clear();
+        UnityEngine.Purchasing.StandInStore.SetPrice("com.elretra.thebirdcage2.bonus2", "$4.99");
+        SyncPrice price = Placeholders.create<SyncPrice>("Price", p =>
+        {
+            p.gameObject.AddComponent<Text>().text = "Buy";
+            p.baseText = "options";
+            p.product = "com.elretra.thebirdcage.bonus2";
+            p.simple = simple;
+        });
+        Text shown = price.GetComponent<Text>();
+        Stage.frames(1);
+        Assert.Equal("Buy", shown.text);
+
+        Products.init();
+        Stage.frames(1);
+        Assert.Equal(expected, shown.text);
+    }
+}
