@@ -245,7 +245,7 @@ public class FadeScreen : MonoBehaviour {
     /// secretLevel turns the background and dots white, keeping their alpha. The alphas are then
     /// zeroed so the fade starts from clear.
     /// </summary>
-    public void fadeToBlack(FadeTo fadeToSet, bool secretLevel = false, float delay=-8.0f, bool showNote = true) {        
+    public void fadeToBlack(FadeTo fadeToSet, bool secretLevel = false, float delay=-8.0f, bool showNote = false) {        
         state = FadeState.ToBlack;
         fadeTo = fadeToSet;
         shouldShowNote = showNote;

@@ -257,8 +257,6 @@ public class LevelBase
             PlayerSave.flush();
 
             Game.currentSelectedLevel = Game.levelAfterTutorial;
-            // The trailing true argument is passed only on some paths; which fades receive it
-            // varies by branch.
             Game.instance.fadeScreenRefrence.fadeToBlack(FadeTo.NextLevel, false, -8f, true);
         }
         // Face level

@@ -51,7 +51,7 @@ public class FadeTests
         FadeScreen screen = fade(level);
         screen.fadingPaused = false;
         AdsScreen.fromMenu = true;
-        screen.fadeToBlack(to, false, 0, false);
+        screen.fadeToBlack(to, false, 0);
         Assert.Equal(text, screen.levelCompleteTxt.text);
         Stage.frames(60);
         Assert.Equal("", SceneManager.GetActiveScene().name);
@@ -69,7 +69,7 @@ public class FadeTests
         FadeScreen screen = game.fadeScreenRefrence;
         screen.noteImages = Enumerable.Range(0, 27).Select(i => { Sprite s = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero); s.name = "n" + i; return s; }).ToArray();
 
-        screen.fadeToBlack(FadeTo.NextLevel, false, 0);
+        screen.fadeToBlack(FadeTo.NextLevel, false, 0, true);
         Stage.frames(300);
         Assert.Equal(FadeState.ShowingNote, screen.state);
         Assert.Equal("note22", screen.noteText.text);
