@@ -144,18 +144,6 @@ namespace UnityEngine.XR.iOS
                 ARFaceAnchorRemovedEvent(anchor);
         }
 
-        public static void RaiseFrameUpdated(UnityARCamera camera)
-        {
-            if (ARFrameUpdatedEvent != null)
-                ARFrameUpdatedEvent(camera);
-        }
-
-        public static void RaiseEnvironmentProbeAnchorUpdated(AREnvironmentProbeAnchor anchor)
-        {
-            if (AREnvironmentProbeAnchorUpdatedEvent != null)
-                AREnvironmentProbeAnchorUpdatedEvent(anchor);
-        }
-
         // Drops every subscriber, anchor and recorded state (for tests).
         public static void ResetStandIn()
         {

@@ -20,11 +20,6 @@ namespace UnityEngine.Monetization
         {
             this.placementId = placementId;
         }
-
-        public bool ready
-        {
-            get { return Monetization.IsReady(placementId); }
-        }
     }
 
     public class ShowAdPlacementContent : PlacementContent

@@ -80,11 +80,6 @@ namespace UnityEngine.Purchasing
             this.metadata = new ProductMetadata(definition.id);
             this.availableToPurchase = availableToPurchase;
         }
-
-        public bool hasReceipt
-        {
-            get { return StandInStore.owned.Contains(definition.id); }
-        }
     }
 
     public class ProductCollection

@@ -11,12 +11,6 @@ namespace UnityEngine
 
         public float length { get { return m_Frequency > 0 ? (float)m_Samples / m_Frequency : 0f; } }
 
-        public int samples { get { return m_Samples; } }
-
-        public int channels { get { return m_Channels; } }
-
-        public int frequency { get { return m_Frequency; } }
-
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
             AudioClip clip = new AudioClip();
@@ -65,11 +59,6 @@ namespace UnityEngine
             if (m_Clip == null || !enabled || !gameObject.activeInHierarchy) return;
             m_Playing = true;
             m_PlayStartTime = Time.time;
-        }
-
-        public void Stop()
-        {
-            m_Playing = false;
         }
 
         void OnEnable()

@@ -36,7 +36,5 @@ namespace UnityEngine.Audio
     public class AudioMixerGroup : Object
     {
         internal AudioMixer m_AudioMixer;
-
-        public AudioMixer audioMixer { get { return m_AudioMixer; } }
     }
 }

@@ -52,8 +52,6 @@ namespace UnityEngine.EventSystems
     {
         public GameObject gameObject { get; set; }
 
-        public float distance;
-
         public int index;
 
         public Vector2 screenPosition;

@@ -27,13 +27,6 @@ namespace UnityEngine.Events
             calls.Add(call);
             m_Calls = calls;
         }
-
-        internal void RemoveCall(Delegate call)
-        {
-            List<Delegate> calls = new List<Delegate>(m_Calls);
-            calls.RemoveAll(c => c.Equals(call));
-            m_Calls = calls;
-        }
     }
 
     [Serializable]
@@ -42,11 +35,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call)
         {
             AddCall(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            RemoveCall(call);
         }
 
         public void Invoke()
@@ -61,11 +49,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             AddCall(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            RemoveCall(call);
         }
 
         public void Invoke(T0 arg0)

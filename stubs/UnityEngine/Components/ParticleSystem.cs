@@ -59,12 +59,6 @@ namespace UnityEngine
                 get { return new MinMaxCurve(m_ParticleSystem.m_GravityModifier); }
                 set { m_ParticleSystem.m_GravityModifier = value.constant; }
             }
-
-            public MinMaxCurve startLifetime
-            {
-                get { return new MinMaxCurve(m_ParticleSystem.m_StartLifetime); }
-                set { m_ParticleSystem.m_StartLifetime = value.constant; }
-            }
         }
 
         public struct TrailModule

@@ -39,11 +39,5 @@ namespace UnityEngine.Playables
             m_Playing = true;
             m_StartedAt = Time.time;
         }
-
-        public void Stop()
-        {
-            m_Playing = false;
-            m_Time = 0.0;
-        }
     }
 }

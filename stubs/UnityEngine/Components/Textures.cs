@@ -93,14 +93,6 @@ namespace UnityEngine
         }
     }
 
-    public static class ImageConversion
-    {
-        public static bool LoadImage(this Texture2D tex, byte[] data)
-        {
-            return tex.LoadImageData(data);
-        }
-    }
-
     public class Cubemap : Texture
     {
         Cubemap(int width)
@@ -161,8 +153,6 @@ namespace UnityEngine
         }
 
         public Texture2D texture { get { return m_Texture; } }
-
-        public Rect rect { get { return m_Rect; } }
 
         // 100 pixels per unit, as the engine's default; the pivot is normalized.
         public Bounds bounds

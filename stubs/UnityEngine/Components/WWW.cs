@@ -56,15 +56,9 @@ namespace UnityEngine
             m_Done = true;
         }
 
-        public string url { get { return m_Url; } }
-
         public bool isDone { get { return m_Done; } }
 
-        public float progress { get { return m_Done ? 1f : 0f; } }
-
         public string error { get { return m_Done ? m_Error : null; } }
-
-        public byte[] bytes { get { return m_Done && m_Bytes != null ? m_Bytes : new byte[0]; } }
 
         public string text { get { return m_Done && m_Bytes != null ? Encoding.UTF8.GetString(m_Bytes) : ""; } }
 

@@ -35,8 +35,6 @@ namespace UnityEngine
             }
         }
 
-        internal int GetInstanceID() { return m_InstanceID; }
-
         static bool IsNull(Object o)
         {
             return (object)o == null || o.m_Destroyed;
@@ -53,11 +51,6 @@ namespace UnityEngine
         public static bool operator !=(Object x, Object y)
         {
             return !(x == y);
-        }
-
-        public static implicit operator bool(Object exists)
-        {
-            return !IsNull(exists);
         }
 
         public override bool Equals(object other)
@@ -107,13 +100,6 @@ namespace UnityEngine
         }
 
         // ---- finding ----
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (Object o in EngineLoop.FindObjects(typeof(T)))
-                return (T)o;
-            return null;
-        }
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
