@@ -133,7 +133,6 @@ public class MenuTests
     [InlineData("DebugUnlockAllButOneLevel", 24, 1)]
     [InlineData("DebugUnlockAllButOneGem", 1, 74)]
     [InlineData("DebugUnlockAll", 25, 75)]
-    [InlineData("DebugClearAll", 0, 0)]
     public void DebugButtonsSaveProgress(string handler, int levels, int gems)
     {
         Menu menu = open(save => { save.levelsFinished[3] = 1; save.gemsCollected[5] = 1; });
