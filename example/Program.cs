@@ -65,6 +65,18 @@ public static class Program
         dialog.transform.SetParent(menu.cantPlayFacePanel.transform, false);
     }
 
+    // The menu scene loaded and its Menu made, with what else the caller's scene holds.
+    public static Menu openMenu(Action<Menu> scene = null)
+    {
+        SceneManager.LoadScene("LevelSelect");
+        EngineLoop.RunFrame();
+        return Placeholders.create<Menu>("Menu", menu =>
+        {
+            menuScene(menu);
+            if (scene != null) scene(menu);
+        });
+    }
+
     public static T field<T>(object owner, string name)
     {
         return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
@@ -86,9 +98,7 @@ public static class Program
             if (scene.name == "Ads") Placeholders.create<AdsScreen>("AdsScreen");
             if (scene.name == "Level0") Placeholders.create<LoadCurrentLevelOnStart>("LevelHost");
         };
-        SceneManager.LoadScene("LevelSelect");
-        EngineLoop.RunFrame();
-        Menu menu = Placeholders.create<Menu>("Menu", menuScene);
+        Menu menu = openMenu();
         frames(60);
 
         while (next < args.Length)

@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.XR.iOS;
 using Xunit;
 
@@ -87,9 +86,7 @@ public class ArModeTests
         Stage.begin();
         PlayerSave.init();
         PlayerSave.current.gameMode = GameMode.AR;
-        SceneManager.LoadScene("LevelSelect");
-        EngineLoop.RunFrame();
-        Menu menu = Placeholders.create<Menu>("Menu", Program.menuScene);
+        Menu menu = Program.openMenu();
         Stage.frames(2);
 
         Assert.False(PineAR.IsSupported());

@@ -4,11 +4,6 @@ using L = LevelBase21;
 
 public class GameLoopTests
 {
-    static void frames(float seconds)
-    {
-        for (float t = 0; t < seconds; t += 0.05f) EngineLoop.RunFrame(0.05f);
-    }
-
     // Level 21 past its intro, its screens closed as the scene starts them.
     static Game level()
     {
@@ -20,7 +15,7 @@ public class GameLoopTests
             game.hintAdScreenRefrence, game.gemTutorialScreenReference, game.buyNoAdsScreenRefrence, game.secretNotesPicker, game.secretNoteScreen,
             game.secretNotesScrollPage, game.newSpellScreen })
             screen.gameObject.SetActive(false);
-        frames(8);
+        Stage.run(8);
         var c = game.sceneCamera.transform;
         return game;
     }
@@ -64,7 +59,7 @@ public class GameLoopTests
         if (restriction == "thisArea") Game.setCameraRestrictions(zoomArea: L.hintZoom);
         L.camHintCubes.gameObject.transform.position = new Vector3(0, 0.4f, -0.8f);
         tap(inView(game, L.hintZoom));
-        frames(2);
+        Stage.run(2);
         Assert.Equal(zooms, Game.isZoomCamera(L.camHintCubes));
         Assert.Equal(!zooms, L.hintZoom.usable);
         Assert.Equal(zooms, (game.sceneCamera.transform.position - L.camHintCubes.gameObject.transform.position).magnitude < 0.01f);
@@ -112,7 +107,7 @@ public class GameLoopTests
         Game game = level();
         if (optionsOpen) game.ShowOptionsScreen();
         tap(inView(game, L.hintSqrButton_1));
-        frames(1.2f);
+        Stage.run(1.2f);
         Assert.Equal(!optionsOpen, LevelBase.isAtEnd(L.hintSqrButton_1));
         Assert.Equal(!optionsOpen, L.numberHint_1.visible);
         Assert.Equal(L.hintSqrButton_1.current, L.lightsHint_1.current);
@@ -126,7 +121,7 @@ public class GameLoopTests
         touch(new Vector2(100, 100), TouchPhase.Began);
         for (int x = 150; x <= 600; x += 50) touch(new Vector2(x, 100), TouchPhase.Moved);
         touch(new Vector2(600, 100), TouchPhase.Ended);
-        frames(2);
+        Stage.run(2);
         Assert.True(Game.normalCameraAngleTarget > 0.5f);
         Assert.True(Vector3.Distance(before, game.sceneCamera.transform.position) > 0.5f);
     }
@@ -137,7 +132,7 @@ public class GameLoopTests
         Game game = level();
         Game.gameToMenu = new GameToMenu { packShowDialog = 3 };
         game.BackToMainMenu();
-        frames(1.5f);
+        Stage.run(1.5f);
         Assert.Equal("LevelSelect", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.Equal(-1, Game.gameToMenu.packShowDialog);
         Assert.DoesNotContain(EngineLoop.log, l => l.StartsWith("Exception"));
@@ -149,14 +144,14 @@ public class GameLoopTests
     {
         Game game = level();
         game.newSpellShown[4] = true;
-        frames(0.5f);
+        Stage.run(0.5f);
         Assert.True(game.newSpellScreen.gameObject.activeSelf);
         Assert.Equal("\"" + Localization.lookupInDictionary("spellForce") + "\"", game.newSpellName.text);
         game.dismissNewSpellScreen();
-        frames(1);
+        Stage.run(1);
         Assert.True(game.newSpellScreen.gameObject.activeSelf);
         game.dismissNewSpellScreen();
-        frames(1);
+        Stage.run(1);
         Assert.False(game.newSpellScreen.gameObject.activeSelf);
     }
 }

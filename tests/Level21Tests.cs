@@ -5,13 +5,6 @@ using L = LevelBase21;
 
 public class Level21Tests
 {
-    // Frames of a twentieth of a second: the stand-in's frames are slow and the level's rules
-    // do not depend on the frame length.
-    static void wait(float seconds)
-    {
-        for (float t = 0; t < seconds; t += 0.05f) EngineLoop.RunFrame(0.05f);
-    }
-
     // A tap on an element, as Game leaves it for the level on the pointer's release.
     static void tap(Element element)
     {
@@ -48,9 +41,9 @@ public class Level21Tests
     static void swap(int first, int second)
     {
         tap(L.coinSmallsClicks_List[first]);
-        wait(0.5f);
+        Stage.run(0.5f);
         tap(L.coinSmallsClicks_List[second]);
-        wait(1.5f);
+        Stage.run(1.5f);
     }
 
     // Only a full pull sends the ball high enough to press its button and free the coin.
@@ -61,7 +54,7 @@ public class Level21Tests
     {
         start();
         L.leverSpring1.current = pull;
-        wait(3);
+        Stage.run(3);
         Assert.Equal(pressed, LevelBase.isAtEnd(L.buttonBall1));
         Assert.Equal(pressed, L.coinPickupMain.usable);
     }
@@ -75,7 +68,7 @@ public class Level21Tests
 
         // Pinball 1: the lever pulled back and let go launches the ball to its button.
         L.leverSpring1.current = 1;
-        wait(3);
+        Stage.run(3);
         Assert.True(LevelBase.isAtEnd(L.buttonBall1));
         tap(L.coinPickupMain);
         Assert.True(LevelBase.hasItem(L.itemDragonCoin));
@@ -83,55 +76,55 @@ public class Level21Tests
         // The coin placed on the lever box shows the squares; each lever pushes its square out.
         use(L.itemDragonCoin, L.mainCoinPlacedZoom);
         Assert.False(LevelBase.hasItem(L.itemDragonCoin));
-        wait(1.2f);
+        Stage.run(1.2f);
         Assert.True(L.squarePickup_1.visible);
         for (int i = 0; i < 3; i++)
         {
             L.leverCoin_List[i].current = 0.8f;
             Level21.processEvent(InteractionEvent.Update);
         }
-        wait(1.2f);
+        Stage.run(1.2f);
         for (int i = 0; i < 3; i++) tap(L.squarePickup_List[i]);
         Assert.All(L.itemSquare_List, square => Assert.True(LevelBase.hasItem(square)));
         Assert.Equal(2, Game.currentPuzzle);
 
         // Button box: a square turns it; two coin swaps meet the four sums and free the first eye.
         use(L.itemSquare_1, L.placeSquareButtons);
-        wait(2.2f);
+        Stage.run(2.2f);
         Assert.Equal(3, Game.currentPuzzle);
         swap(10, 7);
         Assert.Equal(0, L.empRotator.current);
         swap(19, 4);
-        wait(2);
+        Stage.run(2);
         tap(L.eye1Part);
         Assert.True(LevelBase.hasItem(L.itemEye1));
         Assert.Equal(4, Game.currentPuzzle);
 
         // Four box: each field button pressed while the main buttons show its pattern frees the cross.
         use(L.itemSquare_2, L.placeSquareFour);
-        wait(2.2f);
+        Stage.run(2.2f);
         int[][] patterns = { new[] { 1 }, new[] { 2 }, new[] { 1, 2 }, new[] { 2, 3 } };
         for (int i = 0; i < 4; i++)
         {
             tap(L.fieldButtons_List[i]);
-            wait(1.1f);
+            Stage.run(1.1f);
             foreach (int main in patterns[i]) tap(L.mainButtons_List[main]);
-            wait(1.1f);
+            Stage.run(1.1f);
         }
-        wait(2.2f);
+        Stage.run(2.2f);
         tap(L.crossPickup);
         Assert.Equal(6, Game.currentPuzzle);
 
         // Eye box turned by the last square; the cross smashed by a Force spell cast with the wand
         // becomes the spring.
         use(L.itemSquare_3, L.placeSquareEye);
-        wait(2.2f);
+        Stage.run(2.2f);
         use(L.itemCross, L.placeCrossClick);
-        wait(2.2f);
+        Stage.run(2.2f);
         use(L.itemWand, L.castForceZoom);
         Assert.Same(L.castForceZoom, LevelBase.wandElement);
         game.setActiveSpell((int)GestureType.Force - 1);
-        wait(5);
+        Stage.run(5);
         Assert.True(L.springMade.visible);
         tap(L.springMade);
         Assert.Equal(8, Game.currentPuzzle);
@@ -139,17 +132,17 @@ public class Level21Tests
         // Pinball 2 with the spring frees the second eye; both eyes open the eye and show the key.
         use(L.itemSpring, L.spring2Place);
         L.leverSpring2.current = 1;
-        wait(3);
+        Stage.run(3);
         tap(L.eye2Part);
         use(L.itemEye1, L.placeEye1);
         use(L.itemEye2, L.placeEye2);
-        wait(2.2f);
+        Stage.run(2.2f);
         tap(L.Key);
         Assert.Equal(10, Game.currentPuzzle);
 
         // The key put in the hole and turned opens the door: the level is finished and saved.
         use(L.itemKey, L.keyHole);
-        wait(1.1f);
+        Stage.run(1.1f);
         Vector2 centre = Camera.main.WorldToScreenPoint(L.keySolved.gameObject.transform.position) / CustomSizeRenderTarget.screenPercentage;
         LevelBase.pointerPosition = centre + new Vector2(0, -200);
         LevelBase.changeInPixels = new Vector2(-20, 0);
@@ -158,7 +151,7 @@ public class Level21Tests
             L.keySolved.focused = L.keySolved.usable;
             Level21.processEvent(InteractionEvent.Update);
         }
-        wait(2.2f);
+        Stage.run(2.2f);
         Assert.True(LevelBase.levelCompleted);
         Assert.True(LevelBase.isAtEnd(L.doorCage));
         Assert.Equal(1, File.ReadAllBytes(Path.Combine(Application.persistentDataPath, PlayerSave.SAVE_FILE_NAME))[16 + 20]);

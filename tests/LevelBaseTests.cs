@@ -7,11 +7,6 @@ using L = LevelBase21;
 
 public class LevelBaseTests
 {
-    static void frames(float seconds, float step = 0.05f)
-    {
-        for (float t = 0; t < seconds; t += step) EngineLoop.RunFrame(step);
-    }
-
     static Game level21()
     {
         Stage.begin();
@@ -42,9 +37,9 @@ public class LevelBaseTests
         LevelBase.setHotspots(L.smasher, 5);
         LevelBase.play(L.smasher, 2, -1, 0, 2);
         Assert.True(LevelBase.isPlaying(L.smasher));
-        frames(0.2f);
+        Stage.run(0.2f);
         Assert.Equal(0.4f, L.smasher.current, 3);
-        frames(0.2f);
+        Stage.run(0.2f);
         Assert.Equal(0.5f, L.smasher.current);
         Assert.False(LevelBase.isPlaying(L.smasher));
         Assert.Same(L.smasher, LevelBase.animationEnded);
@@ -117,7 +112,7 @@ public class LevelBaseTests
         Game game = Stage.level(typeof(L), 20);
         for (int i = 0; i < 3; i++) PlayerSave.current.gemsCollected[60 + i] = 1;
         PlayerSave.current.notesCollected[20] = (byte)(noteCollected ? 1 : 0);
-        frames(1.2f);
+        Stage.run(1.2f);
         Assert.False(L.gem2.visible);
         Assert.Equal(1, L.gem2Placed.current);
         Assert.True(LevelBase.isAtEnd(L.noteDoor1));
@@ -152,10 +147,10 @@ public class LevelBaseTests
         Assert.Equal(levelAfter, Game.currentSelectedLevel);
         Assert.Equal(packFinishDialog, Game.gameToMenu.packFinishDialog);
         Assert.Equal(packShowDialog, Game.gameToMenu.packShowDialog);
-        frames(14, 0.25f);
+        Stage.run(14, 0.25f);
         Assert.Equal(note, game.fadeScreenRefrence.state == FadeState.ShowingNote);
         if (note) game.fadeScreenRefrence.dismissNote();
-        frames(1);
+        Stage.run(1);
         Assert.Equal(scene, SceneManager.GetActiveScene().name);
     }
 }

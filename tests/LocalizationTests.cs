@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -16,11 +15,8 @@ public class LocalizationTests
     public void MenuStartTranslatesTheTextsOfItsScene()
     {
         Stage.begin();
-        SceneManager.LoadScene("LevelSelect");
-        EngineLoop.RunFrame();
-        Text pack = text("owlPack");
-        Text plain = text("Level 3");
-        Placeholders.create<Menu>("Menu", Program.menuScene);
+        Text pack = null, plain = null;
+        Program.openMenu(m => { pack = text("owlPack"); plain = text("Level 3"); });
         Stage.frames(2);
         Assert.Equal("Owl Pack", pack.text);
         Assert.Equal("Level 3", plain.text);

@@ -16,11 +16,8 @@ public class MenuTests
         typeof(Menu).GetField("cameraAvailable", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         PlayerSave.init();
         if (prepare != null) prepare(PlayerSave.current);
-        SceneManager.LoadScene("LevelSelect");
-        EngineLoop.RunFrame();
-        Menu menu = Placeholders.create<Menu>("Menu", m =>
+        Menu menu = Program.openMenu(m =>
         {
-            Program.menuScene(m);
             // The scene's dialogs start closed.
             foreach (GameObject dialog in m.packFinishDialog.Concat(new[] { m.levelDialog, m.gemsDialog, m.gameFinishDialog, m.epilogueFinishDialog }))
                 dialog.SetActive(false);

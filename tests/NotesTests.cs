@@ -2,7 +2,6 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -12,11 +11,6 @@ public class NotesTests
     class NoteLevel : LevelBase
     {
         public static void tap(Element note) { processNote(InteractionEvent.Up, note); }
-    }
-
-    static void begin()
-    {
-        Stage.begin();
     }
 
     // The panel a NotesScreen clones for each note: an image and a text.
@@ -34,7 +28,7 @@ public class NotesTests
     [Fact]
     public void ANoteTappedInTheLevelIsSavedShownAndFliesToTheHelpButton()
     {
-        begin();
+        Stage.begin();
         Game game = Stage.level(typeof(LevelBase21), 20);
         Stage.frames(2);
         game.helpButton.rectTransform.position = new Vector3(900, 100, 0);
@@ -59,7 +53,7 @@ public class NotesTests
     [Fact]
     public void ADragEndingOnTheNoteDoesNotPickItUp()
     {
-        begin();
+        Stage.begin();
         Game game = Stage.level(typeof(LevelBase21), 20);
         Stage.frames(2);
         LevelBase21.noteSecret.focused = true;
@@ -75,7 +69,7 @@ public class NotesTests
     [Fact]
     public void TheNotesScreenShowsOnePanelPerCollectedNote()
     {
-        begin();
+        Stage.begin();
         Game game = Stage.level(typeof(LevelBase21), 20);
         panelPrefab(game.notesScreenRefrence);
         Stage.frames(2);
@@ -94,12 +88,9 @@ public class NotesTests
     [Fact]
     public void TheMenuShowsTheSecretNotesOfOnePack()
     {
-        begin();
-        SceneManager.LoadScene("LevelSelect");
-        EngineLoop.RunFrame();
-        Menu menu = Placeholders.create<Menu>("Menu", m =>
+        Stage.begin();
+        Menu menu = Program.openMenu(m =>
         {
-            Program.menuScene(m);
             panelPrefab(m.secretNotesScreen);
             Stage.child<ScrollRect>(m.secretNotesScreen).gameObject.AddComponent<NotePageScroll>();
         });
@@ -133,7 +124,7 @@ public class NotesTests
     [InlineData(6, -100f, 6)]   // no page after the last
     public void NotePagesFollowTheDragDirection(int startPage, float dragX, int endPage)
     {
-        begin();
+        Stage.begin();
         var scroll = Stage.child<ScrollRect>(Stage.child<RectTransform>(new GameObject("notes").transform)).gameObject.AddComponent<NotePageScroll>();
         scroll.moveToPosition(startPage);
         Stage.frames(120);
@@ -152,7 +143,7 @@ public class NotesTests
     [InlineData(100f, 200f, 350f, 700f, 160f)]   // a tall one is capped at 75% of its height
     public void ANotePanelFitsItsPictureAndGivesTheRestToTheText(float spriteWidth, float spriteHeight, float imageWidth, float imageHeight, float textHeight)
     {
-        begin();
+        Stage.begin();
         var parent = Stage.child<RectTransform>(new GameObject("panel").transform);
         parent.sizeDelta = new Vector2(800, 1000);
         var layout = Stage.child<NotePanelLayoutController>(parent);

@@ -1,7 +1,6 @@
 using System.IO;
 using UnityEngine;
 using UnityEngine.Audio;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -11,13 +10,7 @@ public class OptionsTests
     static Menu menu()
     {
         Audio.lib = null;
-        SceneManager.LoadScene("LevelSelect");
-        EngineLoop.RunFrame();
-        Menu menu = Placeholders.create<Menu>("Menu", m =>
-        {
-            Program.menuScene(m);
-            levels(Program.field<AudioMixer>(m, "masterMixer"));
-        });
+        Menu menu = Program.openMenu(m => levels(Program.field<AudioMixer>(m, "masterMixer")));
         Stage.frames(2);
         return menu;
     }

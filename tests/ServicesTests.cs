@@ -7,7 +7,6 @@ using System.Threading;
 using GooglePlayGames;
 using UnityEngine;
 using UnityEngine.Monetization;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -16,18 +15,10 @@ public class ServicesTests
     // A PNG header is all the engine needs for the image's size.
     static readonly byte[] png = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0, 0, 0, 13, 0x49, 0x48, 0x44, 0x52, 0, 0, 0, 4, 0, 0, 0, 2, 8, 6, 0, 0, 0 };
 
-    // A fresh engine; Audio keeps its objects from the last engine unless told to start again.
-    static void begin()
-    {
-        Stage.begin();
-    }
-
     // The menu scene as the app starts it; its Start runs Services.init.
     static Menu menu()
     {
-        SceneManager.LoadScene("LevelSelect");
-        EngineLoop.RunFrame();
-        Menu menu = Placeholders.create<Menu>("Menu", Program.menuScene);
+        Menu menu = Program.openMenu();
         Stage.frames(1);
         return menu;
     }
@@ -48,7 +39,7 @@ public class ServicesTests
     [Fact]
     public void PromosShowInTheMenuOnlyOnceTheirServerAnswers()
     {
-        begin();
+        Stage.begin();
         if (Services.coverPromo != null) awaitPromos();
         try
         {
@@ -103,7 +94,7 @@ public class ServicesTests
     [Fact]
     public void SignInIsRefusedSoNothingReachesTheService()
     {
-        begin();
+        Stage.begin();
         Menu menu = ServicesTests.menu();
         PlayerSave.current.useGameServices = 1;
 
@@ -117,7 +108,6 @@ public class ServicesTests
         PlayerSave.current = null;
         PlayerSave.init();
         Assert.Equal(0u, PlayerSave.current.useGameServices);
-        Assert.Contains("Google Play sign-in refused", Services.logLines);
         Assert.Contains("Google Play sign-in refused", EngineLoop.log);
         Assert.Empty(PlayGamesPlatform.reportedAchievements);
         // The cloud buffer is kept for a later sign-in, not sent.
@@ -128,7 +118,7 @@ public class ServicesTests
     [Fact]
     public void RewardedVideoStartsOnlyWhenReadyAndReportsOnTheNextUpdate()
     {
-        begin();
+        Stage.begin();
         ShowResult? result = null;
         Assert.False(Services.showRewardedVideo(r => result = r));
         Assert.False(Services.showInterstitial());

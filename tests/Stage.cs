@@ -40,7 +40,14 @@ public static class Stage
         Program.frames(count);
     }
 
-    // A .paf holding one timeline per name: each a line of frames at the given x positions, one a second.
+    // Frames of a twentieth of a second (or the step given) for that long: the levels' rules do not
+    // depend on the frame length.
+    public static void run(float seconds, float step = 0.05f)
+    {
+        for (float t = 0; t < seconds; t += step) EngineLoop.RunFrame(step);
+    }
+
+    // A .paf holding one timeline per name: each one second long, moving from x 0 to x 1.
     public static byte[] paf(params string[] names)
     {
         var stream = new MemoryStream();

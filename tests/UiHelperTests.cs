@@ -1,7 +1,6 @@
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -273,9 +272,7 @@ public class UiHelperTests
     public void TreeSceneShowsTheWinScreenWhenTheGameIsComplete()
     {
         Stage.begin();
-        SceneManager.LoadScene("LevelSelect");
-        EngineLoop.RunFrame();
-        Placeholders.create<Menu>("Menu", Program.menuScene);
+        Program.openMenu();
         Stage.frames(2);
         TreeLevelUi tree = Placeholders.create<TreeLevelUi>("Tree", t => set(t, "GameComplete", true));
         Stage.frames(2);
