@@ -14,7 +14,6 @@ public static class Services
     public const string REWARDED_VIDEO_PLACEMENT = "rewardedVideo";
     public const string INTERSTITIAL_PLACEMENT = "video";
     const string CLOUD_SAVE_NAME = "savegame";
-    const int MAX_LOG_LINES = 50;
 
     public static Promo coverPromo;
     public static Promo moreGamesPromo;
@@ -25,11 +24,6 @@ public static class Services
     public static byte[] dataToWriteToCloud;
     public static double dataToWriteToCloudPlayTime;
 
-    /// <summary>
-    /// The lines onGUI may show, oldest first.
-    /// </summary>
-    public static List<string> logLines = new List<string>();
-
     static Dictionary<string, string> settings;
     static bool signedIn;
 
@@ -37,8 +31,7 @@ public static class Services
     static HashSet<Promo> checkedPromos = new HashSet<Promo>();
 
     // Ad results are handed to their callbacks on the next update(), never inside the show call.
-    static List<ShowAdFinishCallback> finishedAdCallbacks = new List<ShowAdFinishCallback>();
-    static List<ShowResult> finishedAdResults = new List<ShowResult>();
+    static List<Action> finishedAds = new List<Action>();
 
     /// <summary>
     /// Called on every scene start; promos are fetched again only when the last fetch failed.
@@ -68,18 +61,13 @@ public static class Services
         updatePromo(coverPromo);
         updatePromo(moreGamesPromo);
 
-        if (finishedAdCallbacks.Count > 0)
+        if (finishedAds.Count > 0)
         {
-            ShowAdFinishCallback[] callbacks = finishedAdCallbacks.ToArray();
-            ShowResult[] results = finishedAdResults.ToArray();
-            finishedAdCallbacks.Clear();
-            finishedAdResults.Clear();
-            for (int i = 0; i < callbacks.Length; i++)
+            Action[] finished = finishedAds.ToArray();
+            finishedAds.Clear();
+            foreach (Action callback in finished)
             {
-                if (callbacks[i] != null)
-                {
-                    callbacks[i](results[i]);
-                }
+                callback();
             }
         }
 
@@ -98,7 +86,7 @@ public static class Services
     }
 
     /// <summary>
-    /// The engine stand-in has no immediate-mode GUI, so the log is not drawn here.
+    /// The log goes to Debug.Log; the engine stand-in has no immediate-mode GUI to draw it.
     /// </summary>
     public static void onGUI()
     {
@@ -106,11 +94,6 @@ public static class Services
 
     public static void log(string message)
     {
-        logLines.Add(message);
-        if (logLines.Count > MAX_LOG_LINES)
-        {
-            logLines.RemoveAt(0);
-        }
         Debug.Log(message);
     }
 
@@ -169,8 +152,10 @@ public static class Services
         }
 
         ad.Show(delegate (ShowResult result) {
-            finishedAdCallbacks.Add(callback);
-            finishedAdResults.Add(result);
+            if (callback != null)
+            {
+                finishedAds.Add(delegate { callback(result); });
+            }
         });
         return true;
     }

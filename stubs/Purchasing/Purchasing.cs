@@ -126,7 +126,6 @@ namespace UnityEngine.Purchasing
     {
         ProductCollection products { get; }
         void InitiatePurchase(Product product);
-        void InitiatePurchase(string productId);
     }
 
     public interface IStoreExtension
@@ -248,18 +247,6 @@ namespace UnityEngine.Purchasing
         {
             this.listener = listener;
             this.products = products;
-        }
-
-        public void InitiatePurchase(string productId)
-        {
-            Product product = products.WithID(productId);
-            if (product == null)
-            {
-                StandInStore.purchaseRequests.Add(productId);
-                listener.OnPurchaseFailed(new Product(new ProductDefinition(productId, ProductType.Consumable), false), PurchaseFailureReason.ProductUnavailable);
-                return;
-            }
-            InitiatePurchase(product);
         }
 
         public void InitiatePurchase(Product product)
