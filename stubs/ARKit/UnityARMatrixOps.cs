@@ -38,12 +38,8 @@ namespace UnityEngine.XR.iOS
 
         static Matrix4x4 TRS(Vector3 p, Quaternion q)
         {
-            float n = Mathf.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
-            float x = 0f, y = 0f, z = 0f, w = 1f;
-            if (n > 0f)
-            {
-                x = q.x / n; y = q.y / n; z = q.z / n; w = q.w / n;
-            }
+            q = Quaternion.Normalize(q);
+            float x = q.x, y = q.y, z = q.z, w = q.w;
             Matrix4x4 m = new Matrix4x4();
             m.m00 = 1f - 2f * (y * y + z * z);
             m.m01 = 2f * (x * y - z * w);

@@ -30,13 +30,8 @@ namespace UnityEngine.XR.iOS
         // Recorded state (stand-in surface).
         public static bool isRunning { get; private set; }
         public static bool isFaceTracking { get; private set; }
-        public static int runCount { get; private set; }
-        public static UnityARSessionRunOption lastRunOptions { get; private set; }
-        public static ARKitFaceTrackingConfiguration lastFaceTrackingConfig { get; private set; }
-        public static ARKitWorldTrackingSessionConfiguration lastWorldTrackingConfig { get; private set; }
         public static float nearClipPlane { get; private set; }
         public static float farClipPlane { get; private set; }
-        public static Matrix4x4 cameraPose = UnityARMatrixOps.Identity();
 
         public static IDictionary<string, UnityARUserAnchorData> userAnchors
         {
@@ -57,13 +52,11 @@ namespace UnityEngine.XR.iOS
 
         public void RunWithConfigAndOptions(ARKitWorldTrackingSessionConfiguration config, UnityARSessionRunOption runOptions)
         {
-            lastWorldTrackingConfig = config;
             Run(false, runOptions);
         }
 
         public void RunWithConfigAndOptions(ARKitFaceTrackingConfiguration config, UnityARSessionRunOption runOptions)
         {
-            lastFaceTrackingConfig = config;
             Run(true, runOptions);
         }
 
@@ -71,8 +64,6 @@ namespace UnityEngine.XR.iOS
         {
             isRunning = true;
             isFaceTracking = face;
-            runCount++;
-            lastRunOptions = runOptions;
             if ((runOptions & UnityARSessionRunOption.ARSessionRunOptionRemoveExistingAnchors) != 0)
                 anchors.Clear();
         }
@@ -95,7 +86,7 @@ namespace UnityEngine.XR.iOS
 
         public Matrix4x4 GetCameraPose()
         {
-            return cameraPose;
+            return UnityARMatrixOps.Identity();
         }
 
         // OpenGL-style perspective: 60 degrees vertical field of view, the screen's aspect and the
@@ -156,13 +147,8 @@ namespace UnityEngine.XR.iOS
             anchors.Clear();
             isRunning = false;
             isFaceTracking = false;
-            runCount = 0;
-            lastRunOptions = 0;
-            lastFaceTrackingConfig = default(ARKitFaceTrackingConfiguration);
-            lastWorldTrackingConfig = default(ARKitWorldTrackingSessionConfiguration);
             nearClipPlane = 0f;
             farClipPlane = 0f;
-            cameraPose = UnityARMatrixOps.Identity();
         }
     }
 }

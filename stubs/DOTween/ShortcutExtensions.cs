@@ -12,8 +12,7 @@ namespace DG.Tweening
             Color start = endValue;
             return TweenManager.Create(target, duration,
                 () => start = target.GetColor(property),
-                e => target.SetColor(property, new Color(start.r + (endValue.r - start.r) * e, start.g + (endValue.g - start.g) * e,
-                    start.b + (endValue.b - start.b) * e, start.a + (endValue.a - start.a) * e)));
+                e => target.SetColor(property, Color.LerpUnclamped(start, endValue, e)));
         }
 
         public static Tweener DOFloat(this Material target, float endValue, string property, float duration)

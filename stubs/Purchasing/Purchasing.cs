@@ -72,13 +72,12 @@ namespace UnityEngine.Purchasing
     {
         public ProductDefinition definition { get; private set; }
         public ProductMetadata metadata { get; private set; }
-        public bool availableToPurchase { get; private set; }
+        public bool availableToPurchase { get { return true; } }
 
-        internal Product(ProductDefinition definition, bool availableToPurchase)
+        internal Product(ProductDefinition definition)
         {
             this.definition = definition;
             this.metadata = new ProductMetadata(definition.id);
-            this.availableToPurchase = availableToPurchase;
         }
     }
 
@@ -190,7 +189,7 @@ namespace UnityEngine.Purchasing
             List<Product> products = new List<Product>();
             foreach (ProductDefinition definition in builder.definitions)
             {
-                products.Add(new Product(definition, true));
+                products.Add(new Product(definition));
             }
             StandInStoreController controller = new StandInStoreController(listener, new ProductCollection(products.ToArray()));
             listener.OnInitialized(controller, controller);
@@ -254,11 +253,7 @@ namespace UnityEngine.Purchasing
             string id = product.definition.id;
             StandInStore.purchaseRequests.Add(id);
 
-            if (!product.availableToPurchase)
-            {
-                listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable);
-            }
-            else if (StandInStore.takePayment(id))
+            if (StandInStore.takePayment(id))
             {
                 if (product.definition.type != ProductType.Consumable)
                 {

@@ -41,8 +41,6 @@ namespace UnityEngine
     public sealed class RequireComponent : Attribute
     {
         internal Type m_Type0;
-        internal Type m_Type1;
-        internal Type m_Type2;
 
         public RequireComponent(Type requiredComponent)
         {

@@ -97,12 +97,7 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            s_PendingDestroys.Clear();
-            foreach (GameObject go in AllGameObjects())
-            {
-                if (go.m_Destroyed || (object)go.m_Transform.m_Parent != null) continue;
-                DestroyNow(go);
-            }
+            DestroyRoots(go => true);
             s_GameObjects.Clear();
             s_PendingDestroys.Clear();
 
@@ -219,11 +214,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void ActivateTree(GameObject root)
-        {
-            RefreshTree(root);
-        }
-
         static void CollectTree(GameObject go, List<GameObject> into)
         {
             into.Add(go);
@@ -231,6 +221,12 @@ namespace UnityEngine
         }
 
         // ---- destruction ----
+
+        internal static void DestroyRoots(Predicate<GameObject> which)
+        {
+            foreach (GameObject go in AllGameObjects())
+                if (!go.m_Destroyed && (object)go.m_Transform.m_Parent == null && which(go)) DestroyNow(go);
+        }
 
         struct PendingDestroy
         {

@@ -91,8 +91,7 @@ namespace UnityEngine
 
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (rt != null && GetComponentByType(rt) == null) AddComponent(rt);
+                if (req.m_Type0 != null && GetComponentByType(req.m_Type0) == null) AddComponent(req.m_Type0);
             }
 
             Component c = (Component)Activator.CreateInstance(componentType, true);
@@ -177,12 +176,6 @@ namespace UnityEngine
         public static GameObject Find(string name)
         {
             if (name == null) return null;
-            if (name.IndexOf('/') < 0)
-            {
-                foreach (GameObject go in EngineLoop.AllGameObjects())
-                    if (go.m_Name == name && go.activeInHierarchy) return go;
-                return null;
-            }
             bool rooted = name.StartsWith("/");
             string path = rooted ? name.Substring(1) : name;
             int slash = path.IndexOf('/');

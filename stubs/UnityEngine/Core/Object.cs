@@ -160,7 +160,7 @@ namespace UnityEngine
             }
 
             foreach (GameObject c in copies) EngineLoop.RegisterGameObject(c);
-            EngineLoop.ActivateTree(rootCopy);
+            EngineLoop.RefreshTree(rootCopy);
 
             if ((object)comp != null) return (Object)map[comp];
             return rootCopy;

@@ -64,11 +64,7 @@ namespace UnityEngine.SceneManagement
                 return null;
             }
             s_LoadedScenes.RemoveAt(index);
-            foreach (GameObject go in EngineLoop.AllGameObjects())
-            {
-                if (go.m_Destroyed || (object)go.m_Transform.m_Parent != null) continue;
-                if (go.m_Scene == shortName) EngineLoop.DestroyNow(go);
-            }
+            EngineLoop.DestroyRoots(go => go.m_Scene == shortName);
             if (ShortName(s_ActiveScene) == shortName)
                 s_ActiveScene = s_LoadedScenes.Count > 0 ? s_LoadedScenes[0] : "";
             return new AsyncOperation();
@@ -84,11 +80,7 @@ namespace UnityEngine.SceneManagement
                 string path = load.Key ?? "";
                 if (load.Value == LoadSceneMode.Single)
                 {
-                    foreach (GameObject go in EngineLoop.AllGameObjects())
-                    {
-                        if (go.m_Destroyed || (object)go.m_Transform.m_Parent != null) continue;
-                        if (go.m_Scene != DontDestroyOnLoadSceneName) EngineLoop.DestroyNow(go);
-                    }
+                    EngineLoop.DestroyRoots(go => go.m_Scene != DontDestroyOnLoadSceneName);
                     s_LoadedScenes.Clear();
                     s_LoadedScenes.Add(path);
                     s_ActiveScene = path;

@@ -6,7 +6,6 @@ namespace UnityEngine
         static float s_Time;
         static float s_DeltaTime;
         static int s_FrameCount;
-        static float s_Realtime;
 
         public static float time { get { return s_Time; } }
 
@@ -14,13 +13,12 @@ namespace UnityEngine
 
         public static int frameCount { get { return s_FrameCount; } }
 
-        public static float realtimeSinceStartup { get { return s_Realtime; } }
+        public static float realtimeSinceStartup { get { return s_Time; } }
 
         internal static void Advance(float step)
         {
             s_DeltaTime = step;
             s_Time += step;
-            s_Realtime += step;
             s_FrameCount++;
         }
 
@@ -29,7 +27,6 @@ namespace UnityEngine
             s_Time = 0f;
             s_DeltaTime = 0f;
             s_FrameCount = 0;
-            s_Realtime = 0f;
         }
     }
 }
