@@ -16,7 +16,7 @@ public static class Program
 
     static string[] buildScenes()
     {
-        var names = new List<string> { "LevelSelect", "Ads", "Level0", "Birds/Owl/Owl", "Birds/Owl/Crow", "Birds/Owl/Phoenix", "Birds/Owl/Icegon", "Birds/Owl/Dragon_1" };
+        var names = new List<string> { "LevelSelect", "Ads", AdsScreen.LEVEL_HOST_SCENE, "Level0", "Birds/Owl/Owl", "Birds/Owl/Crow", "Birds/Owl/Phoenix", "Birds/Owl/Icegon", "Birds/Owl/Dragon_1" };
         for (int i = 1; i <= 25; i++) names.Add("Level" + i);
         for (int i = 1000; i <= 1007; i++) names.Add("Level" + i);
         return names.ToArray();
@@ -77,6 +77,17 @@ public static class Program
         });
     }
 
+    // The scenes the menu leads to, each with the one component that runs it.
+    public static void sceneComponents()
+    {
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (scene.name == "Ads") Placeholders.create<AdsScreen>("AdsScreen");
+            if (scene.name == AdsScreen.LEVEL_HOST_SCENE) Placeholders.create<LoadCurrentLevelOnStart>("LevelHost");
+            if (scene.name == "Level0") Placeholders.create<TreeLevelUi>("TreeLevelUi");
+        };
+    }
+
     public static T field<T>(object owner, string name)
     {
         return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
@@ -92,12 +103,7 @@ public static class Program
             next = 2;
         }
         setUp(data);
-        // The two scenes the menu leads to hold one component each.
-        SceneManager.sceneLoaded += (scene, mode) =>
-        {
-            if (scene.name == "Ads") Placeholders.create<AdsScreen>("AdsScreen");
-            if (scene.name == "Level0") Placeholders.create<LoadCurrentLevelOnStart>("LevelHost");
-        };
+        sceneComponents();
         Menu menu = openMenu();
         frames(60);
 

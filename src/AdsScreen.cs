@@ -11,8 +11,9 @@ public class AdsScreen : MonoBehaviour
 
 	/// <summary>
 	/// Host scene of every level; its LoadCurrentLevelOnStart loads the level's content scene.
+	/// "Level0" is the tree scene.
 	/// </summary>
-	public const string LEVEL_HOST_SCENE = "Level0";
+	public const string LEVEL_HOST_SCENE = "GameHost";
 
 	void Start()
 	{

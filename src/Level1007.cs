@@ -123,7 +123,9 @@ public class Level1007 : LevelBase1007
 		session.RunWithConfigAndOptions(config, UnityARSessionRunOption.ARSessionRunOptionRemoveExistingAnchors | UnityARSessionRunOption.ARSessionRunOptionResetTracking);
 
 		doneIntroMode = false; camMovedToFace = false; camZoomedToFace = false; setFaceSprite = false; didBackFromItems = false;
-		didBackFromItems = false; setSecondSwipe = false; camMovedToSliders = false;
+		didSmilingFace = false; didPickupItems = false; setBackFromItems = false; setSecondSwipe = false; camMovedToSliders = false;
+		setUseSlider = false; usedSlider = false; setUseRotator = false; setDoBrows = false; setBackFromShutters = false;
+		didBackFromShutters = false; didZoomToDoor = false; setUseKey = false; setRotateKey = false;
 
 		LevelBase.registerZoomArea(LevelBase1007.boxZoom1, LevelBase1007.camBox1);
 		LevelBase.registerZoomArea(LevelBase1007.boxZoom2, LevelBase1007.camBox2);

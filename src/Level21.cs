@@ -117,6 +117,10 @@ public class Level21 : LevelBase21 {
         buttonBoxSolved = false;
         eyeBoxSolved = false;
         fourBoxSolved = false;
+        ball1Speed = 0;
+        ball1InitialSpeed = 0;
+        ball2Speed = 0;
+        ball2InitialSpeed = 0;
         
         if(PlayerSave.current.gameMode == GameMode.AR) {
             ballGravity /= .25f;

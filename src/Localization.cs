@@ -14,12 +14,6 @@ public static class Localization
 	static Dictionary<string, string> dictionary = null;
 	static string loadedLanguage = null;
 
-	/// <summary>
-	/// Key last found in each Text, and the text put there, so a later call translates it again.
-	/// </summary>
-	static Dictionary<Text, string> textKeys = new Dictionary<Text, string>();
-	static Dictionary<Text, string> textValues = new Dictionary<Text, string>();
-
 	public static void init()
 	{
 		SystemLanguage language = Application.systemLanguage;
@@ -85,49 +79,17 @@ public static class Localization
 	static bool isKey(string text)
 	{
 		if (dictionary == null) init();
-		return text != null && dictionary.ContainsKey(text.Trim());
+		return text != null && text.Trim().Length > 0 && dictionary.ContainsKey(text.Trim());
 	}
 
 	public static void translateCurrentScene()
 	{
 		if (dictionary == null) init();
 
-		// Texts destroyed since the last call are forgotten.
-		List<Text> gone = new List<Text>();
-		foreach (Text remembered in textKeys.Keys)
-		{
-			if (remembered == null) gone.Add(remembered);
-		}
-		for (int i = 0; i < gone.Count; i++)
-		{
-			textKeys.Remove(gone[i]);
-			textValues.Remove(gone[i]);
-		}
-
 		Text[] texts = UnityEngine.Object.FindObjectsOfType<Text>();
 		for (int i = 0; i < texts.Length; i++)
 		{
-			Text text = texts[i];
-			string current = text.text;
-			string key;
-
-			if (isKey(current))
-			{
-				key = current.Trim();
-			}
-			else if (textKeys.TryGetValue(text, out key) && current == textValues[text])
-			{
-				// Still shows what the last call put there: translated again from its key.
-			}
-			else
-			{
-				continue;
-			}
-
-			string translated = lookupInDictionary(key);
-			textKeys[text] = key;
-			textValues[text] = translated;
-			text.text = translated;
+			texts[i].text = translate(texts[i].text);
 		}
 	}
 }

@@ -30,6 +30,10 @@ public static class Services
     // Promos whose both requests ended (well or not) and were looked at.
     static HashSet<Promo> checkedPromos = new HashSet<Promo>();
 
+    // The last lines logged, shown on screen by onGUI().
+    const int LOG_LINES = 10;
+    static List<string> logLines = new List<string>();
+
     // Ad results are handed to their callbacks on the next update(), never inside the show call.
     static List<Action> finishedAds = new List<Action>();
 
@@ -85,16 +89,22 @@ public static class Services
         }
     }
 
-    /// <summary>
-    /// The log goes to Debug.Log; the engine stand-in has no immediate-mode GUI to draw it.
-    /// </summary>
     public static void onGUI()
     {
+        for (int i = 0; i < logLines.Count; i++)
+        {
+            GUI.Label(new Rect(10, 10 + i * 20, Screen.width - 20, 20), logLines[i]);
+        }
     }
 
     public static void log(string message)
     {
         Debug.Log(message);
+        logLines.Add(message);
+        if (logLines.Count > LOG_LINES)
+        {
+            logLines.RemoveAt(0);
+        }
     }
 
     public static void loginGooglePlay()

@@ -18,12 +18,8 @@ public class AdsScreenTests
         AdsScreen.fromMenu = fromMenu;
         Monetization.MakeReady("video", ShowResult.Finished);
         var loaded = new List<string>();
-        SceneManager.sceneLoaded += (scene, mode) =>
-        {
-            loaded.Add(scene.name + (mode == LoadSceneMode.Additive ? "+" : ""));
-            if (scene.name == "Ads") Placeholders.create<AdsScreen>("AdsScreen");
-            if (scene.name == "Level0") Placeholders.create<LoadCurrentLevelOnStart>("LevelHost");
-        };
+        SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name + (mode == LoadSceneMode.Additive ? "+" : ""));
+        Program.sceneComponents();
         SceneManager.LoadScene("Ads");
         Stage.frames(4);
         return loaded;
@@ -38,8 +34,8 @@ public class AdsScreenTests
     {
         List<string> loaded = startLevel(3, fromMenu, noAds, vip);
         Assert.Equal(shown ? new[] { "video" } : new string[0], Monetization.shown);
-        Assert.Equal(new[] { "Ads", "Level0", "Level9+" }, loaded);
-        Assert.Equal("Level0", SceneManager.GetActiveScene().name);
+        Assert.Equal(new[] { "Ads", "GameHost", "Level9+" }, loaded);
+        Assert.Equal("GameHost", SceneManager.GetActiveScene().name);
         Assert.Null(GameObject.Find("LevelHost"));
     }
 

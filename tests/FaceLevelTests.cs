@@ -92,4 +92,24 @@ public class FaceLevelTests
         Stage.frames(60);
         Assert.False(game.faceNotVisible.gameObject.activeSelf);
     }
+
+    static bool tutorialStep(string flag) =>
+        (bool)typeof(Level1007).GetField(flag, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+
+    // The tutorial played again in one session starts over: the steps done last time are not skipped.
+    [Fact]
+    public void ASecondPlayOfTheTutorialStartsFromItsFirstStep()
+    {
+        faceLevel(typeof(LevelBase1007), 1007);
+        Stage.frames(2);
+        LevelBase1007.boxDoor1.current = 1;
+        LevelBase1007.rotatorPickup.visible = LevelBase1007.shutterPickup.visible = false;
+        Stage.frames(1);
+        Assert.True(tutorialStep("setSecondSwipe"));
+
+        faceLevel(typeof(LevelBase1007), 1007);
+        Stage.frames(1);
+        Assert.False(tutorialStep("didBackFromItems"));
+        Assert.False(tutorialStep("setSecondSwipe"));
+    }
 }

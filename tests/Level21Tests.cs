@@ -59,6 +59,18 @@ public class Level21Tests
         Assert.Equal(pressed, L.coinPickupMain.usable);
     }
 
+    // A ball in flight when the level was left is at rest on the next visit.
+    [Fact]
+    public void ASecondVisitStartsWithTheBallsAtRest()
+    {
+        start();
+        L.leverSpring1.current = 1;
+        Stage.run(0.3f);
+        start();
+        Stage.run(0.5f);
+        Assert.Equal(0, L.ball1.current);
+    }
+
     [Fact]
     public void PlayedThroughToTheKey()
     {

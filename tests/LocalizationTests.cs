@@ -15,43 +15,23 @@ public class LocalizationTests
     public void MenuStartTranslatesTheTextsOfItsScene()
     {
         Stage.begin();
-        Text pack = null, plain = null;
-        Program.openMenu(m => { pack = text("owlPack"); plain = text("Level 3"); });
+        Text pack = null, plain = null, blank = null;
+        Program.openMenu(m => { pack = text("owlPack"); plain = text("Level 3"); blank = text(" "); });
         Stage.frames(2);
         Assert.Equal("Owl Pack", pack.text);
         Assert.Equal("Level 3", plain.text);
+        Assert.Equal(" ", blank.text);
     }
 
     [Theory]
     [InlineData("qualityHigh", "Quality: High")]
-    [InlineData("tutorialSwipe", "Swipe to look around the cage.")]
+    [InlineData("", "%%")]   // the empty key: Level1007 hides its tutorial text
     [InlineData("noSuchKey", "noSuchKey")]
     public void LookupGivesTheTextOrTheKey(string key, string expected)
     {
         Stage.begin();
         Localization.init();
         Assert.Equal(expected, Localization.lookupInDictionary(key));
-    }
-
-    // A text the last call translated is translated again from its key; one set since is taken as
-    // it is, or translated if it is a key itself.
-    [Fact]
-    public void LaterCallsFollowTextsSetSince()
-    {
-        Stage.begin();
-        Text kept = text("epilogue");
-        Text changedToKey = text("options");
-        Text changedToPlain = text("complete");
-        Localization.translateCurrentScene();
-        Assert.Equal("Epilogue", kept.text);
-        Assert.Equal("Options", changedToKey.text);
-
-        changedToKey.text = "secretLevel";
-        changedToPlain.text = "3 / 5";
-        Localization.translateCurrentScene();
-        Assert.Equal("Epilogue", kept.text);
-        Assert.Equal("Secret Level", changedToKey.text);
-        Assert.Equal("3 / 5", changedToPlain.text);
     }
 
     [Theory]

@@ -140,12 +140,18 @@ public class MenuTests
         Assert.Equal(gems, PlayerSave.getCollectedGemCount());
     }
 
+    // The tree scene runs its own UI, not the level host.
     [Fact]
     public void TreeScene()
     {
         Menu menu = open();
+        Program.sceneComponents();
+        Game.currentSelectedLevel = 500;   // as the menu scene's suitcase level sets it
         menu.loadTreeScene();
-        Stage.frames(1);
+        Stage.frames(2);
         Assert.Equal("Level0", SceneManager.GetActiveScene().name);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<TreeLevelUi>());
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<LoadCurrentLevelOnStart>());
+        Assert.DoesNotContain(EngineLoop.log, l => l.StartsWith("Exception"));
     }
 }

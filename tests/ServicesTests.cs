@@ -133,4 +133,14 @@ public class ServicesTests
         Assert.True(Services.showInterstitial());
     }
 
+    [Fact]
+    public void TheServiceLogIsDrawnOnTheLevelScreen()
+    {
+        Stage.begin();
+        Stage.level(typeof(LevelBase21), 20);
+        Stage.frames(1);
+        Services.log("cloud save failed");
+        Stage.frames(1);
+        Assert.Contains("cloud save failed", EngineLoop.labels);
+    }
 }

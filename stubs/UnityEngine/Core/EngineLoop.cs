@@ -19,6 +19,8 @@ namespace UnityEngine
         public static List<string> openedUrls = new List<string>();
         public static bool quitRequested;
         public static List<string> log = new List<string>();
+        // What GUI.Label drew in the current frame's OnGUI pass.
+        public static List<string> labels = new List<string>();
 
         static string s_PersistentDataPath = Path.Combine(Path.GetTempPath(), "EngineStandIn", "PersistentData");
         static string s_StreamingAssetsPath = Path.Combine(Path.GetTempPath(), "EngineStandIn", "StreamingAssets");
@@ -90,6 +92,7 @@ namespace UnityEngine
 
             RunPass("Update");
             RunPass("LateUpdate");
+            labels.Clear();
             RunPass("OnGUI");
 
             ProcessDestroys();
@@ -118,6 +121,7 @@ namespace UnityEngine
             openedUrls.Clear();
             quitRequested = false;
             log.Clear();
+            labels.Clear();
 
             SceneManagement.SceneManager.ResetScenes();
             AssetBundle.ResetBundles();
