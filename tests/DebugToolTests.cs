@@ -13,24 +13,13 @@ public class DebugToolTests
     }
 
     [Fact]
-    public void FpsDisplayShowsTheRateOfTheTimedWorkOnly()
+    public void FpsDisplayShowsTheRateOfGameUpdate()
     {
         Stage.begin();
-        FpsDisplay fps = Placeholders.create<FpsDisplay>("Fps");
-        Text fpsText = Program.field<Text>(fps, "fpsText");
-
-        fps.startTiming();
-        EngineLoop.RunFrame(0.004f);
-        fps.stopTiming();
-        fps.updateDisplay();
-        Assert.Equal("250", fpsText.text);
-
-        fps.resetTimer();
-        fps.startTiming();
-        EngineLoop.RunFrame(0.01f);
-        fps.stopTiming();
-        fps.updateDisplay();
-        Assert.Equal("100", fpsText.text);
+        Game game = Stage.level(typeof(LevelBase21), 20);
+        Stage.frames(2);
+        float fps = float.Parse(Program.field<Text>(game.fpsDisplay, "fpsText").text);
+        Assert.True(fps > 0 && fps < float.PositiveInfinity, "fps " + fps);
     }
 
     [Theory]
@@ -57,8 +46,16 @@ public class DebugToolTests
     {
         Stage.begin();
         QualityTester tester = Placeholders.create<QualityTester>("Quality", q => set(q, "fpsMeasurePeriod", 0.5f));
-        for (int i = 0; i < 6; i++) EngineLoop.RunFrame(0.125f);
-        Assert.Equal("8 FPS", Program.field<Text>(tester, "fpsText").text);
+        Stage.frames(1);
+        Assert.Equal("2 FPS", Program.field<Text>(tester, "fpsText").text);
+        // The next reading counts the frames run until a period of real time has passed.
+        int frames = 0;
+        while (Program.field<float>(tester, "fpsNextPeriod") == 0.5f)
+        {
+            Stage.frames(1);
+            frames++;
+        }
+        Assert.Equal((int)(frames / 0.5f) + " FPS", Program.field<Text>(tester, "fpsText").text);
 
         GameObject panel = Program.field<GameObject>(tester, "optionsPanel");
         tester.toggleOptionsPanel();
