@@ -86,10 +86,11 @@ public class FaceLevelTests
         Assert.False(game.faceNotVisible.gameObject.activeSelf);
         Stage.frames(60);
         Assert.True(game.faceNotVisible.gameObject.activeSelf);
-        Assert.True(game.faceNotVisible.alpha > 0);
+        Assert.Equal(1f, game.faceNotVisible.alpha);
 
         UnityARSessionNativeInterface.RaiseFaceAnchorUpdated(face());
         Stage.frames(60);
         Assert.False(game.faceNotVisible.gameObject.activeSelf);
+        Assert.Equal(0f, game.faceNotVisible.alpha);
     }
 }
