@@ -33,7 +33,6 @@ public class GameLoopTests
     {
         EngineLoop.touches.Clear();
         EngineLoop.touches.Add(new Touch { position = position, phase = phase });
-        EngineLoop.mousePosition = position;
         EngineLoop.RunFrame(0.05f);
         if (phase == TouchPhase.Ended) EngineLoop.touches.Clear();
     }

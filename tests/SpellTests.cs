@@ -73,11 +73,10 @@ public class SpellTests
                 Vector2 position = centre + Vector2.Lerp(corners[corner - 1], corners[corner], t) * 800;
                 EngineLoop.touches.Clear();
                 EngineLoop.touches.Add(new Touch { position = position, phase = phase });
-                EngineLoop.mousePosition = position;
                 EngineLoop.RunFrame(1f / 60);
                 phase = TouchPhase.Moved;
             }
-        EngineLoop.touches[0] = new Touch { position = EngineLoop.mousePosition, phase = TouchPhase.Ended };
+        EngineLoop.touches[0] = new Touch { position = EngineLoop.touches[0].position, phase = TouchPhase.Ended };
         EngineLoop.RunFrame(1f / 60);
         Assert.Equal(cast, LevelBase.currentSpellGesture);
         Assert.True(Program.field<Trail>(Game.instance.gestureTrailDrawer, "trail").isEmpty());

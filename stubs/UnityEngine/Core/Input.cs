@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public class Input
     {
-        public static Vector3 mousePosition { get { return EngineLoop.mousePosition; } }
+        public static Vector3 mousePosition { get { return touchIsMouse ? (Vector3)EngineLoop.touches[0].position : EngineLoop.mousePosition; } }
 
         public static int touchCount { get { return EngineLoop.touches.Count; } }
 
@@ -14,8 +14,16 @@ namespace UnityEngine
 
         public static bool GetMouseButton(int button)
         {
+            if (touchIsMouse)
+            {
+                TouchPhase phase = EngineLoop.touches[0].phase;
+                return button == 0 && phase != TouchPhase.Ended && phase != TouchPhase.Canceled;
+            }
             return EngineLoop.s_MouseButtons.Contains(button);
         }
+
+        // As on a phone, the first touch is the mouse while the host holds no mouse button.
+        static bool touchIsMouse { get { return EngineLoop.touches.Count > 0 && EngineLoop.s_MouseButtons.Count == 0; } }
 
         public static bool GetKey(KeyCode key)
         {
