@@ -116,6 +116,36 @@ public class ServicesTests
     }
 
     [Fact]
+    public void SignedInAchievementsAndSavesReachTheServiceUntilSignOut()
+    {
+        string data = Stage.begin();
+        Menu menu = ServicesTests.menu();
+        PlayGamesPlatform.AcceptNextSignIn();
+
+        menu.googlePlayServicesLogin();
+        Services.saveAchievement("ACHIEVEMENT_ID_ALL_GEMS");
+        PlayerSave.flush();
+        Stage.frames(1);
+
+        Assert.Equal(1u, PlayerSave.current.useGameServices);
+        Assert.True(menu.buttonGooglePlayServicesLogout.activeSelf);
+        Assert.Equal(new[] { "ACHIEVEMENT_ID_ALL_GEMS" }, PlayGamesPlatform.reportedAchievements);
+        Assert.Equal(File.ReadAllBytes(Path.Combine(data, PlayerSave.SAVE_FILE_NAME)), Assert.Single(PlayGamesPlatform.cloudSaves));
+        Assert.Null(Services.dataToWriteToCloud);
+        Assert.DoesNotContain(EngineLoop.log, l => l == "cloud save failed" || l.StartsWith("achievement not reported"));
+
+        menu.googlePlayServicesLogout();
+        Services.saveAchievement("ACHIEVEMENT_ID_TUTORIAL");
+        Stage.frames(1);
+
+        Assert.Equal(0u, PlayerSave.current.useGameServices);
+        Assert.False(menu.buttonGooglePlayServicesLogout.activeSelf);
+        Assert.Single(PlayGamesPlatform.reportedAchievements);
+        Assert.Single(PlayGamesPlatform.cloudSaves);
+        Assert.NotNull(Services.dataToWriteToCloud);
+    }
+
+    [Fact]
     public void RewardedVideoStartsOnlyWhenReadyAndReportsOnTheNextUpdate()
     {
         Stage.begin();

@@ -1,4 +1,4 @@
-// Stand-in of the Google Play Games plug-in (GooglePlayGames.PlayGamesPlatform): not the real sign-in service; it refuses every sign-in.
+// Stand-in of the Google Play Games plug-in (GooglePlayGames.PlayGamesPlatform): not the real sign-in service; it refuses every sign-in unless a test's own AcceptNextSignIn call lets the next one through.
 using System;
 using System.Collections.Generic;
 
@@ -7,6 +7,8 @@ namespace GooglePlayGames
     public class PlayGamesPlatform
     {
         static PlayGamesPlatform instance;
+        static bool acceptNext;
+        static bool signedIn;
 
         // Control surface for tests: what reached the service (nothing is accepted while no one is signed in).
         public static readonly List<string> reportedAchievements = new List<string>();
@@ -28,19 +30,22 @@ namespace GooglePlayGames
         public void Authenticate(Action<bool> callback)
         {
             signInRequests++;
+            signedIn = acceptNext;
+            acceptNext = false;
             if (callback != null)
             {
-                callback(false);
+                callback(signedIn);
             }
         }
 
         public bool IsAuthenticated()
         {
-            return false;
+            return signedIn;
         }
 
         public void SignOut()
         {
+            signedIn = false;
         }
 
         public void ReportProgress(string achievementID, double progress, Action<bool> callback)
@@ -48,7 +53,7 @@ namespace GooglePlayGames
             reportedAchievements.Add(achievementID);
             if (callback != null)
             {
-                callback(false);
+                callback(signedIn);
             }
         }
 
@@ -61,13 +66,21 @@ namespace GooglePlayGames
             cloudSaves.Add(data);
             if (callback != null)
             {
-                callback(false);
+                callback(signedIn);
             }
         }
 
-        // Control surface for tests: forgets what was sent.
+        // Control surface for tests: lets the next sign-in succeed.
+        public static void AcceptNextSignIn()
+        {
+            acceptNext = true;
+        }
+
+        // Control surface for tests: forgets what was sent and signs out; sign-ins are refused again.
         public static void Reset()
         {
+            acceptNext = false;
+            signedIn = false;
             reportedAchievements.Clear();
             cloudSaves.Clear();
             signInRequests = 0;
