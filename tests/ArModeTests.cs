@@ -29,33 +29,43 @@ public class ArModeTests
     [Fact]
     public void InArModeTheCageIsPlacedThroughTheSetupStates()
     {
-        var (game, screen) = level(GameMode.AR);
+        var (game, screen) = level(GameMode.Normal);
+        Stage.frames(2);
+        game.CameraPermissionCallback("true");
         Stage.frames(30);
 
-        // The AR session runs, but no surface is found without a device: the cage waits hidden.
+        // The AR session runs; until a frame and a surface come the cage waits hidden and the fade waits.
         Assert.True(UnityARSessionNativeInterface.isRunning);
         Assert.Equal(SetupState.LookingForLocation, Game.currentSetupState);
         Assert.False(game.cage.activeSelf);
-        Assert.True(game.placeCageScreenRefrence.gameObject.activeSelf);
+        Assert.True(game.fadeScreenRefrence.fadingPaused);
         Assert.Equal(0.25f, game.cage.transform.localScale.x);
 
-        // As when a surface has been found and the cage put on it.
-        Game.currentSetupState = SetupState.CageReady;
-        Stage.frames(1);
+        // The phone 1.5 m up looking 45 degrees down, at a floor 1.5 m ahead.
+        UnityARSessionNativeInterface.RaiseFrameUpdated(new UnityARCamera { trackingState = ARTrackingState.ARTrackingStateNormal },
+            UnityARMatrixOps.UnityToARKitCoordChange(new Vector3(0, 1.5f, 0), Quaternion.Euler(45, 0, 0)));
+        UnityARSessionNativeInterface.RaisePlaneAnchorAdded(new Vector3(0, 0, -1.5f), new Vector3(1, 0, 1));
+        Stage.frames(2);
+        Assert.Equal(SetupState.CageReady, Game.currentSetupState);
+        Assert.Equal(1.5f, game.cage.transform.position.z, 3);
         Assert.Equal("placeCageScreen placeCageButton", shown(screen));
 
         screen.Play();
-        Assert.Equal(SetupState.AnimatingCage, Game.currentSetupState);
-        Stage.frames(240);
-        Assert.True(game.cage.activeSelf);
+        Stage.run(5);
         Assert.Equal(SetupState.MovingCage, Game.currentSetupState);
         Assert.Equal("placeCageScreen moveCageText arCagePosition playButton", shown(screen));
+
+        // A drag up raises the cage on its stand.
+        for (int y = 500; y <= 800; y += 100) GameLoopTests.touch(new Vector2(540, y), y == 500 ? TouchPhase.Began : TouchPhase.Moved);
+        GameLoopTests.touch(new Vector2(540, 800), TouchPhase.Ended);
+        Assert.InRange(game.cage.transform.position.y, 0.1f, 1.5f);
 
         screen.Play();
         Stage.frames(2);
         Assert.Equal(SetupState.SetupDone, Game.currentSetupState);
         Assert.False(screen.gameObject.activeSelf);
         Assert.Single(UnityARSessionNativeInterface.userAnchors);
+        Assert.Equal(FadeState.Idle, game.fadeScreenRefrence.state);
         Assert.DoesNotContain(EngineLoop.log, l => l.StartsWith("Exception"));
 
         // Back to the menu: the cage has to be placed again next time.

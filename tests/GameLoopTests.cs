@@ -29,7 +29,7 @@ public class GameLoopTests
         return game.sceneCamera.WorldToScreenPoint(element.gameObject.transform.position) / CustomSizeRenderTarget.screenPercentage;
     }
 
-    static void touch(Vector2 position, TouchPhase phase)
+    internal static void touch(Vector2 position, TouchPhase phase)
     {
         EngineLoop.touches.Clear();
         EngineLoop.touches.Add(new Touch { position = position, phase = phase });

@@ -6,8 +6,9 @@ using UnityEngine;
 
 namespace UnityEngine.XR.iOS
 {
-    // No camera, sensor or native session: runs and anchors are recorded, hit tests find nothing,
-    // and anchors/frames reach subscribers only through the static Raise* methods below.
+    // No camera, sensor or native session: runs and anchors are recorded, and frames, face anchors
+    // and horizontal planes come only through the static Raise* methods below. Hit tests meet the
+    // raised planes, seen from the last frame's camera pose.
     public class UnityARSessionNativeInterface
     {
         public delegate void ARFrameUpdate(UnityARCamera camera);
@@ -26,6 +27,10 @@ namespace UnityEngine.XR.iOS
 
         static UnityARSessionNativeInterface session;
         static readonly Dictionary<string, UnityARUserAnchorData> anchors = new Dictionary<string, UnityARUserAnchorData>();
+        // Centre and extent of each raised plane, in ARKit coordinates.
+        static readonly List<KeyValuePair<Vector3, Vector3>> planes = new List<KeyValuePair<Vector3, Vector3>>();
+        static Matrix4x4 cameraPose = UnityARMatrixOps.Identity();
+        internal static bool frameArrived;
 
         // Recorded state (stand-in surface).
         public static bool isRunning { get; private set; }
@@ -73,9 +78,34 @@ namespace UnityEngine.XR.iOS
             isRunning = false;
         }
 
+        // The ray goes from the last frame's pose through the viewport point, with the projection of
+        // GetCameraProjection. It meets each plane within its extent (ExistingPlaneUsingExtent) or
+        // anywhere at its height (EstimatedHorizontalPlane); there are no feature points. Each hit
+        // is a translation to the point, in the order the planes were raised.
         public List<ARHitTestResult> HitTest(ARPoint point, ARHitTestResultType types)
         {
-            return new List<ARHitTestResult>();
+            List<ARHitTestResult> hits = new List<ARHitTestResult>();
+            bool anywhere = (types & ARHitTestResultType.ARHitTestResultTypeEstimatedHorizontalPlane) != 0;
+            if (!frameArrived || !anywhere && (types & ARHitTestResultType.ARHitTestResultTypeExistingPlaneUsingExtent) == 0)
+                return hits;
+            Matrix4x4 projection = GetCameraProjection();
+            Vector3 direction = new Vector3((2f * (float)point.x - 1f) / projection.m00, (2f * (float)point.y - 1f) / projection.m11, -1f);
+            Ray ray = new Ray(new Vector3(cameraPose.m03, cameraPose.m13, cameraPose.m23), cameraPose.rotation * direction);
+            foreach (KeyValuePair<Vector3, Vector3> plane in planes)
+            {
+                float enter;
+                if (!new Plane(Vector3.up, plane.Key).Raycast(ray, out enter))
+                    continue;
+                Vector3 hit = ray.GetPoint(enter);
+                if (!anywhere && (Mathf.Abs(hit.x - plane.Key.x) > plane.Value.x / 2f || Mathf.Abs(hit.z - plane.Key.z) > plane.Value.z / 2f))
+                    continue;
+                Matrix4x4 world = UnityARMatrixOps.Identity();
+                world.m03 = hit.x;
+                world.m13 = hit.y;
+                world.m23 = hit.z;
+                hits.Add(new ARHitTestResult { worldTransform = world });
+            }
+            return hits;
         }
 
         public void SetCameraClipPlanes(float nearZ, float farZ)
@@ -84,9 +114,10 @@ namespace UnityEngine.XR.iOS
             farClipPlane = farZ;
         }
 
+        // The last frame's pose; identity before any frame.
         public Matrix4x4 GetCameraPose()
         {
-            return UnityARMatrixOps.Identity();
+            return cameraPose;
         }
 
         // OpenGL-style perspective: 60 degrees vertical field of view, the screen's aspect and the
@@ -117,6 +148,23 @@ namespace UnityEngine.XR.iOS
         }
 
         // Stand-in control surface: raise the plug-in's events with the caller's data.
+        // A frame whose camera is at pose (an ARKit matrix); it counts for the video only while a
+        // session runs.
+        public static void RaiseFrameUpdated(UnityARCamera camera, Matrix4x4 pose)
+        {
+            cameraPose = pose;
+            frameArrived |= isRunning;
+            if (ARFrameUpdatedEvent != null)
+                ARFrameUpdatedEvent(camera);
+        }
+
+        // A horizontal plane found at center, extent wide (x) and long (z), both in ARKit
+        // coordinates; nothing subscribes to plane anchors, so only hit tests see it.
+        public static void RaisePlaneAnchorAdded(Vector3 center, Vector3 extent)
+        {
+            planes.Add(new KeyValuePair<Vector3, Vector3>(center, extent));
+        }
+
         public static void RaiseFaceAnchorAdded(ARFaceAnchor anchor)
         {
             if (ARFaceAnchorAddedEvent != null)
@@ -145,6 +193,9 @@ namespace UnityEngine.XR.iOS
             AREnvironmentProbeAnchorUpdatedEvent = null;
             ARSessionShouldAttemptRelocalization = false;
             anchors.Clear();
+            planes.Clear();
+            cameraPose = UnityARMatrixOps.Identity();
+            frameArrived = false;
             isRunning = false;
             isFaceTracking = false;
             nearClipPlane = 0f;

@@ -3,12 +3,13 @@ using UnityEngine;
 
 namespace UnityEngine.XR.iOS
 {
-    // No camera feed here, so the video command buffer is never set up.
+    // No camera feed here: the video command buffer counts as set up once a frame has been raised
+    // while the session runs.
     public class UnityARVideo : MonoBehaviour
     {
         public bool isCommandBufferInitialized()
         {
-            return false;
+            return UnityARSessionNativeInterface.isRunning && UnityARSessionNativeInterface.frameArrived;
         }
     }
 }
