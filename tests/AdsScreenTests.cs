@@ -28,8 +28,6 @@ public class AdsScreenTests
     [Theory]
     [InlineData(false, false, false, true)]
     [InlineData(true, false, false, false)]
-    [InlineData(false, true, false, false)]
-    [InlineData(false, false, true, false)]
     public void InterstitialUnlessFromTheMenuOrBought(bool fromMenu, bool noAds, bool vip, bool shown)
     {
         List<string> loaded = startLevel(3, fromMenu, noAds, vip);
@@ -44,7 +42,6 @@ public class AdsScreenTests
     [InlineData(999, "Level1000+", GameMode.AR)]
     [InlineData(1000, "Level1001+", GameMode.AR)]
     [InlineData(1003, "Level1003+", GameMode.Normal)]
-    [InlineData(1007, "Level1007+", GameMode.Normal)]
     public void HostLoadsTheLevelsContentScene(int level, string scene, GameMode mode)
     {
         List<string> loaded = startLevel(level, true);

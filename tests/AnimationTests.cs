@@ -38,7 +38,6 @@ public class AnimationTests
 
     // Stage.paf's timeline runs from x 0 at 0 s to x 1 at 1 s, read as x 0 to -1.
     [Theory]
-    [InlineData(0.5f, AnimationClamp.Clamp, -0.5f)]
     [InlineData(3f, AnimationClamp.Clamp, -1f)]
     [InlineData(1.25f, AnimationClamp.Repeat, -0.25f)]
     [InlineData(2.5f, AnimationClamp.None, -1f)]

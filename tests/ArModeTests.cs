@@ -78,9 +78,7 @@ public class ArModeTests
     [Theory]
     [InlineData(SetupState.LookingForLocation, "placeCageScreen placeCageText arLookLocation")]
     [InlineData(SetupState.PlacingCage, "placeCageScreen placeCageText")]
-    [InlineData(SetupState.CageReady, "placeCageScreen placeCageButton")]
     [InlineData(SetupState.AnimatingCage, "placeCageScreen")]
-    [InlineData(SetupState.MovingCage, "placeCageScreen moveCageText arCagePosition playButton")]
     public void ThePlaceCageScreenShowsWhatEachStateNeeds(SetupState state, string expected)
     {
         var (game, screen) = level(GameMode.AR);

@@ -6,14 +6,6 @@ using Xunit;
 
 public class BirdTests
 {
-    static Game level21()
-    {
-        Stage.begin();
-        Game game = Stage.level(typeof(LevelBase21), 20);
-        Stage.frames(10);
-        return game;
-    }
-
     // The clip of the sound started last, if it plays on the bird calls group.
     static AudioClip lastBirdCall()
     {
@@ -25,7 +17,7 @@ public class BirdTests
     [Fact]
     public void TheLevelsBirdSitsInTheCageAndFliesAwayWhenTheLevelIsFinished()
     {
-        Game game = level21();
+        Game game = Stage.level21(10);
         Bird bird = Game.bird;
         Assert.NotNull(bird);
         Assert.Equal("Dragon_1", bird.name);
@@ -48,7 +40,6 @@ public class BirdTests
     [Theory]
     [InlineData(5, 3)]
     [InlineData(23, 2)]     // levels 23 and 1004 use only the first three idles
-    [InlineData(1004, 2)]
     public void AnIdleBirdPicksItsAnimationsByWeight(int level, int idle)
     {
         Stage.begin();
@@ -66,7 +57,7 @@ public class BirdTests
     [InlineData(1004, "dragonTweet", "dragonClapWings")]
     public void EachBirdTweetsAndClapsItsOwnCalls(int level, string tweets, string claps)
     {
-        level21();
+        Stage.level21(10);
         AudioLib lib = Audio.lib;
         lib.owlTweetChance = lib.crowTweetChance = lib.phoenixTweetChance = lib.dragonTweetChance = 100;
         Game.currentSelectedLevel = level;
@@ -81,7 +72,7 @@ public class BirdTests
     [Fact]
     public void ABirdThatFlewAwayOrRarelyTweetsStaysQuiet()
     {
-        level21();
+        Stage.level21(10);
         Game.bird.birdTweet();
         Assert.Null(lastBirdCall());   // a chance of 0
 

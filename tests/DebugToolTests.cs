@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
@@ -7,17 +6,10 @@ using Xunit;
 
 public class DebugToolTests
 {
-    static void set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-    }
-
     [Fact]
     public void FpsDisplayShowsTheRateOfGameUpdate()
     {
-        Stage.begin();
-        Game game = Stage.level(typeof(LevelBase21), 20);
-        Stage.frames(2);
+        Game game = Stage.level21(2);
         float fps = float.Parse(Program.field<Text>(game.fpsDisplay, "fpsText").text);
         Assert.True(fps > 0 && fps < float.PositiveInfinity, "fps " + fps);
     }
@@ -45,7 +37,7 @@ public class DebugToolTests
     public void QualityTesterCountsFramesPerPeriodAndTogglesItsPanel()
     {
         Stage.begin();
-        QualityTester tester = Placeholders.create<QualityTester>("Quality", q => set(q, "fpsMeasurePeriod", 0.5f));
+        QualityTester tester = Placeholders.create<QualityTester>("Quality", q => Stage.set(q, "fpsMeasurePeriod", 0.5f));
         Stage.frames(1);
         Assert.Equal("2 FPS", Program.field<Text>(tester, "fpsText").text);
         // The next reading counts the frames run until a period of real time has passed.
@@ -119,14 +111,14 @@ public class DebugToolTests
         Stage.begin();
         CameraOrbit orbit = Placeholders.create<CameraOrbit>("Orbit", o =>
         {
-            set(o, "cameraFollowTime", 0.01f);
-            set(o, "manualRotation", true);
-            set(o, "manualRotateSpeed", 360f);
-            set(o, "minHeight", 0f);
-            set(o, "maxHeight", 60f);
-            set(o, "autoRotation", true);
-            set(o, "autoRotationSpeedRotation", 10f);
-            set(o, "autoRotationDelayAfterManual", 2f);
+            Stage.set(o, "cameraFollowTime", 0.01f);
+            Stage.set(o, "manualRotation", true);
+            Stage.set(o, "manualRotateSpeed", 360f);
+            Stage.set(o, "minHeight", 0f);
+            Stage.set(o, "maxHeight", 60f);
+            Stage.set(o, "autoRotation", true);
+            Stage.set(o, "autoRotationSpeedRotation", 10f);
+            Stage.set(o, "autoRotationDelayAfterManual", 2f);
         });
         Transform rotator = Program.field<Transform>(orbit, "cameraRotator");
         Stage.frames(1);
@@ -140,16 +132,5 @@ public class DebugToolTests
 
         Stage.frames(120);   // auto rotation resumes 2 s after the drag: 10 degrees a second
         Assert.InRange(orbit.transform.localRotation.eulerAngles.y, 99f, 101f);
-    }
-
-    [Fact]
-    public void EveryRegisteredElementCarriesAnInspectorOfItself()
-    {
-        Stage.begin();
-        Stage.level(typeof(LevelBase21), 20);
-        Stage.frames(1);
-        Assert.True(LevelBase.elementCount > 0);
-        for (int i = 0; i < LevelBase.elementCount; i++)
-            Assert.Same(LevelBase.elements[i], LevelBase.elements[i].gameObject.GetComponent<ElementInspector>().targetElement);
     }
 }

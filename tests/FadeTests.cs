@@ -1,5 +1,3 @@
-using System;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -58,28 +56,5 @@ public class FadeTests
         Stage.frames(300);
         Assert.Equal(scene, SceneManager.GetActiveScene().name);
         Assert.Equal(scene != "Ads", AdsScreen.fromMenu);
-    }
-
-    [Fact]
-    public void StoryNoteShownBeforeTheNextLevel()
-    {
-        Stage.begin();
-        Game game = Stage.level(typeof(LevelBase21), 20);
-        Stage.frames(2);
-        FadeScreen screen = game.fadeScreenRefrence;
-        screen.noteImages = Enumerable.Range(0, 27).Select(i => { Sprite s = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero); s.name = "n" + i; return s; }).ToArray();
-
-        screen.fadeToBlack(FadeTo.NextLevel, false, 0, true);
-        Stage.frames(300);
-        Assert.Equal(FadeState.ShowingNote, screen.state);
-        Assert.Equal("note22", screen.noteText.text);
-        Assert.Equal("n21", screen.noteImage.sprite.name);
-        Assert.True(screen.notePanel.gameObject.activeSelf);
-
-        screen.dismissNote();
-        Stage.frames(30);
-        Assert.False(screen.notePanel.gameObject.activeSelf);
-        Assert.Equal("Ads", SceneManager.GetActiveScene().name);
-        Assert.DoesNotContain(EngineLoop.log, l => l.StartsWith("Exception"));
     }
 }

@@ -7,16 +7,13 @@ public class GameLoopTests
     // Level 21 past its intro, its screens closed as the scene starts them.
     static Game level()
     {
-        Stage.begin();
-        Game game = Stage.level(typeof(L), 20);
-        Stage.frames(1);
+        Game game = Stage.level21();
         foreach (Camera camera in Object.FindObjectsOfType<Camera>()) camera.enabled = camera == game.sceneCamera;
         foreach (RectTransform screen in new[] { game.placeCageScreenRefrence, game.optionsScreenRefrence, game.settingsScreenRefrence, game.notesGridRefrence,
             game.hintAdScreenRefrence, game.gemTutorialScreenReference, game.buyNoAdsScreenRefrence, game.secretNotesPicker, game.secretNoteScreen,
             game.secretNotesScrollPage, game.newSpellScreen })
             screen.gameObject.SetActive(false);
         Stage.run(8);
-        var c = game.sceneCamera.transform;
         return game;
     }
 

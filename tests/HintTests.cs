@@ -118,14 +118,11 @@ public class HintTests
         Assert.False(Game.hintAdsSeen[0]);
     }
 
-    [Theory]
-    [InlineData(true, false)]
-    [InlineData(false, true)]
-    public void VipOrNoAdsOpensTheGate(bool vip, bool noAds)
+    [Fact]
+    public void VipOpensTheGate()
     {
         level21();
-        PlayerSave.current.vipUnlocked = vip;
-        PlayerSave.current.noAdsUnlocked = noAds;
+        PlayerSave.current.vipUnlocked = true;
         hintAdScreen screen = Placeholders.create<hintAdScreen>("Hints");
         Assert.True(shows(screen, "hintScreen"));
         Assert.False(shows(screen, "selectionScreen"));

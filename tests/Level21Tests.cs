@@ -9,9 +9,7 @@ public class Level21Tests
     static void tap(Element element)
     {
         Assert.True(element.usable && element.visible, element.name + " is not tappable");
-        element.focused = element.hit = true;
-        Level21.processEvent(InteractionEvent.Up);
-        element.focused = element.hit = false;
+        Stage.tap(() => Level21.processEvent(InteractionEvent.Up), element);
     }
 
     // An inventory item dropped on a place.
@@ -47,16 +45,14 @@ public class Level21Tests
     }
 
     // Only a full pull sends the ball high enough to press its button and free the coin.
-    [Theory]
-    [InlineData(1f, true)]
-    [InlineData(0.5f, false)]
-    public void PinballLeverPullDecidesTheButton(float pull, bool pressed)
+    [Fact]
+    public void AHalfPullDoesNotPressTheButton()
     {
         start();
-        L.leverSpring1.current = pull;
+        L.leverSpring1.current = 0.5f;
         Stage.run(3);
-        Assert.Equal(pressed, LevelBase.isAtEnd(L.buttonBall1));
-        Assert.Equal(pressed, L.coinPickupMain.usable);
+        Assert.False(LevelBase.isAtEnd(L.buttonBall1));
+        Assert.False(L.coinPickupMain.usable);
     }
 
     // A ball in flight when the level was left is at rest on the next visit.

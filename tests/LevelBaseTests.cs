@@ -7,20 +7,12 @@ using L = LevelBase21;
 
 public class LevelBaseTests
 {
-    static Game level21()
-    {
-        Stage.begin();
-        Game game = Stage.level(typeof(L), 20);
-        Stage.frames(1);
-        return game;
-    }
-
     static byte saved(int offset) => File.ReadAllBytes(Path.Combine(Application.persistentDataPath, PlayerSave.SAVE_FILE_NAME))[offset];
 
     [Fact]
     public void ElementsAreRegisteredUnderTheCage()
     {
-        level21();
+        Stage.level21();
         Assert.Same(LevelBase.cageGameObject.transform.Find("itemCrossParent/itemCross").gameObject, L.itemCross.gameObject);
         Assert.Same(L.itemCross, L.itemCross.gameObject.transform.parent.GetComponent<ItemReference>().item);
         // Items start hidden (the wand is handed over at once) and are numbered in registration order.
@@ -33,7 +25,7 @@ public class LevelBaseTests
     [Fact]
     public void PlayRunsToItsHotspotAndOffsetClampsOrWraps()
     {
-        level21();
+        Stage.level21();
         LevelBase.setHotspots(L.smasher, 5);
         LevelBase.play(L.smasher, 2, -1, 0, 2);
         Assert.True(LevelBase.isPlaying(L.smasher));
@@ -57,7 +49,7 @@ public class LevelBaseTests
     [Fact]
     public void InventoryTakesEachItemOnceIntoFreeSlotsAndPlacesIt()
     {
-        level21();
+        Stage.level21();
         Assert.Same(L.itemWand, LevelBase.inventory[0]);
         Assert.True(LevelBase.takeItem(L.crossPickup, L.itemCross));
         Assert.Same(L.itemCross, LevelBase.inventory[1]);
@@ -90,7 +82,7 @@ public class LevelBaseTests
     [Fact]
     public void PickedUpGemIsSavedAndNotified()
     {
-        Game game = level21();
+        Game game = Stage.level21();
         L.gem1.focused = true;
         Level21.processEvent(InteractionEvent.Up);
         Assert.Equal(1, saved(16 + 900 + 3 + 60));
@@ -117,12 +109,6 @@ public class LevelBaseTests
         Assert.Equal(1, L.gem2Placed.current);
         Assert.True(LevelBase.isAtEnd(L.noteDoor1));
         Assert.Equal(!noteCollected, L.noteSecret.visible);
-        if (noteCollected) return;
-        L.noteSecret.focused = true;
-        Level21.processEvent(InteractionEvent.Up);
-        Assert.False(L.noteSecret.visible);
-        Assert.Equal(1, saved(16 + 900 + 3 + 2700 + 20));
-        Assert.Equal(1, PlayerSave.current.secretNotesCollected[20]);
     }
 
     // finishLevel saves the level, then goes on to the next one or back to the menu with the

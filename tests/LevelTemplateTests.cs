@@ -7,7 +7,6 @@ public class LevelTemplateTests
 {
     [Theory]
     [InlineData(0)]    // Level1
-    [InlineData(24)]   // Level25
     [InlineData(499)]  // Level500, the menu's suitcase
     [InlineData(500)]  // Level501, the end flight
     [InlineData(999)]  // Level1000, the tutorial

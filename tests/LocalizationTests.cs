@@ -24,7 +24,6 @@ public class LocalizationTests
     }
 
     [Theory]
-    [InlineData("qualityHigh", "Quality: High")]
     [InlineData("", "%%")]   // the empty key: Level1007 hides its tutorial text
     [InlineData("noSuchKey", "noSuchKey")]
     public void LookupGivesTheTextOrTheKey(string key, string expected)

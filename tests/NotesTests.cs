@@ -28,9 +28,7 @@ public class NotesTests
     [Fact]
     public void ANoteTappedInTheLevelIsSavedShownAndFliesToTheHelpButton()
     {
-        Stage.begin();
-        Game game = Stage.level(typeof(LevelBase21), 20);
-        Stage.frames(2);
+        Game game = Stage.level21(2);
         game.helpButton.rectTransform.position = new Vector3(900, 100, 0);
         LevelBase21.noteSecret.focused = true;
         LevelBase.pointerStartPositionRelative = LevelBase.pointerPositionRelative;
@@ -53,9 +51,7 @@ public class NotesTests
     [Fact]
     public void ADragEndingOnTheNoteDoesNotPickItUp()
     {
-        Stage.begin();
-        Game game = Stage.level(typeof(LevelBase21), 20);
-        Stage.frames(2);
+        Game game = Stage.level21(2);
         LevelBase21.noteSecret.focused = true;
         LevelBase.pointerStartPositionRelative = new Vector2(0.2f, 0.5f);
         LevelBase.pointerPositionRelative = new Vector2(0.3f, 0.5f);

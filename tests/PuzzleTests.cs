@@ -28,14 +28,6 @@ public class PuzzleTests
         return LevelBase.registerElement(name);
     }
 
-    static void tap(Action process, Element element)
-    {
-        element.focused = true;
-        LevelBase.currentEventType = InteractionEvent.Up;
-        process();
-        element.focused = false;
-    }
-
     static void updates(Action process, int count = 120)
     {
         for (int i = 0; i < count; i++)
@@ -86,17 +78,17 @@ public class PuzzleTests
         var puzzle = new SwapPuzzle(pieces, places, new List<int> { 1, 0, 2 }, new List<List<int>> { new List<int> { 0, 1, 2 } }, 0.1f, 0.2f, 5f);
         Action process = () => puzzle.process();
 
-        tap(process, pieces[0]);
+        Stage.tap(process, pieces[0]);
         updates(process);
         Assert.Equal(at(places[1]), at(pieces[0])); // not enabled: the tap was ignored
 
         puzzle.enable();
-        tap(process, pieces[0]);
+        Stage.tap(process, pieces[0]);
         updates(process);
         Assert.False(puzzle.isSolved());
         Assert.NotEqual(at(places[1]), at(pieces[0])); // raised
 
-        tap(process, pieces[1]);
+        Stage.tap(process, pieces[1]);
         updates(process);
         Assert.True(puzzle.isSolved());
         Assert.Equal(at(places[0]), at(pieces[0]));
@@ -121,9 +113,9 @@ public class PuzzleTests
         updates(process);
         Assert.False(puzzle.isSolved());
 
-        tap(process, pieces[0]);
+        Stage.tap(process, pieces[0]);
         updates(process);
-        tap(process, pieces[2]);
+        Stage.tap(process, pieces[2]);
         updates(process);
         Assert.True(puzzle.isSolved());
         Assert.Equal(at(places[2]), at(pieces[0]));
@@ -140,13 +132,13 @@ public class PuzzleTests
         Action process = () => puzzle.process();
         puzzle.enable();
 
-        tap(process, pieces[1]); // an empty cannot be picked first
+        Stage.tap(process, pieces[1]); // an empty cannot be picked first
         updates(process);
-        tap(process, pieces[0]); // so this picks the four instead of swapping
+        Stage.tap(process, pieces[0]); // so this picks the four instead of swapping
         updates(process);
         Assert.False(puzzle.isSolved());
 
-        tap(process, pieces[1]);
+        Stage.tap(process, pieces[1]);
         updates(process);
         Assert.True(puzzle.isSolved());
         Assert.Equal(at(places[1]), at(pieces[0]));
@@ -160,7 +152,7 @@ public class PuzzleTests
         var puzzle = new MemoryPuzzle(cards, new[] { 0, 1, 0, 1 });
         Action process = () => puzzle.process();
         puzzle.enable();
-        void flip(int a, int b) { tap(process, cards[a]); tap(process, cards[b]); endAnimations(process); }
+        void flip(int a, int b) { Stage.tap(process, cards[a]); Stage.tap(process, cards[b]); endAnimations(process); }
 
         flip(0, 1);
         Assert.Equal(0f, cards[0].current);
@@ -182,7 +174,7 @@ public class PuzzleTests
         var puzzle = new ArrowsPuzzle(a, b, directions, 0, 0, 1, 1);
         Action process = () => puzzle.process();
         puzzle.enable();
-        void press(Element button) { tap(process, button); endAnimations(process); }
+        void press(Element button) { Stage.tap(process, button); endAnimations(process); }
         endAnimations(process);
 
         Assert.Equal(1f, a[0, 0].current); // the start is lit
@@ -263,7 +255,7 @@ public class PuzzleTests
 
         if (raiseBlocker)
         {
-            tap(process, button);
+            Stage.tap(process, button);
             endAnimations(process);
             Assert.Equal(1f, blocker.current);
         }
@@ -291,7 +283,7 @@ public class PuzzleTests
     static void step(squareGridMover puzzle, Element button)
     {
         Action process = () => puzzle.process();
-        tap(process, button);
+        Stage.tap(process, button);
         endAnimations(process);
         updates(process, 60);
     }

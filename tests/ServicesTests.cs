@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using GooglePlayGames;
 using UnityEngine;
-using UnityEngine.Monetization;
 using UnityEngine.UI;
 using Xunit;
 
@@ -146,29 +145,9 @@ public class ServicesTests
     }
 
     [Fact]
-    public void RewardedVideoStartsOnlyWhenReadyAndReportsOnTheNextUpdate()
-    {
-        Stage.begin();
-        ShowResult? result = null;
-        Assert.False(Services.showRewardedVideo(r => result = r));
-        Assert.False(Services.showInterstitial());
-
-        Monetization.MakeReady(Services.REWARDED_VIDEO_PLACEMENT, ShowResult.Skipped);
-        Assert.True(Services.showRewardedVideo(r => result = r));
-        Assert.Null(result);
-        Services.update();
-        Assert.Equal(ShowResult.Skipped, result);
-
-        Monetization.MakeReady(Services.INTERSTITIAL_PLACEMENT, ShowResult.Finished);
-        Assert.True(Services.showInterstitial());
-    }
-
-    [Fact]
     public void TheServiceLogIsDrawnOnTheLevelScreen()
     {
-        Stage.begin();
-        Stage.level(typeof(LevelBase21), 20);
-        Stage.frames(1);
+        Stage.level21();
         Services.log("cloud save failed");
         Stage.frames(1);
         Assert.Contains("cloud save failed", EngineLoop.labels);

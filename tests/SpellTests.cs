@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using L = LevelBase21;
@@ -11,8 +10,8 @@ public class SpellTests
     public static TrailDrawer drawer(Game game)
     {
         TrailDrawer drawer = game.gestureTrailDrawer;
-        typeof(TrailDrawer).GetField("drawDistance", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(drawer, 1f);
-        typeof(TrailDrawer).GetField("stepLength", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(drawer, 0.002f);
+        Stage.set(drawer, "drawDistance", 1f);
+        Stage.set(drawer, "stepLength", 0.002f);
         return drawer;
     }
 

@@ -99,6 +99,31 @@ public static class Stage
         return cage;
     }
 
+    // Level 21 started and run for some frames.
+    public static Game level21(int frames = 1)
+    {
+        begin();
+        Game game = level(typeof(LevelBase21), 20);
+        Stage.frames(frames);
+        return game;
+    }
+
+    // A tap on an element, as Game leaves it for the level on the pointer's release: the element
+    // focused and hit, then an Up event.
+    public static void tap(Action process, Element element)
+    {
+        element.focused = element.hit = true;
+        LevelBase.currentEventType = InteractionEvent.Up;
+        process();
+        element.focused = element.hit = false;
+    }
+
+    // Sets a component's serialized field, public or not, as the scene would hold it.
+    public static void set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+    }
+
     public static T child<T>(Component parent) where T : Component
     {
         var go = new GameObject(typeof(T).Name);

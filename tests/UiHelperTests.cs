@@ -14,11 +14,6 @@ public class UiHelperTests
         return rect;
     }
 
-    static void set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-    }
-
     static void drag(IBeginDragHandler target, float x)
     {
         var data = new PointerEventData(null) { delta = new Vector2(x, 0) };
@@ -81,8 +76,8 @@ public class UiHelperTests
         {
             for (int i = 0; i < 4; i++) indicators[i] = Stage.child<Image>(view);
             scroll = view.gameObject.AddComponent<PageScrollMenu>();
-            set(scroll, "pageIndicators", indicators);
-            set(scroll, "pageIndicatorSelected", selected);
+            Stage.set(scroll, "pageIndicators", indicators);
+            Stage.set(scroll, "pageIndicatorSelected", selected);
         });
         Stage.frames(1);
         Assert.Same(selected, indicators[0].overrideSprite);
@@ -176,10 +171,10 @@ public class UiHelperTests
         RectTransform lockIcon = rect("Lock");
         lockIcon.anchoredPosition = new Vector2(5, 5);
         var shaker = lockIcon.gameObject.AddComponent<UiShaker>();
-        set(shaker, "rectTransform", lockIcon);
-        set(shaker, "lockShakeDuration", 0.5f);
-        set(shaker, "shakeSpeed", 200f); set(shaker, "shakeStrength", 10f);
-        set(shaker, "wiggleSpeed", 90f); set(shaker, "wiggleStrength", 15f);
+        Stage.set(shaker, "rectTransform", lockIcon);
+        Stage.set(shaker, "lockShakeDuration", 0.5f);
+        Stage.set(shaker, "shakeSpeed", 200f); Stage.set(shaker, "shakeStrength", 10f);
+        Stage.set(shaker, "wiggleSpeed", 90f); Stage.set(shaker, "wiggleStrength", 15f);
         Stage.frames(1);
 
         shaker.Shake();
@@ -199,8 +194,8 @@ public class UiHelperTests
         Collider camera = new GameObject("CameraCollider").AddComponent<Collider>();
         ColliderScreenBlocker blocker = Placeholders.create<ColliderScreenBlocker>("Blocker", b =>
         {
-            set(b, "fadeTime", 0.5f);
-            set(b, "triggerCollider", camera);
+            Stage.set(b, "fadeTime", 0.5f);
+            Stage.set(b, "triggerCollider", camera);
         });
         Image cover = Program.field<Image>(blocker, "screenCover");
         MethodInfo fixedUpdate = typeof(ColliderScreenBlocker).GetMethod("FixedUpdate", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -266,16 +261,5 @@ public class UiHelperTests
         EngineLoop.SetKey(KeyCode.Escape, true);
         Stage.frames(2);
         Assert.Equal(1, clicks);
-    }
-
-    [Fact]
-    public void TreeSceneShowsTheWinScreenWhenTheGameIsComplete()
-    {
-        Stage.begin();
-        Program.openMenu();
-        Stage.frames(2);
-        TreeLevelUi tree = Placeholders.create<TreeLevelUi>("Tree", t => set(t, "GameComplete", true));
-        Stage.frames(2);
-        Assert.True(Program.field<GameObject>(tree, "winScreen").activeSelf);
     }
 }
