@@ -36,7 +36,7 @@ namespace UnityEngine.XR.iOS
         }
 
 
-        static Matrix4x4 TRS(Vector3 p, Quaternion q)
+        internal static Matrix4x4 TRS(Vector3 p, Quaternion q)
         {
             q = Quaternion.Normalize(q);
             float x = q.x, y = q.y, z = q.z, w = q.w;

@@ -99,11 +99,7 @@ namespace UnityEngine.XR.iOS
                 Vector3 hit = ray.GetPoint(enter);
                 if (!anywhere && (Mathf.Abs(hit.x - plane.Key.x) > plane.Value.x / 2f || Mathf.Abs(hit.z - plane.Key.z) > plane.Value.z / 2f))
                     continue;
-                Matrix4x4 world = UnityARMatrixOps.Identity();
-                world.m03 = hit.x;
-                world.m13 = hit.y;
-                world.m23 = hit.z;
-                hits.Add(new ARHitTestResult { worldTransform = world });
+                hits.Add(new ARHitTestResult { worldTransform = UnityARMatrixOps.TRS(hit, Quaternion.identity) });
             }
             return hits;
         }
