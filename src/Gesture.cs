@@ -128,9 +128,9 @@ public class Gesture
         // calculate the maximum allowed relative start to finish distance
         if (trailPoints.Count >= 2)
         {
-            // Only the first segment is used as the typical segment length; a zero-length first
-            // segment makes the ratio divide by zero.
-            float averageDist = Vector2.Distance(trailPoints[0], trailPoints[1]);
+            float averageDist = 0f;
+            for (int i = 1; i < trailPoints.Count; i++)
+                averageDist += Vector2.Distance(trailPoints[i - 1], trailPoints[i]) / trailAngles.Count;
             // Start-to-end distance as a fraction of the estimated trail length; a closed shape
             // gives near 0, a straight line near 1.
             float startToEndDistance = Vector2.Distance(trailPoints[0], trailPoints[trailPoints.Count - 1]) / (averageDist * trailAngles.Count);

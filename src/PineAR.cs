@@ -64,6 +64,7 @@ public class PineAR
 
         environmentProbe = reflectionProbe;
         // The handler calls into the probe, so it is subscribed only when a probe was passed in.
+        UnityARSessionNativeInterface.AREnvironmentProbeAnchorUpdatedEvent -= EnvironmentProbeAnchorUpdated;
         if (environmentProbe != null)
             UnityARSessionNativeInterface.AREnvironmentProbeAnchorUpdatedEvent +=
                 EnvironmentProbeAnchorUpdated;
@@ -191,7 +192,7 @@ public class PineAR
             camVelocity += Mathf.Pow(posDiff.magnitude / camVelocityScaleCutoff, 2) * camAcceleration * posDiff.normalized * Time.deltaTime;
             // MoveTowards never passes the target, so the step is capped at the remaining distance
             // however large the velocity gets.
-            cam.transform.position = Vector3.MoveTowards(cam.transform.position, actualPos, camVelocity.magnitude);
+            cam.transform.localPosition = Vector3.MoveTowards(cam.transform.localPosition, actualPos, camVelocity.magnitude);
             // Exponential damping keeps the smoothed camera from overshooting; at 60 fps each
             // frame keeps about exp(-10/60), roughly 0.85, of the velocity.
             camVelocity *= Mathf.Exp(-10 * Time.deltaTime);

@@ -30,6 +30,10 @@ public class ArModeTests
     public void InArModeTheCageIsPlacedThroughTheSetupStates()
     {
         var (game, screen) = level(GameMode.Normal);
+        // The AR camera is placed in the space of its parent, which need not sit at the origin.
+        Transform rig = new GameObject("CameraRig").transform;
+        rig.position = new Vector3(0, 10, 0);
+        game.sceneCamera.transform.SetParent(rig, false);
         Stage.frames(2);
         game.CameraPermissionCallback("true");
         Stage.frames(30);
@@ -47,6 +51,7 @@ public class ArModeTests
         UnityARSessionNativeInterface.RaisePlaneAnchorAdded(new Vector3(0, 0, -1.5f), new Vector3(1, 0, 1));
         Stage.frames(2);
         Assert.Equal(SetupState.CageReady, Game.currentSetupState);
+        Assert.Equal(1.5f, game.sceneCamera.transform.localPosition.y, 3);
         Assert.Equal(1.5f, game.cage.transform.position.z, 3);
         Assert.Equal("placeCageScreen placeCageButton", shown(screen));
 

@@ -168,9 +168,10 @@ public class PuzzleTests
     public void ArrowsPuzzleSolvedByFollowingTheArrowsToTheEnd()
     {
         begin();
-        var b = new Element[,] { { el("b00", 0), el("b01", 1) }, { el("b10", 0, 1), el("b11", 1, 1) } };
-        var a = new Element[,] { { el("a00", 0), el("a01", 1) }, { el("a10", 0, 1), el("a11", 1, 1) } };
-        var directions = new Vector2Int[,] { { new Vector2Int(1, 0), new Vector2Int(0, -1) }, { Vector2Int.zero, Vector2Int.zero } };
+        // Two rows of three: the grid need not be square.
+        var b = new Element[,] { { el("b00", 0), el("b01", 1), el("b02", 2) }, { el("b10", 0, 1), el("b11", 1, 1), el("b12", 2, 1) } };
+        var a = new Element[,] { { el("a00", 0), el("a01", 1), el("a02", 2) }, { el("a10", 0, 1), el("a11", 1, 1), el("a12", 2, 1) } };
+        var directions = new Vector2Int[,] { { new Vector2Int(1, 0), new Vector2Int(0, -1), Vector2Int.zero }, { Vector2Int.zero, Vector2Int.zero, Vector2Int.zero } };
         var puzzle = new ArrowsPuzzle(a, b, directions, 0, 0, 1, 1);
         Action process = () => puzzle.process();
         puzzle.enable();
@@ -194,8 +195,8 @@ public class PuzzleTests
     {
         begin();
         Element window = el("window", 0);
-        var arrows = new Element[3, 3];
-        for (int y = 0; y < 3; y++)
+        var arrows = new Element[2, 3]; // two rows of three
+        for (int y = 0; y < 2; y++)
             for (int x = 0; x < 3; x++)
                 arrows[y, x] = el("arrow" + y + x, 5 + x, 5 + y);
         var puzzle = new ArrowBoxPuzzle(window, arrows, 1f, 0, 0, 0.05f);
@@ -204,6 +205,7 @@ public class PuzzleTests
 
         updates(process, 300);
         Assert.True(Vector3.Distance(at(window), at(arrows[0, 0])) < 0.002f);
+        Assert.Equal(1f, Vector3.Distance(at(window), at(arrows[0, 2])), 3); // the last column wraps to the left
         puzzle.moveRight();
         puzzle.moveRight(); // the box is still sliding: ignored
         updates(process, 300);
@@ -211,37 +213,43 @@ public class PuzzleTests
         Assert.True(Vector3.Distance(at(window), at(arrows[0, 1])) < 0.002f);
         puzzle.moveUp(); // wraps to the last row
         updates(process, 300);
-        Assert.Equal(2, puzzle.currentY);
-        Assert.True(Vector3.Distance(at(window), at(arrows[2, 1])) < 0.002f);
+        Assert.Equal(1, puzzle.currentY);
+        Assert.True(Vector3.Distance(at(window), at(arrows[1, 1])) < 0.002f);
     }
 
     [Theory]
-    [InlineData(100f, true)]
-    [InlineData(60f, false)] // less than a quarter turn shifts nothing
-    [InlineData(-100f, false)] // shifts the other way
-    public void RotatingColorPuzzleShiftsTheRingByAQuarterTurn(float degrees, bool solved)
+    [InlineData(0f, 100f, true)]
+    [InlineData(0f, 60f, false)] // less than a quarter turn shifts nothing
+    [InlineData(0f, -100f, false)] // shifts the other way
+    [InlineData(60f, 60f, false)] // part turns of two rotators do not add up
+    public void RotatingColorPuzzleShiftsTheRingByAQuarterTurn(float otherDegrees, float degrees, bool solved)
     {
         begin();
         Element rotator = el("rotator", 0);
+        Element other = el("otherRotator", 10);
         LevelBase.setHotspots(rotator, 4, true);
+        LevelBase.setHotspots(other, 4, true);
         var slots = new[] { el("slot0", 1), el("slot1", 0, 1), el("slot2", -1), el("slot3", 0, -1) };
-        var squares = new[] { el("red", 1), el("green", 0, 1), el("blue", -1), el("yellow", 0, -1) };
+        var otherSlots = new[] { el("slot4", 11), el("slot5", 9) };
+        var squares = new[] { el("red", 1), el("green", 0, 1), el("blue", -1), el("yellow", 0, -1), el("red2", 11), el("green2", 9) };
         var R = ColorSquareColor.Red; var G = ColorSquareColor.Green; var B = ColorSquareColor.Blue; var Y = ColorSquareColor.Yellow;
-        var puzzle = new RotatingColorPuzzle(new[] { rotator }, new[] { slots }, squares, new[] { R, G, B, Y }, new[] { new[] { Y, R, G, B } }, 5f);
+        var puzzle = new RotatingColorPuzzle(new[] { rotator, other }, new[] { slots, otherSlots }, squares, new[] { R, G, B, Y, R, G }, new[] { new[] { Y, R, G, B }, new[] { R, G } }, 5f);
         Action process = () => puzzle.process();
         puzzle.enable();
 
         updates(process, 2);
         Assert.False(puzzle.isSolved());
+        turn(process, other, otherDegrees);
         turn(process, rotator, degrees);
         updates(process);
         Assert.Equal(solved, puzzle.isSolved());
     }
 
     [Theory]
-    [InlineData(false, true)]
-    [InlineData(true, false)] // the raised blocker stops the square after one step
-    public void SquareRotatorSolvedByTwoSpinsUnlessBlocked(bool raiseBlocker, bool solved)
+    [InlineData(false, 1, 40f, 1, true)]
+    [InlineData(true, 1, 40f, 1, false)] // the raised blocker stops the square after one step
+    [InlineData(true, 3, -40f, 0, false)] // a blocker after the last place is a wall before place 0
+    public void SquareRotatorSolvedByTwoSpinsUnlessBlocked(bool raiseBlocker, int blockIndex, float degrees, int firstPlace, bool solved)
     {
         begin();
         Element rotator = el("rotator", 0);
@@ -249,7 +257,7 @@ public class PuzzleTests
         Element square = el("square", 1);
         Element button = el("button", 3);
         Element blocker = el("blocker", 4);
-        var puzzle = new SquareRotatorPuzzle(rotator, places, new[] { square }, new[] { button }, new[] { blocker }, new[] { 1 }, new[] { 0 }, new[] { 2 }, 5f);
+        var puzzle = new SquareRotatorPuzzle(rotator, places, new[] { square }, new[] { button }, new[] { blocker }, new[] { blockIndex }, new[] { 0 }, new[] { 2 }, 5f);
         Action process = () => puzzle.process();
         puzzle.enable();
 
@@ -259,11 +267,11 @@ public class PuzzleTests
             endAnimations(process);
             Assert.Equal(1f, blocker.current);
         }
-        turn(process, rotator, 40);
+        turn(process, rotator, degrees);
         updates(process);
-        Assert.Equal(at(places[1]), at(square));
+        Assert.Equal(at(places[firstPlace]), at(square));
         Assert.False(puzzle.isSolved());
-        turn(process, rotator, 40);
+        turn(process, rotator, degrees);
         updates(process);
         Assert.Equal(solved, puzzle.isSolved());
     }

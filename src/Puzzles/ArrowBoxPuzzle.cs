@@ -27,10 +27,9 @@ public class ArrowBoxPuzzle{
         this.smoothTime = smoothTime;
         currentX = startX;
         currentY = startY;
-        width = arrows.GetLength(0);
-        height = arrows.GetLength(1);
-        // arrows is indexed [y, x], so GetLength(0) gives the row count even though it is stored
-        // in width.
+        // arrows is indexed [y, x], so GetLength(0) gives the row count.
+        width = arrows.GetLength(1);
+        height = arrows.GetLength(0);
         arrowVelocities = new Vector3[height, width];
     }
 
@@ -71,8 +70,8 @@ public class ArrowBoxPuzzle{
                     int dx = i - currentX;
                     int dy = j - currentY;
                     // Wraps the offset into the range -n/2..n/2 so arrows past one edge show up
-                    // beside the other; both axes use height.
-                    dx = Mathf.RoundToInt(Mathf.Repeat(dx + height / 2.0f, height) - height / 2.0f);
+                    // beside the other.
+                    dx = Mathf.RoundToInt(Mathf.Repeat(dx + width / 2.0f, width) - width / 2.0f);
                     dy = Mathf.RoundToInt(Mathf.Repeat(dy + height / 2.0f, height) - height / 2.0f);
                     // Every arrow beyond one step away stacks on the ring one spacing out.
                     dx = Mathf.Clamp(dx, -1, 1);

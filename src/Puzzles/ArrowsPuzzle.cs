@@ -35,9 +35,8 @@ namespace Puzzles
             this.endX = endX;
             this.endY = endY;
 
-            // dimensions.x is the first array length and .y the second, yet elements are read as
-            // [j, i] with i below .x; this only lines up when the grid is square.
-            this.dimensions = new Vector2Int(this.buttons.GetLength(0), this.buttons.GetLength(1));  // Refers to the number of buttons in the puzzle and not the number of arrows.
+            // Elements are read as [j, i] with i below .x, so .x is the second array length.
+            this.dimensions = new Vector2Int(this.buttons.GetLength(1), this.buttons.GetLength(0));  // Refers to the number of buttons in the puzzle and not the number of arrows.
             this.solved = false;
             this.enabled = false;
 

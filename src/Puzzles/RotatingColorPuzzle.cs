@@ -26,7 +26,7 @@ public class RotatingColorPuzzle{
     private float moveSpeed;
     private bool solved;
     private bool enabled;
-    private float currentDelta;
+    private float[] currentDelta;
     private bool solvedDirty;
 
     public RotatingColorPuzzle(Element[] rotators, Element[][] empties, Element[] squareElements, ColorSquareColor[] colors, ColorSquareColor[][] solution, float moveSpeed){
@@ -47,7 +47,7 @@ public class RotatingColorPuzzle{
             }
             colorSquares[i] = new ColorSquare(squareElements[i], empty, colors[i]);
         }
-        currentDelta = 0.0f;
+        currentDelta = new float[rotators.Length];
 
         solvedDirty = true;
         solved = false;
@@ -80,12 +80,12 @@ public class RotatingColorPuzzle{
                 // Turning only counts while every square rests in its slot, so a new shift cannot
                 // start mid-move.
                 if(areAllSquaresOnTarget()){
-                    currentDelta += delta;
+                    currentDelta[i] += delta;
                     // A quarter-turn of accumulated rotation shifts the ring by one slot, opposite
                     // to the sign of the turn.
-                    if(Mathf.Abs(currentDelta) > 0.25f){
-                        spinSquares(i, -Mathf.RoundToInt(Mathf.Sign(currentDelta)));
-                        currentDelta = 0.0f;
+                    if(Mathf.Abs(currentDelta[i]) > 0.25f){
+                        spinSquares(i, -Mathf.RoundToInt(Mathf.Sign(currentDelta[i])));
+                        currentDelta[i] = 0.0f;
                     }
                 }
             }

@@ -129,8 +129,8 @@ public class SquareRotatorPuzzle{
                 for(int j = 0; j < blockIndexes.Length; j++){
                     if(!LevelBase.isAtStart(blockers[j])){
                         // A raised blocker at index b stops forward moves out of place b and
-                        // backward moves out of place b + 1, acting as a wall between them.
-                        if(((squarePositions[i] == blockIndexes[j]) && direction == 1) || (squarePositions[i] == (blockIndexes[j] + 1) && direction == -1)){
+                        // backward moves out of the place after b, acting as a wall between them.
+                        if(((squarePositions[i] == blockIndexes[j]) && direction == 1) || (squarePositions[i] == (blockIndexes[j] + 1) % places.Length && direction == -1)){
                                 blocked = true;
                         }
                     }

@@ -137,6 +137,7 @@ public class SwapWithEmptiesAndMathPuzzle{
 
     private bool solved;
     private bool enabled;
+    private bool disableOnSolved;
 
     private float lowerHeight;
     private float heigherHeight;
@@ -157,6 +158,7 @@ public class SwapWithEmptiesAndMathPuzzle{
         this.swapSpeed = swapSpeed;
         this.places = places;
         this.constraints = constraints;
+        this.disableOnSolved = disableOnSolved;
 
         swaps = new List<Swap>(swapElements.Count);
         // swapValues, empties and initialPositions must each have at least as many entries as
@@ -179,7 +181,7 @@ public class SwapWithEmptiesAndMathPuzzle{
     }
 
     public void process(){
-        if(enabled && !solved){
+        if(enabled && (!disableOnSolved || !solved)){
             if(LevelBase.currentEventType == InteractionEvent.Up){
                 foreach(Swap swap in swaps){
                     if(swap.isFocused() && !swap.isAnimating()){
