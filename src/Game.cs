@@ -1728,7 +1728,7 @@ public class Game : MonoBehaviour
                 // the cage instead of through it.
                 if (distanceFromCage < modeScale * 0.7f && distanceToTarget > modeScale * 0.4f)
                 {
-                    el.flyVelocity += 3.0f * fromCage.normalized * Time.deltaTime;
+                    el.flyVelocity += 3.0f * modeScale * fromCage.normalized * Time.deltaTime;
                     el.flyRotationVelocity = UnityEngine.Random.rotation;
                 }
 
@@ -2296,7 +2296,8 @@ public Camera sceneCamera;
         Services.init();
         Products.init();
 
-        hideHud = PlayerSave.current.gameMode == GameMode.Normal && cameraInIntroModeTimer > 0.0f;
+        // Outside AR the HUD waits for the intro fly-in set below, where no mode yet becomes Normal.
+        hideHud = PlayerSave.current.gameMode != GameMode.AR && !isMenuScene();
 
         restoreButton.SetActive(false);
 
@@ -2854,6 +2855,7 @@ public Camera sceneCamera;
                     // s. It is removed once past -50, and only the first notification in the list
                     // animates.
                     notificationData.element.DOAnchorPosY(20f, 1f);
+                    notificationData.setTween = true;
                 }
                 if (currentPos.y >= 19f)
                 {
@@ -2871,6 +2873,7 @@ public Camera sceneCamera;
                     if (!notificationData.setTween)
                     {
                         notificationData.element.DOAnchorPosY(-100f, 3f);
+                        notificationData.setTween = true;
                     }
                     if (currentPos.y <= -50f)
                     {

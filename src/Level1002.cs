@@ -77,6 +77,9 @@ public class Level1002 : LevelBase1002
         LevelBase.registerZoomArea(LevelBase1002.coin1Zoom, LevelBase1002.camCoin1);
         LevelBase.registerZoomArea(LevelBase1002.doorZoom, LevelBase1002.camDoor);
         LevelBase.registerZoomArea(null, LevelBase1002.camWholeCage);
+        UnityARSessionNativeInterface.ARFaceAnchorAddedEvent -= faceAdded;
+        UnityARSessionNativeInterface.ARFaceAnchorRemovedEvent -= faceRemove;
+        UnityARSessionNativeInterface.ARFaceAnchorUpdatedEvent -= faceUpdate;
         UnityARSessionNativeInterface.ARFaceAnchorAddedEvent += faceAdded;
         UnityARSessionNativeInterface.ARFaceAnchorRemovedEvent += faceRemove;
         UnityARSessionNativeInterface.ARFaceAnchorUpdatedEvent += faceUpdate;
@@ -235,7 +238,7 @@ public class Level1002 : LevelBase1002
         }
         // Once doorWide2 is playing or at its end, the jaw stops driving it, so the door stays
         // open after the first full opening.
-        if (LevelBase.isAtEnd(LevelBase1002.hintsSmile) && !LevelBase.isPlaying(LevelBase1002.doorWide2) && !LevelBase.isAtEnd(LevelBase1002.doorWide2))
+        if (LevelBase.isAtEnd(LevelBase1002.hintsSmile) && !LevelBase.isPlaying(LevelBase1002.doorWide2) && !LevelBase.isAtEnd(LevelBase1002.doorWide2) && LevelBase.currentEventType == InteractionEvent.Update)
         {
             // The same jaw mapping is used for the mouth doors: jawOpen 0.125 gives 0, and jawOpen
             // 0.75 or more gives 1.

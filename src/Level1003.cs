@@ -53,6 +53,9 @@ public class Level1003 : LevelBase1003
 		{
 			hintsDuo_List [i].animateMaterialTo = 1;
 		}
+		UnityARSessionNativeInterface.ARFaceAnchorAddedEvent -= faceAdded;
+		UnityARSessionNativeInterface.ARFaceAnchorRemovedEvent -= faceRemove;
+		UnityARSessionNativeInterface.ARFaceAnchorUpdatedEvent -= faceUpdate;
 		UnityARSessionNativeInterface.ARFaceAnchorAddedEvent += faceAdded;
 		UnityARSessionNativeInterface.ARFaceAnchorRemovedEvent += faceRemove;
 		UnityARSessionNativeInterface.ARFaceAnchorUpdatedEvent += faceUpdate;

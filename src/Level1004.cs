@@ -72,6 +72,9 @@ public class Level1004 : LevelBase1004
         initCageRotation(rotatorCage);
         initKey(keySolved);
         initItems(new [] {missingHornPickUp, thePyramidItself, keyPickup}, new [] { itemMissingHornPickUp, itemTriangle, itemKey });
+        UnityARSessionNativeInterface.ARFaceAnchorAddedEvent -= faceAdded;
+        UnityARSessionNativeInterface.ARFaceAnchorRemovedEvent -= faceRemove;
+        UnityARSessionNativeInterface.ARFaceAnchorUpdatedEvent -= faceUpdate;
         UnityARSessionNativeInterface.ARFaceAnchorAddedEvent += faceAdded;
         UnityARSessionNativeInterface.ARFaceAnchorRemovedEvent += faceRemove;
         UnityARSessionNativeInterface.ARFaceAnchorUpdatedEvent += faceUpdate;

@@ -86,6 +86,9 @@ public class Level1005 : LevelBase1005
         initItems(new[] {crowMoonPlace, buttonPickup, crowHeadPickup, crowLegsPickup, keySolved},
             new[] {itemMoonPiece, itemButton, itemHead, itemLegs, itemKey});
         
+        UnityARSessionNativeInterface.ARFaceAnchorAddedEvent -= faceAdded;
+        UnityARSessionNativeInterface.ARFaceAnchorRemovedEvent -= faceRemove;
+        UnityARSessionNativeInterface.ARFaceAnchorUpdatedEvent -= faceUpdate;
         UnityARSessionNativeInterface.ARFaceAnchorAddedEvent += faceAdded;
         UnityARSessionNativeInterface.ARFaceAnchorRemovedEvent += faceRemove;
         UnityARSessionNativeInterface.ARFaceAnchorUpdatedEvent += faceUpdate;
@@ -579,7 +582,7 @@ public class Level1005 : LevelBase1005
 					toSlide = null;
 				}
         	}
-        	else
+        	else if (Game.isZoomCamera(camThirdBox, true))
         	{
 				float size = Mathf.Clamp(Vector3.Dot(faceForward,Vector3.right) * 1.5f, -1f, 1f);
 				float size2 = Mathf.Clamp(Vector3.Dot(faceForward,Vector3.up) * 1.5f, -1f, 1f);

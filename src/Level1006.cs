@@ -113,6 +113,9 @@ public class Level1006: LevelBase1006{
             LevelBase1006.itemKey
         });
 
+        UnityARSessionNativeInterface.ARFaceAnchorAddedEvent -= faceAdded;
+        UnityARSessionNativeInterface.ARFaceAnchorRemovedEvent -= faceRemove;
+        UnityARSessionNativeInterface.ARFaceAnchorUpdatedEvent -= faceUpdate;
         UnityARSessionNativeInterface.ARFaceAnchorAddedEvent += faceAdded;
         UnityARSessionNativeInterface.ARFaceAnchorRemovedEvent += faceRemove;
         UnityARSessionNativeInterface.ARFaceAnchorUpdatedEvent += faceUpdate;

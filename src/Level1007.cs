@@ -110,6 +110,9 @@ public class Level1007 : LevelBase1007
 
 		// The session callbacks write the face fields below, which processTutorial reads on later
 		// events.
+		UnityARSessionNativeInterface.ARFaceAnchorAddedEvent -= faceAdded;
+		UnityARSessionNativeInterface.ARFaceAnchorRemovedEvent -= faceRemove;
+		UnityARSessionNativeInterface.ARFaceAnchorUpdatedEvent -= faceUpdate;
 		UnityARSessionNativeInterface.ARFaceAnchorAddedEvent += faceAdded;
 		UnityARSessionNativeInterface.ARFaceAnchorRemovedEvent += faceRemove;
 		UnityARSessionNativeInterface.ARFaceAnchorUpdatedEvent += faceUpdate;

@@ -125,6 +125,7 @@ public class Level21 : LevelBase21 {
         if(PlayerSave.current.gameMode == GameMode.AR) {
             ballGravity /= .25f;
             ballSpringConstant /= .25f;
+            ballStopSpeedLimit /= .25f;
         }
 
         // One flag per field button of the four-box, indexed 0 to 3 to match fieldButtons_List.

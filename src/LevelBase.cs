@@ -1659,7 +1659,7 @@ public class LevelBase
                 return true;
             }
         }
-        else if (type == InteractionEvent.Update || type == InteractionEvent.DragEnd)
+        if (type == InteractionEvent.Update || type == InteractionEvent.DragEnd)
         {
             foreach(var rotator in rotators) {
                 if(rotator.focused) {
@@ -2136,7 +2136,7 @@ public class LevelBase
         {
             // A speed of 0 has no sign to flip, so it becomes forward at speed 1.
             var animationSpeedNew = element.animationSpeed == 0 ? 1 : element.animationSpeed * -1;
-            playAnimation(element: element, animationSpeed: animationSpeedNew, resetCurrent: resetCurrent);
+            playAnimation(element: element, animationClip: element.animationClip, animationSpeed: animationSpeedNew, resetCurrent: resetCurrent);
         }
     }
 

@@ -4,8 +4,8 @@ using L = LevelBase21;
 
 public class GameLoopTests
 {
-    // Level 21 past its intro, its screens closed as the scene starts them.
-    static Game level()
+    // Level 21 past its intro (or the time given), its screens closed as the scene starts them.
+    static Game level(float seconds = 8)
     {
         Game game = Stage.level21();
         foreach (Camera camera in Object.FindObjectsOfType<Camera>()) camera.enabled = camera == game.sceneCamera;
@@ -13,7 +13,7 @@ public class GameLoopTests
             game.hintAdScreenRefrence, game.gemTutorialScreenReference, game.buyNoAdsScreenRefrence, game.secretNotesPicker, game.secretNoteScreen,
             game.secretNotesScrollPage, game.newSpellScreen })
             screen.gameObject.SetActive(false);
-        Stage.run(8);
+        Stage.run(seconds);
         return game;
     }
 
@@ -107,6 +107,15 @@ public class GameLoopTests
         Assert.Equal(!optionsOpen, LevelBase.isAtEnd(L.hintSqrButton_1));
         Assert.Equal(!optionsOpen, L.numberHint_1.visible);
         Assert.Equal(L.hintSqrButton_1.current, L.lightsHint_1.current);
+    }
+
+    [Fact]
+    public void TheHudShowsOnceTheIntroFlyInEnds()
+    {
+        Game game = level(1);
+        Assert.False(game.normalModeScreenRefrence.gameObject.activeSelf);
+        Stage.run(7);
+        Assert.True(game.normalModeScreenRefrence.gameObject.activeSelf);
     }
 
     [Fact]

@@ -67,6 +67,22 @@ public class Level21Tests
         Assert.Equal(0, L.ball1.current);
     }
 
+    // In AR each visit starts the balls with the same stop limit.
+    [Fact]
+    public void EveryArVisitKeepsTheBallStopLimit()
+    {
+        float visit()
+        {
+            Stage.begin();
+            PlayerSave.init();
+            PlayerSave.current.gameMode = GameMode.AR;
+            Stage.level(typeof(LevelBase21), 20);
+            Stage.frames(1);
+            return (float)typeof(Level21).GetField("ballStopSpeedLimit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        }
+        Assert.Equal(visit(), visit());
+    }
+
     [Fact]
     public void PlayedThroughToTheKey()
     {

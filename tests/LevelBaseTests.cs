@@ -91,6 +91,11 @@ public class LevelBaseTests
         Assert.Single(game.notifications, n => n.isGem);
         Stage.frames(1);
         Assert.Equal("1/3 " + Localization.lookupInDictionary("gemsFound"), game.notificationGems.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        // It rises for a second, stays two and takes about another to fall away.
+        Stage.run(3.6f);
+        Assert.Single(game.notifications);
+        Stage.run(0.6f);
+        Assert.Empty(game.notifications);
     }
 
     // With the level's three gems collected before, they show placed, the note doors open and the

@@ -321,4 +321,17 @@ public class PuzzleTests
         Assert.Equal(at(places[1, 0]), at(mover));
         Assert.Equal(1f, tiles[0, 0].current);
     }
+
+    // LevelBase's rotator puzzle: a focused rotator turns with the finger while it is dragged.
+    [Fact]
+    public void RotatorPuzzleTurnsWhileDragged()
+    {
+        begin();
+        Element rotator = el("rotator", 0);
+        var rotators = new[] { rotator };
+        LevelBase.rotatorPuzzleInit(rotators, new[] { 0f }, 4);
+        Action process = () => Assert.False(LevelBase.rotatorPuzzleUpdate(rotators, LevelBase.currentEventType, 1, new[] { 1 }));
+        turn(process, rotator, 90);
+        Assert.Equal(0.25f, rotator.current, 3);
+    }
 }
