@@ -373,7 +373,7 @@ public static class Audio
 
 			// Also compares pooled sources that reuse a clip, so the pad applies per clip name
 			// across all active sounds.
-			if(sound.source.clip.name == clipName)
+			if(sound.source != null && sound.source.clip.name == clipName)
 			{
 				if(sound.time > lastTimeSoundWasPlayed)
 				{

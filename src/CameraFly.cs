@@ -30,7 +30,7 @@ public class CameraFly : MonoBehaviour {
 
 
     private void OnEnable() {
-        flyGoalRotation = Vector2.zero;
+        flyGoalRotation = flyModeLook;
         flyLookVelocity = Vector2.zero;
 
         flyGoalPosition = Vector3.zero;

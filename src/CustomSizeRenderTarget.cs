@@ -117,7 +117,9 @@ public class CustomSizeRenderTarget : MonoBehaviour
         targetCamera.targetTexture = texture;
         targetImage.texture        = texture;
         
-        if(oldRenderTexture != null)
+        if(oldRenderTexture != null) {
             oldRenderTexture.Release();
+            Destroy(oldRenderTexture);
+        }
     }
 }

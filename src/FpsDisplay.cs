@@ -35,8 +35,8 @@ public class FpsDisplay : MonoBehaviour {
 
 
         // Only the time between startTiming and stopTiming since the last resetTimer counts, not
-        // the whole frame. For example, 0.004 s gives 250.
-        float currentFps = 1/totalTime;
+        // the whole frame. For example, 0.004 s gives 250; no time measured keeps the last rate.
+        float currentFps = totalTime > 0f ? 1/totalTime : smoothFps;
 
         smoothFps = Mathf.SmoothDamp(smoothFps, currentFps, ref fpsVelocity, fpsSmoothTime);
 

@@ -80,14 +80,14 @@ public class NotePageScroll : MonoBehaviour, IBeginDragHandler, IEndDragHandler,
     }
     newPage = Mathf.Clamp(newPage, 0, (int)pagesAvailable - 1);
 
-    velocity = Mathf.Abs(velocity);
+    velocity = -velocity;
     // E.g. page 3 of 7 gives 3/6 = 0.5.
     endPosition = (float)newPage / (pageCount - 1);
 
   }
 
   public void MoveBackPage() {
-    endPosition -= 1.0f / (pageCount - 1);
+    endPosition = Mathf.Max(0f, endPosition - 1.0f / (pageCount - 1));
   }
 
   public void moveToPosition(int position){

@@ -169,7 +169,7 @@ public class PageScroll : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDr
         newPage = Mathf.Clamp(newPage, 0, contentPages.Length - 1);
 
         // The eased targetposition is dependant on the velocity we let go with, so take this in account
-        dragVelocity = Mathf.Abs(dragVelocity);
+        dragVelocity = -dragVelocity;
 
         // Set targetposition
         targetPosition = newPage / ((float)contentPages.Length - 1);

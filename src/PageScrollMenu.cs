@@ -85,7 +85,7 @@ public class PageScrollMenu : MonoBehaviour, IBeginDragHandler, IEndDragHandler,
     }
     page = Mathf.Clamp(page, 0, (int)pagesAvailable - 1);
 
-    velocity = Mathf.Abs(velocity);
+    velocity = -velocity;
     // With 4 pages, page 2 gives 2/3 ≈ 0.667.
     endPosition = (float)page / (pageCount - 1);
 
@@ -95,6 +95,6 @@ public class PageScrollMenu : MonoBehaviour, IBeginDragHandler, IEndDragHandler,
   /// Only the target moves; page and the indicators are left as they are.
   /// </summary>
   public void MoveBackPage() {
-    endPosition -= 1.0f / (pageCount - 1);
+    endPosition = Mathf.Max(0f, endPosition - 1.0f / (pageCount - 1));
   }
 }

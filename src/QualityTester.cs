@@ -109,14 +109,14 @@ public class QualityTester : MonoBehaviour
 
     private void Start()
     {
+        fpsNextPeriod = Time.realtimeSinceStartup + fpsMeasurePeriod;
     }
 
     void Update()
     {
         // calculate the current fps count
         fpsAccumulator++;
-        // fpsNextPeriod starts at 0, so the first reading covers only the first frame; later ones
-        // are frames per period, e.g. 30 frames over 0.5 s gives 60.
+        // Readings are frames per period, e.g. 30 frames over 0.5 s gives 60.
         if (Time.realtimeSinceStartup > fpsNextPeriod)
         {
             currentFps = (int)(fpsAccumulator / fpsMeasurePeriod);

@@ -73,7 +73,7 @@ public class WalkthroughSystem {
     #endregion
 
     /// <summary>
-    /// Only replaced by a load that succeeds. A failed load leaves the previous recording in place.
+    /// Null after a failed load, so that play() starts nothing.
     /// </summary>
     static RecordingCompressed recordingCompressed;
 
@@ -238,14 +238,12 @@ public class WalkthroughSystem {
                     int nextIndex = 0;
                     float nextTimestamp = 0.0f;
                     for (int j = 0; j < objectTrack.scale.Length; j++) {
-                        // Picks the latest sample not after the current time, and the one before
-                        // it.
-                        if (timestampFromUShort(objectTrack.scale[j].timestamp) <= time) {
-                            nextIndex = j;
-                            nextTimestamp = timestampFromUShort(objectTrack.scale[j].timestamp);
+                        nextIndex = j;
+                        if (timestampFromUShort(objectTrack.scale[j].timestamp) >= time) {
+                            break;
                         }
                     }
-
+                    nextTimestamp = timestampFromUShort(objectTrack.scale[nextIndex].timestamp);
                     int previousIndex = Mathf.Max(0, nextIndex - 1);
                     float prevTimestamp = timestampFromUShort(objectTrack.scale[previousIndex].timestamp);
                     prevTimestamp = Mathf.Max(Mathf.Max(0.0f, nextTimestamp - SAMPLE_RATE), prevTimestamp);
@@ -477,14 +475,17 @@ public class WalkthroughSystem {
             BinaryFormatter binaryFormatter = new BinaryFormatter();
             binaryFormatter.SurrogateSelector = surrogateForVectorsQuaternions();
             recordingCompressed = (RecordingCompressed)binaryFormatter.Deserialize(stream);
-        } catch {
-
+        } catch (Exception e) {
+            recordingCompressed = null;
+            Debug.LogError("Walkthrough " + level + " " + quest + " could not be loaded: " + e.Message);
         }
     }
     /// <summary>
     /// The live level is hidden and the clone takes its place until stop().
     /// </summary>
     public static void play() {
+        if (recordingCompressed == null)
+            return;
         signal = Signal.Play;
         levelContainer.gameObject.SetActive(false);
         hiddenClone.SetActive(true);

@@ -60,9 +60,6 @@ public class hintAdScreen : MonoBehaviour
             this.title.gameObject.SetActive(true);
             this.hintScreen.gameObject.SetActive(true);
             this.optionsButton.SetActive(true);
-            // Hides this whole panel while restoring the hint screen, so reopening goes through
-            // OnEnable again.
-            this.gameObject.SetActive(false);
         }
         else if (this.iapScreen.gameObject.activeSelf)
         {

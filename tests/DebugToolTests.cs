@@ -10,6 +10,9 @@ public class DebugToolTests
     public void FpsDisplayShowsTheRateOfGameUpdate()
     {
         Game game = Stage.level21(2);
+        // A reading with no time measured since the reset keeps the rate.
+        game.fpsDisplay.resetTimer();
+        game.fpsDisplay.updateDisplay();
         float fps = float.Parse(Program.field<Text>(game.fpsDisplay, "fpsText").text);
         Assert.True(fps > 0 && fps < float.PositiveInfinity, "fps " + fps);
     }
@@ -39,10 +42,10 @@ public class DebugToolTests
         Stage.begin();
         QualityTester tester = Placeholders.create<QualityTester>("Quality", q => Stage.set(q, "fpsMeasurePeriod", 0.5f));
         Stage.frames(1);
-        Assert.Equal("2 FPS", Program.field<Text>(tester, "fpsText").text);
-        // The next reading counts the frames run until a period of real time has passed.
-        int frames = 0;
-        while (Program.field<float>(tester, "fpsNextPeriod") == 0.5f)
+        // The first reading counts the frames run until a period of real time has passed since the start.
+        float period = Program.field<float>(tester, "fpsNextPeriod");
+        int frames = 1;
+        while (Program.field<float>(tester, "fpsNextPeriod") == period)
         {
             Stage.frames(1);
             frames++;

@@ -95,6 +95,7 @@ public class HintTests
         screen.Back();
         Stage.frames(1);
         Assert.False(WalkthroughSystem.isPlaying());
+        Assert.True(screen.gameObject.activeSelf && shows(screen, "hintScreen")); // back on the hint screen
         Assert.True(game.cage.activeSelf);
         Assert.False(clone.activeSelf);
         Assert.DoesNotContain(EngineLoop.log, l => l.StartsWith("Exception"));
@@ -116,6 +117,19 @@ public class HintTests
         Assert.True(shows(screen, "selectionScreen"));
         Assert.Equal(result != ShowResult.Skipped, shows(screen, "adErrorScreen"));
         Assert.False(Game.hintAdsSeen[0]);
+    }
+
+    [Fact]
+    public void AMissingRecordingPlaysNothing()
+    {
+        Game game = level21();
+        hintAdScreen screen = Placeholders.create<hintAdScreen>("Hints");
+        screen.PlayHint();
+        Stage.frames(2);
+        Assert.False(WalkthroughSystem.isPlaying());
+        Assert.True(game.cage.activeSelf);
+        Assert.Contains(EngineLoop.log, l => l.Contains("Walkthrough 20 " + LevelBase.questNames[0] + " could not be loaded"));
+        Assert.DoesNotContain(EngineLoop.log, l => l.StartsWith("Exception"));
     }
 
     [Fact]
