@@ -8,7 +8,7 @@ public class ArModeTests
     static readonly string[] screenParts = { "placeCageScreen", "placeCageText", "arLookLocation", "placeCageButton", "moveCageText", "arCagePosition", "playButton" };
 
     // Level 21 with its place-cage screen, started in the given mode.
-    static (Game, PlaceCageScreen) level(GameMode mode)
+    internal static (Game, PlaceCageScreen) level(GameMode mode)
     {
         Stage.begin();
         PlayerSave.init();

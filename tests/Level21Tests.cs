@@ -73,10 +73,7 @@ public class Level21Tests
     {
         float visit()
         {
-            Stage.begin();
-            PlayerSave.init();
-            PlayerSave.current.gameMode = GameMode.AR;
-            Stage.level(typeof(LevelBase21), 20);
+            ArModeTests.level(GameMode.AR);
             Stage.frames(1);
             return (float)typeof(Level21).GetField("ballStopSpeedLimit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
         }
