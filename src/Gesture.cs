@@ -45,6 +45,7 @@ public class Gesture
         // and the total match rate of the gesture
         int trailPointIter = 0;
         int totalMatchRate = 0;
+        int countedEnd = 0;
 
         // iterate over all gesture steps
         foreach (GestureStep step in steps)
@@ -97,8 +98,9 @@ public class Gesture
                 trailPointIter = stepEndLocation - (stepMatchRate - stepMinLength);
 
                 // add all correct movements for this step to the total matchrate of the gesture,
-                // but only movements in the required direction and not more than required!
-                totalMatchRate += stepMatchRate;
+                // but only movements in the required direction and none an earlier step counted!
+                totalMatchRate += Mathf.Clamp(stepEndLocation - countedEnd, 0, stepMatchRate);
+                countedEnd = Mathf.Max(countedEnd, stepEndLocation);
             }
             else
             {
@@ -112,8 +114,6 @@ public class Gesture
 
         int maxMissedRecognition = System.Math.Max(absoluteMaxError, Mathf.RoundToInt(relativeMaxError * trailAngles.Count));
 
-        // Rewound segments may be counted by two steps, so totalMatchRate can exceed the segment
-        // count.
         if (totalMatchRate < minSteps)
         {
             // the trail is too short to match, return;
