@@ -275,7 +275,7 @@ namespace UnityEngine
             if (t.IsValueType)
             {
                 if (!StructHasRefs(t)) return v;
-                object boxed = RuntimeHelpers_Copy(v);
+                object boxed = s_MemberwiseClone.Invoke(v, null);
                 RemapFields(boxed, map, visited);
                 return boxed;
             }
@@ -325,10 +325,5 @@ namespace UnityEngine
         }
 
         static readonly MethodInfo s_MemberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
-
-        static object RuntimeHelpers_Copy(object boxedStruct)
-        {
-            return s_MemberwiseClone.Invoke(boxedStruct, null);
-        }
     }
 }

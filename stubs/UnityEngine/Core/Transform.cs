@@ -163,7 +163,7 @@ namespace UnityEngine
         public Quaternion localRotation
         {
             get { return m_LocalRotation; }
-            set { m_LocalRotation = Normalize(value); }
+            set { m_LocalRotation = Quaternion.Normalize(value); }
         }
 
         public Vector3 localScale
@@ -178,13 +178,6 @@ namespace UnityEngine
             set { m_LocalRotation = Quaternion.Euler(value); }
         }
 
-        static Quaternion Normalize(Quaternion q)
-        {
-            float m = Mathf.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
-            if (m < 1e-6f) return Quaternion.identity;
-            return new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
-        }
-
         // ---- world ----
 
         public Vector3 position
@@ -196,7 +189,7 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get { return (object)m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; }
-            set { m_LocalRotation = Normalize((object)m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value); }
+            set { m_LocalRotation = Quaternion.Normalize((object)m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value); }
         }
 
         public Vector3 lossyScale

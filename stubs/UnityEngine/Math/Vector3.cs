@@ -77,12 +77,7 @@ namespace UnityEngine
 
         public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
         {
-            float unsignedAngle = Angle(from, to);
-            float cx = from.y * to.z - from.z * to.y;
-            float cy = from.z * to.x - from.x * to.z;
-            float cz = from.x * to.y - from.y * to.x;
-            float sign = Mathf.Sign(axis.x * cx + axis.y * cy + axis.z * cz);
-            return unsignedAngle * sign;
+            return Angle(from, to) * Mathf.Sign(Dot(axis, Cross(from, to)));
         }
 
         public static Vector3 Project(Vector3 vector, Vector3 onNormal)
