@@ -86,8 +86,7 @@ namespace UnityEngine.EventSystems
 
         void OnEnable()
         {
-            s_Enabled.Remove(this);
-            s_Enabled.Add(this);
+            current = this;
         }
 
         void OnDisable()

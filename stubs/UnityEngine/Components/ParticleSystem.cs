@@ -133,8 +133,7 @@ namespace UnityEngine
         public void SetParticles(Particle[] particles, int size)
         {
             Age();
-            if (particles == null) size = 0;
-            size = Math.Max(0, Math.Min(size, particles == null ? 0 : particles.Length));
+            size = particles == null ? 0 : Math.Max(0, Math.Min(size, particles.Length));
             Particle[] arr = new Particle[size];
             Array.Copy(particles ?? arr, arr, size);
             m_Particles = arr;
@@ -148,21 +147,13 @@ namespace UnityEngine
             float dt = now - m_AgedAt;
             m_AgedAt = now;
             if (dt <= 0f || m_Particles.Length == 0) return;
-            Particle[] arr = (Particle[])m_Particles.Clone();
-            for (int i = 0; i < arr.Length; i++) arr[i].remainingLifetime -= dt;
-            m_Particles = arr;
+            for (int i = 0; i < m_Particles.Length; i++) m_Particles[i].remainingLifetime -= dt;
             Prune();
         }
 
         void Prune()
         {
-            int alive = 0;
-            foreach (Particle p in m_Particles) if (p.remainingLifetime > 0f) alive++;
-            if (alive == m_Particles.Length) return;
-            Particle[] arr = new Particle[alive];
-            int j = 0;
-            foreach (Particle p in m_Particles) if (p.remainingLifetime > 0f) arr[j++] = p;
-            m_Particles = arr;
+            m_Particles = Array.FindAll(m_Particles, p => p.remainingLifetime > 0f);
         }
     }
 }
