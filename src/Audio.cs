@@ -192,11 +192,11 @@ public static class Audio
 			// not null here.
 			if(sound.forceFadeOutTime > 0){
 				float fadeOutLength = sound.fadeOut.keys[sound.fadeOut.length - 1].time;
-				float timeSinceify = Time.time - sound.forceFadeOutTime;
+				float timeSinceFadeOut = Time.time - sound.forceFadeOutTime;
 
-				sound.source.volume = Mathf.Min(sound.source.volume, sound.fadeOut.Evaluate(timeSinceify) * sound.maxVolume);
+				sound.source.volume = Mathf.Min(sound.source.volume, sound.fadeOut.Evaluate(timeSinceFadeOut) * sound.maxVolume);
 
-				if(timeSinceify > fadeOutLength){
+				if(timeSinceFadeOut > fadeOutLength){
 					removeSound(sound, i);
 				}
 			}
