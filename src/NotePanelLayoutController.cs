@@ -27,34 +27,34 @@ public class NotePanelLayoutController : MonoBehaviour {
 		// Needs image.sprite set. The aspect comes from the sprite bounds, not from the
 		// RectTransform.
 		float imageAspect = image.sprite.bounds.size.x/image.sprite.bounds.size.y;
-		float width3 = parent.rect.width - sidePading * 2;
-		float height3 = width3/imageAspect;
+		float imageWidth = parent.rect.width - sidePading * 2;
+		float imageHeight = imageWidth/imageAspect;
 
 		// If the image plus padding would exceed maxImageSize of the panel height, the height is
 		// capped and the width rederived at the same aspect. E.g. height 1000, padding 50, max
 		// 0.75 gives 700.
-		if (((height3+ topPadding)/parent.rect.height) > maxImageSize) {
-		  height3 = maxImageSize*parent.rect.height-topPadding;
-		  width3 = height3 * imageAspect;
+		if (((imageHeight+ topPadding)/parent.rect.height) > maxImageSize) {
+		  imageHeight = maxImageSize*parent.rect.height-topPadding;
+		  imageWidth = imageHeight * imageAspect;
 		}
 
 		image.rectTransform.anchoredPosition = new Vector2(0, -topPadding);
-		image.rectTransform.sizeDelta = new Vector2(width3, height3);
+		image.rectTransform.sizeDelta = new Vector2(imageWidth, imageHeight);
 		
 
 		// The text gets what is left after the image, two paddings and the deco row.
-		float textHeight = parent.rect.height-(height3+topPadding*2)-decoHeight;
+		float textHeight = parent.rect.height-(imageHeight+topPadding*2)-decoHeight;
 		text.rectTransform.anchoredPosition = new Vector2(0, topPadding);
-		text.rectTransform.sizeDelta = new Vector2(width3, textHeight);
+		text.rectTransform.sizeDelta = new Vector2(imageWidth, textHeight);
 
 
-		float height2 = -height3-topPadding-decoHeight/2;
-		float width2 = -(parent.rect.width-width3)/2;
+		float decoY = -imageHeight-topPadding-decoHeight/2;
+		float decoX = -(parent.rect.width-imageWidth)/2;
 
-		deco1.rectTransform.anchoredPosition = new Vector2(width2, height2);
+		deco1.rectTransform.anchoredPosition = new Vector2(decoX, decoY);
 		deco1.rectTransform.sizeDelta = new Vector2(decoHeight*decoAspect, decoHeight);
 
-		deco2.rectTransform.anchoredPosition = new Vector2(-width2, height2);
+		deco2.rectTransform.anchoredPosition = new Vector2(-decoX, decoY);
 		deco2.rectTransform.sizeDelta = new Vector2(decoHeight*decoAspect, decoHeight);
 	}
 
