@@ -29,20 +29,20 @@ public class ScreenSafeAreaScaler : MonoBehaviour
             Vector2 refResolution = GetComponentInParent<CanvasScaler>().referenceResolution;
 
             // Fraction of pixels of the current screen to the target screen resolution
-            Vector2 i = new Vector2(refResolution.x / Screen.width, refResolution.y / Screen.height);
+            Vector2 scale = new Vector2(refResolution.x / Screen.width, refResolution.y / Screen.height);
 
             // convert safe area resolutions from screen pixels to the resolution of the parent canvasscaler
             // and set the offsets accordingly
             var max = Screen.safeArea.max;
-            max.x *= i.x;
-            max.y *= i.y;
+            max.x *= scale.x;
+            max.y *= scale.y;
             // offsetMax is negative inset from the top-right, so the safe-area max is subtracted
             // from the full reference size.
             r.offsetMax = max - refResolution;
 
             Vector2 min = Screen.safeArea.min;
-            min.x *= i.x;
-            min.y *= i.y;
+            min.x *= scale.x;
+            min.y *= scale.y;
             r.offsetMin = min;
 
             lastSafeArea = Screen.safeArea;
