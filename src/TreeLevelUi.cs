@@ -4,8 +4,8 @@ using UnityEngine.UI;
 
 public class TreeLevelUi : MonoBehaviour
 {
-	private  int ambientSoundIndex;
-	private SoundId ambientSoundId;	
+	private  int soundtrackSoundIndex;
+	private SoundId soundtrackSoundId;	
 	[SerializeField]
 	private GameObject winScreen;
 	[SerializeField]
@@ -22,8 +22,8 @@ public class TreeLevelUi : MonoBehaviour
 		
 		Audio.stopAllSounds();		
 		// The int overload of Random.Range excludes the max, so any track index can be chosen.
-		ambientSoundIndex = Random.Range(0, Audio.lib.soundtracksGame.Length);
-		ambientSoundId = Audio.playSound(Audio.lib.soundtracksGame[ambientSoundIndex], false, false, MixerGroup.SOUNDTRACK);
+		soundtrackSoundIndex = Random.Range(0, Audio.lib.soundtracksGame.Length);
+		soundtrackSoundId = Audio.playSound(Audio.lib.soundtracksGame[soundtrackSoundIndex], false, false, MixerGroup.SOUNDTRACK);
 		winScreen.SetActive(GameComplete);
     }
     
@@ -34,14 +34,14 @@ public class TreeLevelUi : MonoBehaviour
 		Audio.update(Vector2.zero, Quaternion.identity);
 		// When the current track starts fading out, a new one is picked. It differs from the last
 		// whenever more than one track exists; with a single track it repeats.
-		if (Audio.isSoundFadingOut(ambientSoundId)) {
-			int index = ambientSoundIndex;
+		if (Audio.isSoundFadingOut(soundtrackSoundId)) {
+			int index = soundtrackSoundIndex;
 			do {
 				index = Random.Range(0, Audio.lib.soundtracksGame.Length);
-			} while (index == ambientSoundIndex && Audio.lib.soundtracksGame.Length > 1);
+			} while (index == soundtrackSoundIndex && Audio.lib.soundtracksGame.Length > 1);
 
-			ambientSoundIndex = index;
-			ambientSoundId = Audio.playSound(Audio.lib.soundtracksGame[ambientSoundIndex], false, false, MixerGroup.SOUNDTRACK);
+			soundtrackSoundIndex = index;
+			soundtrackSoundId = Audio.playSound(Audio.lib.soundtracksGame[soundtrackSoundIndex], false, false, MixerGroup.SOUNDTRACK);
 		}	
     }
 }
