@@ -278,7 +278,7 @@ public class Menu : MonoBehaviour {
   }
 
   public void CycleGraphicsQualityLevel() {
-    Game.SetQualityLevel((GraphicsQualityLevel)((int)(PlayerSave.current.qualityLevel + 1) % Enum.GetValues(typeof(GraphicsQualityLevel)).Length));
+    Game.SetQualityLevel((GraphicsQualityLevel)((PlayerSave.current.qualityLevel + 1) % Enum.GetValues(typeof(GraphicsQualityLevel)).Length));
     applyGraphicsQualityLevel();
     PlayerSave.flush();
   }
@@ -649,7 +649,7 @@ public class Menu : MonoBehaviour {
 
         bool check = (PlayerSave.current.levelsFinished[id] > 0);
         levelSelectButtons[i].check.SetActive(check);
-        levelSelectButtons[i].title.text = ((int)(id + 1)).ToString();
+        levelSelectButtons[i].title.text = (id + 1).ToString();
 
 
         var button = levelSelectButtons[i].GetComponent<Button>();

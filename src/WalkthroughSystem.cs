@@ -147,7 +147,7 @@ public class WalkthroughSystem {
         for (int i = 0; i < inventory.Length; i++) {
             if (inventory[i] != null) {
                 int itemId = inventory[i].itemId;
-                packed = packed | ((ulong)(itemId + 1) << ((int)(i * 8)));
+                packed = packed | ((ulong)(itemId + 1) << (i * 8));
             }
         }
         return packed;
