@@ -263,9 +263,7 @@ public static class Audio
 	public static SoundId playRandomSound(LoadedAudioClip[] clips, bool loop = false, bool ignorePad = false, MixerGroup mixerGroup = MixerGroup.SFX){
 		// clips must not be empty, or the index is out of range.
 		int clipIndex = Random.Range(0, clips.Length);
-		SoundId sound = playSound(clips[clipIndex], loop, ignorePad, mixerGroup);
-
-		return sound;
+		return playSound(clips[clipIndex], loop, ignorePad, mixerGroup);
 	}
 
 	/// <summary>
@@ -464,8 +462,6 @@ public static class Audio
 	static float decibelToLinear(float dB)
 	{
 		// Example: -6 dB gives about 0.5 and 0 dB gives 1.
-		float linear = Mathf.Pow(10.0f, dB / 20.0f);
-
-		return linear;
+		return Mathf.Pow(10.0f, dB / 20.0f);
 	}
 }

@@ -291,16 +291,14 @@ public class PlayerSave
 		int worldCount = 5;
 		int levelCount = 5;
 
-		int maxLevelCount = worldCount * levelCount;
-		return maxLevelCount;
+		return worldCount * levelCount;
 	}
 
 	public static int getMaxGemCount(){
 		int levelCount = getMaxLevelCount();
 		int gemCount = 3;
-		int maxGemCount = levelCount * gemCount;
 
-		return maxGemCount;
+		return levelCount * gemCount;
 	}
 
 	public static bool allLevelsFinished(){
