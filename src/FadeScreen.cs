@@ -36,13 +36,13 @@ public class FadeScreen : MonoBehaviour {
         setTextAlpha(levelCompleteTxt, 0.0f);
         // Level numbers 999, 1000 and 1007 are the special levels. They show levelComplete text in
         // the intro instead of the number.
-        if (Game.currentSelectedLevel == 1000) {
+        if (Game.currentSelectedLevel == Game.SecretLevelIndex) {
             levelCompleteTxt.text = Localization.lookupInDictionary("secretLevel");
         }
         if (Game.currentSelectedLevel + 1 == 501) {
             levelStartTxt.text = string.Empty;
         }
-        if (Game.currentSelectedLevel == 999 || Game.currentSelectedLevel == 1007) {
+        if (Game.currentSelectedLevel == Game.TutorialLevelIndex || Game.currentSelectedLevel == Game.FDTutorialLevelIndex) {
             
             levelCompleteTxt.text = Localization.lookupInDictionary("tutorialLevel");
         }
@@ -66,7 +66,7 @@ public class FadeScreen : MonoBehaviour {
     }
 	
 	void Update () {
-        bool isHintLevel = Game.currentSelectedLevel == 1000 || Game.currentSelectedLevel == 999 || Game.currentSelectedLevel == 1007;
+        bool isHintLevel = Game.currentSelectedLevel == Game.SecretLevelIndex || Game.currentSelectedLevel == Game.TutorialLevelIndex || Game.currentSelectedLevel == Game.FDTutorialLevelIndex;
 
         switch (state) {
             case FadeState.Idle: {
@@ -171,7 +171,7 @@ public class FadeScreen : MonoBehaviour {
                                 if (shouldShowNote) {
                                     // Notes exist only for levels 0 to 24, 999 and 1000. Any other
                                     // level goes straight to the next scene.
-                                    if (Game.levelThatWasLastStarted >= 0 && Game.levelThatWasLastStarted <= 24 || Game.levelThatWasLastStarted == 999 || Game.levelThatWasLastStarted == 1000) {
+                                    if (Game.levelThatWasLastStarted >= 0 && Game.levelThatWasLastStarted <= 24 || Game.levelThatWasLastStarted == Game.TutorialLevelIndex || Game.levelThatWasLastStarted == Game.SecretLevelIndex) {
                                         state = FadeState.ShowingNote;
                                         showNote();
                                         // Breaking here skips loadNextScene this frame; the next
@@ -190,7 +190,7 @@ public class FadeScreen : MonoBehaviour {
                             }
                             else {
                                 if (shouldShowNote) {
-                                    if (Game.levelThatWasLastStarted >= 0 && Game.levelThatWasLastStarted <= 24 || Game.levelThatWasLastStarted == 999 || Game.levelThatWasLastStarted == 1000) {
+                                    if (Game.levelThatWasLastStarted >= 0 && Game.levelThatWasLastStarted <= 24 || Game.levelThatWasLastStarted == Game.TutorialLevelIndex || Game.levelThatWasLastStarted == Game.SecretLevelIndex) {
                                         state = FadeState.ShowingNote;
                                         showNote();
                                         break;
@@ -280,10 +280,10 @@ public class FadeScreen : MonoBehaviour {
         // The note index is the next level number; 1000 maps to 26 and 999 to 0. The text key is
         // 1-based, so index 26 reads "note27".
         int index = Game.levelThatWasLastStarted+1;
-        if (Game.levelThatWasLastStarted == 1000) {
+        if (Game.levelThatWasLastStarted == Game.SecretLevelIndex) {
             index = 26;
         }
-        if(Game.levelThatWasLastStarted == 999) {
+        if(Game.levelThatWasLastStarted == Game.TutorialLevelIndex) {
             index = 0;
         }
         notePanel.transform.localScale = 0.8f*Vector3.one;

@@ -714,14 +714,14 @@ public class Menu : MonoBehaviour {
       if(showLevelConfirmation) {
         if(PlayerSave.current.gameMode == GameMode.Normal && !PlayerSave.current.tutorialFinished && !Game.isFaceLevel(id)) {
           Game.levelAfterTutorial = id;
-          id = 999;
+          id = Game.TutorialLevelIndex;
         } else if(PlayerSave.current.gameMode == GameMode.AR && !PlayerSave.current.tutorialFinishedAR) {
           Game.levelAfterTutorial = id;
-          id = 999;
+          id = Game.TutorialLevelIndex;
         } else if(Game.isFaceLevel(id) && !PlayerSave.current.tutorialFinishedFD) {
           //Face Tutorial
           Game.levelAfterTutorial = id;
-          id = 1007;
+          id = Game.FDTutorialLevelIndex;
         }
 
         playLevelIndex = id;

@@ -227,7 +227,7 @@ public class hintAdScreen : MonoBehaviour
         }
 
         // Levels 999 and 1000 hide the diamonds and notes buttons on both screens.
-        bool showExtras = Game.currentSelectedLevel != 999 && Game.currentSelectedLevel != 1000;
+        bool showExtras = Game.currentSelectedLevel != Game.TutorialLevelIndex && Game.currentSelectedLevel != Game.SecretLevelIndex;
         this.hintsScreenDiamondsButton.SetActive(showExtras);
         this.hintsScreenNotesButton.SetActive(showExtras);
         this.selectionScreenDiamondsButton.SetActive(showExtras);
