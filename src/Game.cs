@@ -3099,7 +3099,7 @@ public Camera sceneCamera;
         ////        
         // Toggle 3D Scene Backgrounds based on game context
 
-        bool isInARMode = false 
+        bool showSceneBackground = false 
             || PlayerSave.current.gameMode == GameMode.Normal 
             || (PlayerSave.current.gameMode == GameMode.AR && WalkthroughSystem.isPlaying())
             || (PlayerSave.current.gameMode == GameMode.AR && isMenuScene())
@@ -3107,7 +3107,7 @@ public Camera sceneCamera;
 
         // Normal mode, AR walkthroughs and the AR menu show the skybox and environment. Live AR
         // play clears to a solid colour instead.
-        if (isInARMode || isMenuScene())
+        if (showSceneBackground || isMenuScene())
         {
             sceneCamera.clearFlags = CameraClearFlags.Skybox;
 
