@@ -891,11 +891,11 @@ public class Game : MonoBehaviour
                 // orbit would give at this polar position. The per-frame update multiplies that
                 // residual in and eases it toward identity, so the unzoom starts from the exact
                 // current view instead of snapping.
-                unzoomRotation = sceneCamera.transform.rotation * Quaternion.Inverse(Quaternion.Euler(new Vector3(lerpRotation, normalCameraAngle * (180f/Mathf.PI) + 180f, 0.0f)));
+                unzoomRotation = sceneCamera.transform.rotation * Quaternion.Inverse(Quaternion.Euler(new Vector3(lerpRotation, normalCameraAngle * Mathf.Rad2Deg + 180f, 0.0f)));
             }
             else
             {
-                unzoomRotation = sceneCamera.transform.rotation * Quaternion.Inverse(Quaternion.Euler(new Vector3(cameraLookDownAngle, normalCameraAngle * (180f/Mathf.PI) + 180f, 0.0f)));
+                unzoomRotation = sceneCamera.transform.rotation * Quaternion.Inverse(Quaternion.Euler(new Vector3(cameraLookDownAngle, normalCameraAngle * Mathf.Rad2Deg + 180f, 0.0f)));
             }
         }
     }
@@ -1706,7 +1706,7 @@ public class Game : MonoBehaviour
             {
                 // In AR the cage is at 0.25 scale, so every distance, speed and threshold of the
                 // gem flight is scaled the same way.
-                float modeScale = PlayerSave.current.gameMode == GameMode.AR ? 0.25f : 1.0f;
+                float modeScale = PlayerSave.current.gameMode == GameMode.AR ? cageArScale : 1.0f;
                 Vector3 toTarget = el.flyTarget.gameObject.transform.position - el.gameObject.transform.position;
                 float distanceToTarget = toTarget.magnitude;
                 Vector3 fromCage = Vector3.ProjectOnPlane(el.gameObject.transform.position - el.flyCageElement.gameObject.transform.position, Vector3.up);
@@ -2419,9 +2419,9 @@ public Camera sceneCamera;
         normalCameraAngle = 0.0f;
         normalCameraHeightTarget = 1.3f;
         normalCameraHeight = 1.3f;
-        normalCameraDistance = 1.75f;
+        normalCameraDistance = cameraUnzoomedDistance;
         normalCameraAngleTarget = 0.0f;
-        normalCameraDistanceTarget = 1.75f;
+        normalCameraDistanceTarget = cameraUnzoomedDistance;
         preventNonArCamMovement = false;
         cameraFlyMode = false;
 
