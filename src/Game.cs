@@ -1013,8 +1013,7 @@ public class Game : MonoBehaviour
         var centerInWorld = (corners[0] + corners[1] + corners[2] + corners[3]) * 0.25f;
         // Inverse of the scaling used for raycasts: camera pixels on the reduced render target are
         // converted back to full screen pixels.
-        var result = camera.WorldToScreenPoint(centerInWorld) / CustomSizeRenderTarget.screenPercentage;
-        return result;
+        return camera.WorldToScreenPoint(centerInWorld) / CustomSizeRenderTarget.screenPercentage;
     }
 
     public static void registerGemPickup(int levelIndex, int gemIndex)
@@ -3441,12 +3440,10 @@ public Camera sceneCamera;
         float c = Mathf.Cos(rad);
 
         // Standard counter-clockwise 2D rotation. Example: (1, 0) by 90° becomes (0, 1).
-        Vector2 result = new Vector2(
+        return new Vector2(
                     (point.x * c - point.y * s),
                     (point.y * c + point.x * s)
                 );
-
-        return result;
     }
 
     /// <summary>
@@ -3481,9 +3478,8 @@ public Camera sceneCamera;
         float angle = rotationHeightToAngle * (polarHeight - cameraHeightTopCageLimit);
         float height = cameraHeightTopCageLimit + polarDistance * Mathf.Sin(angle);
         float distance = polarDistance * Mathf.Cos(angle);
-        float resultAngle = polarAngle;
 
-        return polarToCartesian(resultAngle, height, distance);
+        return polarToCartesian(polarAngle, height, distance);
     }
 
     /// <summary>
