@@ -33,17 +33,17 @@ public static class AnimationSystem
     /// </summary>
     public static Frame sampleFrameAtTime(float time, Timeline timeline, AnimationClamp clampType)
     {
-        float time1 = time;
+        float sampleTime = time;
         // With None the raw time is used. With Repeat, a zero duration yields 0 from Mathf.Repeat.
         if (clampType == AnimationClamp.Clamp)
-            time1 = Mathf.Min(time, timeline.duration);
+            sampleTime = Mathf.Min(time, timeline.duration);
 
         if (clampType == AnimationClamp.Repeat)
-            time1 = Mathf.Repeat(time, timeline.duration);
+            sampleTime = Mathf.Repeat(time, timeline.duration);
 
         // The cached index is a starting point only; when time runs backwards past that frame, the
         // search restarts at the first frame so earlier keys are not skipped.
-        if (time1 < timeline.frames[timeline.lastLookupCache].timestamp)
+        if (sampleTime < timeline.frames[timeline.lastLookupCache].timestamp)
         {
             timeline.lastLookupCache = 0;
         }
@@ -51,22 +51,22 @@ public static class AnimationSystem
         Frame frame = new Frame();
 
         // The loop runs to the end and keeps overwriting, so the last matching frame wins. Past
-        // the final frame, index1 equals i and that frame is returned unblended.
+        // the final frame, nextIndex equals i and that frame is returned unblended.
         for (int i = timeline.lastLookupCache; i < timeline.frames.Length; i++)
         {
-            if (time1 >= timeline.frames[i].timestamp)
+            if (sampleTime >= timeline.frames[i].timestamp)
             {
-                int index1 = Mathf.Min(timeline.frames.Length - 1, i + 1);
-                if (i != index1)
+                int nextIndex = Mathf.Min(timeline.frames.Length - 1, i + 1);
+                if (i != nextIndex)
                 {
-                    float interpoaltedTimeDelta = (timeline.frames[index1].timestamp) - (timeline.frames[i].timestamp);
+                    float interpoaltedTimeDelta = (timeline.frames[nextIndex].timestamp) - (timeline.frames[i].timestamp);
                     // Example: keys at 1.0 and 3.0 with time 1.5 give (1.5-1.0)/2.0 = 0.25. Two
                     // keys with the same timestamp divide by zero here.
-                    float interpolator = (time1 - timeline.frames[i].timestamp) / interpoaltedTimeDelta;
-                    frame.position = Vector3.Lerp(timeline.frames[i].position, timeline.frames[index1].position, interpolator);
-                    frame.rotation = Quaternion.Lerp(timeline.frames[i].rotation, timeline.frames[index1].rotation, interpolator);
-                    frame.scale    = Vector3.Lerp(timeline.frames[i].scale, timeline.frames[index1].scale, interpolator);
-                    frame.timestamp = time1;
+                    float interpolator = (sampleTime - timeline.frames[i].timestamp) / interpoaltedTimeDelta;
+                    frame.position = Vector3.Lerp(timeline.frames[i].position, timeline.frames[nextIndex].position, interpolator);
+                    frame.rotation = Quaternion.Lerp(timeline.frames[i].rotation, timeline.frames[nextIndex].rotation, interpolator);
+                    frame.scale    = Vector3.Lerp(timeline.frames[i].scale, timeline.frames[nextIndex].scale, interpolator);
+                    frame.timestamp = sampleTime;
                 }
                 else
                 {
