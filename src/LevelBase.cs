@@ -1530,10 +1530,10 @@ public class LevelBase
                     // Either order of selection counts as a match.
                     for (var i = 0; i < memory.pairs.Length; i += 2)
                     {
-                        var strand = memory.pairs[i];
-                        var sugar = memory.pairs[i + 1];
+                        var first = memory.pairs[i];
+                        var second = memory.pairs[i + 1];
 
-                        if (strand == memory.piece1 && sugar == memory.piece2 || strand == memory.piece2 && sugar == memory.piece1)
+                        if (first == memory.piece1 && second == memory.piece2 || first == memory.piece2 && second == memory.piece1)
                         {
                             isPair = true;
                             break;
