@@ -98,8 +98,7 @@ public static class AnimationSystem
     public static float timelineDurationForName(AnimationFile file, string name)
     {
         int index = Array.IndexOf(file.names, name);
-        float duration = file.timelines[index].duration;
-        return duration;
+        return file.timelines[index].duration;
     }
 
     public static Frame sampleFrameAtTime(AnimationFile file, float time, string name, AnimationClamp clampType = AnimationClamp.Clamp)

@@ -471,8 +471,7 @@ public class LevelBase
     {
         // A hotspotCount of 0 gives an infinite interval, which makes hotspot lookups meaningless,
         // so every caller must set the count before sampling.
-        var hotspotLength = element.hotspotsLength / element.hotspotCount;
-        return hotspotLength;
+        return element.hotspotsLength / element.hotspotCount;
     }
 
     public static int getCurrentHotspot(Element element)
@@ -1490,8 +1489,7 @@ public class LevelBase
         // store state for next
         swap.state = next;
 
-        var done = swap.state == SwapState.Finished;
-        return done;
+        return swap.state == SwapState.Finished;
     }
 
     // This is the version where each element is unique (only one pair)
@@ -2166,8 +2164,7 @@ public class LevelBase
 
     public static Vector3 getPosition(Element element)
     {
-        var position = element.gameObject.transform.position;
-        return position;
+        return element.gameObject.transform.position;
     }
 
     public static void setPosition(Element element, Vector3 position)
@@ -2739,8 +2736,7 @@ public class LevelBase
     /// </summary>
     public static bool isClip(Element element, int value)
     {
-        var state = element.animationClip == value;
-        return state;
+        return element.animationClip == value;
     }
 
     /// <summary>
@@ -2748,8 +2744,7 @@ public class LevelBase
     /// </summary>
     public static bool isPlaying(Element element)
     {
-        var state = element.animating == true;
-        return state;
+        return element.animating == true;
     }
 
     /// <summary>
