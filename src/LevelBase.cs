@@ -564,7 +564,7 @@ public class LevelBase
         {
             if (element.vibrationHotspotOverride != -1)
             {
-                var intervalSize = 1f / (float)element.vibrationHotspotOverride;
+                var intervalSize = 1f / element.vibrationHotspotOverride;
 
                // With an override of 4 the interval is 0.25. currentPastFrame 0.2 gives 1 and
                // current 0.4 gives 2, so the element vibrates once. The modulo folds a value near
@@ -3226,7 +3226,7 @@ public class LevelBase
                 deadZoneMax *= arScaleModifier;
 
 
-                Vector2 centerPosInPixels = (Vector2)(Camera.main.WorldToScreenPoint(element.gameObject.transform.position) / CustomSizeRenderTarget.screenPercentage);
+                Vector2 centerPosInPixels = Camera.main.WorldToScreenPoint(element.gameObject.transform.position) / CustomSizeRenderTarget.screenPercentage;
                 Vector2 pointerPositionRelativeToCenter = pointerPosition - centerPosInPixels;
 
                 float distanceFromCamera = (element.gameObject.transform.position - Camera.main.transform.position).magnitude;
