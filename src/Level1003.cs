@@ -209,9 +209,9 @@ public class Level1003 : LevelBase1003
 
 		if (Game.isZoomCamera (camHingeBox)) {
 			if (!isAtEnd (hingeBoxDoorL) && rotatorHingeBox.animationClip == 1) {
-				// Casting to int maps BlinkState.Left to 0, so this branch runs only while the
-				// left eye is the one winking; Right or None fall to the else branch.
-				if ((int)getBlinkValue() == 0)
+				// This branch runs only while the left eye is the one winking; Right or None fall
+				// to the else branch.
+				if (getBlinkValue() == BlinkState.Left)
 				{
 					offset(woodGlowFrame, Time.deltaTime);
 					offset (rotatorHingeBox, Time.deltaTime);
@@ -471,7 +471,7 @@ public class Level1003 : LevelBase1003
 				if (isAtStart (doorBox)) {
 					// The red mini slider advances only while the left eye winks, the blue one
 					// only while the right eye winks.
-					if (isAtEnd (sliderPlacedRED, 0f) && (int)getBlinkValue () == 0 && currentEventType == InteractionEvent.Update) {
+					if (isAtEnd (sliderPlacedRED, 0f) && getBlinkValue () == BlinkState.Left && currentEventType == InteractionEvent.Update) {
 
 						offset (miniSliderRed, Time.deltaTime);
 						if (isAtEnd (miniSliderRed))
