@@ -288,11 +288,11 @@ public class Level1003 : LevelBase1003
 					offset (hintsDuo_1, -Time.deltaTime);
 				}
 
-				timeNoFace -= Time.deltaTime;
+				hintEntryCooldown -= Time.deltaTime;
 
-				// timeNoFace doubles as a cooldown: after a hint is entered it is set to 2, so the
+				// After a hint is entered, hintEntryCooldown is set to 2, so the
 				// next hint needs two seconds to pass, even if a gesture stays held.
-				if (index != -1 && timeNoFace <= 0) {
+				if (index != -1 && hintEntryCooldown <= 0) {
 					for (int i = 0; i < currentSlider.Length; i ++)
 					{
 						// The index check is always true here; the break after the first fill
@@ -302,7 +302,7 @@ public class Level1003 : LevelBase1003
 							sliderHints [i] [index].visible = true;
 							play (sliderHints [i] [index]);
 							currentSlider [i] = sliderHints [i] [index];
-							timeNoFace = 2;
+							hintEntryCooldown = 2;
 							break;
 						}
 					}
@@ -370,19 +370,19 @@ public class Level1003 : LevelBase1003
 			glowHintC_List [i].visible = (glowHintC_List[i].current > 0.001f);
 			glowHintD_List [i].visible = (glowHintD_List[i].current > 0.001f);
 		}
-		bool values = true;
+		bool combinationComplete = true;
 		for (int i = 0; i < currentSlider.Length; i++) {
 			if (currentSlider [i] == null) {
-				values = false;
+				combinationComplete = false;
 				break;
 			}
 			// Every slot must be filled and its glow animation finished before the combination is
 			// judged, so a hint still fading in does not count.
 			if (!isAtEnd (currentSlider [i])) {
-				values = false;
+				combinationComplete = false;
 			}  
 		}
-		if (values) {
+		if (combinationComplete) {
 			//Check the combination
 			List<int> indexes = new List<int> ();
 			for (int i = 0; i < currentSlider.Length; i++) {
@@ -685,7 +685,7 @@ public class Level1003 : LevelBase1003
 
 	static Element[][] correctSliders;
 
-	static float timeNoFace = 0;
+	static float hintEntryCooldown = 0;
 	static BlinkState getBlinkValue()
 	{
 		float blended = (rightBlink - leftBlink);
