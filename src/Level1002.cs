@@ -196,8 +196,8 @@ public class Level1002 : LevelBase1002
             {
                 // The brow average is doubled and shifted down by 0.2. For example, brows at 0.1
                 // give 0 and brows at 0.6 give 1, so small brow twitches never move the lever.
-                float value = Mathf.Clamp01(-0.2f + (leftEyebrow + rightEyebrow) / 2f * 2f);
-                LevelBase1002.headLever.current = Mathf.SmoothDamp(LevelBase1002.headLever.current, value, ref headLeverVelocity, 0.2f);
+                float headLeverTarget = Mathf.Clamp01(-0.2f + (leftEyebrow + rightEyebrow) / 2f * 2f);
+                LevelBase1002.headLever.current = Mathf.SmoothDamp(LevelBase1002.headLever.current, headLeverTarget, ref headLeverVelocity, 0.2f);
                 LevelBase.animateToEnd(LevelBase1002.headLever, 0.99f, 1f);
             }
             else
@@ -218,14 +218,14 @@ public class Level1002 : LevelBase1002
         {
             // Each lever only drives toward fully on or fully off, so a partial smile doesn't hold
             // it halfway. The max speed of 0.45 units per second caps how fast it can swing.
-            float value2 = (leftSmile > boundaryLimit && Game.isZoomCamera(LevelBase1002.camCoin1)) ? 1 : 0;
-            LevelBase1002.leverAuto1.current = Mathf.SmoothDamp(LevelBase1002.leverAuto1.current, value2, ref leftSmileVelocity, 0.05f, 0.45f);
+            float leftLeverTarget = (leftSmile > boundaryLimit && Game.isZoomCamera(LevelBase1002.camCoin1)) ? 1 : 0;
+            LevelBase1002.leverAuto1.current = Mathf.SmoothDamp(LevelBase1002.leverAuto1.current, leftLeverTarget, ref leftSmileVelocity, 0.05f, 0.45f);
             LevelBase.animateToEnd(LevelBase1002.leverAuto1, 0.99f, 1f);
         }
         if (LevelBase1002.leverAuto2.usable && LevelBase.currentEventType == InteractionEvent.Update)
         {
-            float value3 = (rightSmile > boundaryLimit && Game.isZoomCamera(LevelBase1002.camCoin1)) ? 1 : 0;
-            LevelBase1002.leverAuto2.current = Mathf.SmoothDamp(LevelBase1002.leverAuto2.current, value3, ref rightSmileVelocity, 0.05f, 0.45f);
+            float rightLeverTarget = (rightSmile > boundaryLimit && Game.isZoomCamera(LevelBase1002.camCoin1)) ? 1 : 0;
+            LevelBase1002.leverAuto2.current = Mathf.SmoothDamp(LevelBase1002.leverAuto2.current, rightLeverTarget, ref rightSmileVelocity, 0.05f, 0.45f);
             LevelBase.animateToEnd(LevelBase1002.leverAuto2, 0.99f, 1f);
         }
         // Both levers are locked once they are both at their end, so relaxing the smile can't undo
@@ -242,8 +242,8 @@ public class Level1002 : LevelBase1002
         {
             // The same jaw mapping is used for the mouth doors: jawOpen 0.125 gives 0, and jawOpen
             // 0.75 or more gives 1.
-            float value4 = Game.isZoomCamera(LevelBase1002.camCoin1) ? Mathf.Clamp01(-0.2f + jawOpen * 1.6f) : 0f;
-            LevelBase1002.doorWide2.current = Mathf.SmoothDamp(LevelBase1002.doorWide2.current, value4, ref doorWideVelocity, 0.1f);
+            float doorWideTarget = Game.isZoomCamera(LevelBase1002.camCoin1) ? Mathf.Clamp01(-0.2f + jawOpen * 1.6f) : 0f;
+            LevelBase1002.doorWide2.current = Mathf.SmoothDamp(LevelBase1002.doorWide2.current, doorWideTarget, ref doorWideVelocity, 0.1f);
         }
         // The coin becomes usable only while the door is within 0.25 of its end. Closing the door
         // makes the coin unusable again.
@@ -441,8 +441,8 @@ public class Level1002 : LevelBase1002
                 // Head turn is scaled by 1.5 and clamped to ±1, then mapped onto 0..1 for head1.
                 // For example, a dot of 0.2 gives head1 0.65, and any dot of about 0.67 or more
                 // pins it to one end.
-                float num = Mathf.Clamp(Vector3.Dot(faceForward, Vector3.right) * 1.5f, -1f, 1f);
-                LevelBase1002.head1.current = Mathf.SmoothDamp(LevelBase1002.head1.current, 0.5f + num / 2f, ref hootHeadVelocity, 0.1f);
+                float headTurn = Mathf.Clamp(Vector3.Dot(faceForward, Vector3.right) * 1.5f, -1f, 1f);
+                LevelBase1002.head1.current = Mathf.SmoothDamp(LevelBase1002.head1.current, 0.5f + headTurn / 2f, ref hootHeadVelocity, 0.1f);
             }
             else
             {
