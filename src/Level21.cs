@@ -1119,9 +1119,9 @@ public class Level21 : LevelBase21 {
     /// </summary>
     static void processNewSpellLearned() {
         bool closeEnoughToCamera = closeEnough(Game.instance.sceneCamera.transform.position, camEye.gameObject.transform.position);
-        bool showed = Game.isZoomCamera( camEye, true ) && !showedSpellLearned && PlayerSave.current.levelsFinished[Game.currentSelectedLevel] == 0 && closeEnoughToCamera;
+        bool shouldShow = Game.isZoomCamera( camEye, true ) && !showedSpellLearned && PlayerSave.current.levelsFinished[Game.currentSelectedLevel] == 0 && closeEnoughToCamera;
         
-        if(showed) {
+        if(shouldShow) {
             if(isAtEnd( eyeBox)) {
                 Game.instance.newSpellShown[ 4 ] = true;
                 
