@@ -806,16 +806,16 @@ public class Level1004 : LevelBase1004
     /// </summary>
     static List<Element> getNeighbourElements(Element gridElement)
     {
-        List<Element> w = new List<Element>();
+        List<Element> neighbours = new List<Element>();
         for (int i = 0; i < 4; i++)
         {
             Element neighbour = getElementFromGrid(gridElement, (Direction) i);
             if (neighbour != null)
             {
-                w.Add(neighbour);
+                neighbours.Add(neighbour);
             }
         }
-        return w;
+        return neighbours;
     }
 
     /// <summary>
