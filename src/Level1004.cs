@@ -936,9 +936,9 @@ public class Level1004 : LevelBase1004
     public static void syncColorAlphaWithCurrent(Element element)
     {
         Renderer rendererHandle = element.gameObject.GetComponent<Renderer>();
-        Color h = rendererHandle.material.color;
-        h.a = element.current;
-        rendererHandle.material.color = h;
+        Color color = rendererHandle.material.color;
+        color.a = element.current;
+        rendererHandle.material.color = color;
     }
 
     static void processSounds()
