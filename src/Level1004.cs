@@ -342,12 +342,10 @@ public class Level1004 : LevelBase1004
                                     {
                                         play(iceRotator1, 3f, -1, 0f, 0);
                                         timeToResetRotator = 0f;
-                                        var element = IceBoxTwo;
                                         // Each solved rotator pair plays the ice box on to its
                                         // next hotspot. With four hotspots, the box needs repeated
                                         // solves before it reaches its end and is hidden.
-                                        var frame = getHotspot(IceBoxTwo) + 1;
-                                        play(element, 1f, -1, 0f, frame);
+                                        play(IceBoxTwo, 1f, -1, 0f, getHotspot(IceBoxTwo) + 1);
                                         GlowFrame_Bot1.current = 0f;
                                         GlowFrame_Bot2.current = 0f;
                                     }
@@ -418,9 +416,7 @@ public class Level1004 : LevelBase1004
                                     {
                                         play(iceRotator2, 3f, -1, 0f, 0);
                                         timeToResetRotator = 0f;
-                                        var element = IceBoxOne;
-                                        var frame = getHotspot(IceBoxOne) + 1;
-                                        play(element, 1f, -1, 0f, frame);
+                                        play(IceBoxOne, 1f, -1, 0f, getHotspot(IceBoxOne) + 1);
                                         GlowFrame_Top1.current = 0f;
                                         GlowFrame_Top2.current = 0f;
                                     }
