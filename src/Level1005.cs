@@ -400,13 +400,13 @@ public class Level1005 : LevelBase1005
         
         // Dot with right is scaled by 1.5 and clamped to -1..1, so a turn gives about 0.27 of x
         // movement to pass the 0.4 threshold (0.27 * 1.5 = 0.405).
-        float size = Mathf.Clamp(Vector3.Dot(faceForward,Vector3.right) * 1.5f, -1f, 1f);
+        float turn = Mathf.Clamp(Vector3.Dot(faceForward,Vector3.right) * 1.5f, -1f, 1f);
         
-        if (size > .4f && mirrowSpehreOne_1.usable)
+        if (turn > .4f && mirrowSpehreOne_1.usable)
         {
             offset(mirrorControl_1, Time.deltaTime * .5f);
         }
-        else if (size < -.4f && mirrowSpehreOne_1.usable)
+        else if (turn < -.4f && mirrowSpehreOne_1.usable)
         {
             offset(mirrorControl_1, -Time.deltaTime * .5f);
         }
@@ -584,8 +584,8 @@ public class Level1005 : LevelBase1005
         	}
         	else if (Game.isZoomCamera(camThirdBox, true))
         	{
-				float size = Mathf.Clamp(Vector3.Dot(faceForward,Vector3.right) * 1.5f, -1f, 1f);
-				float size2 = Mathf.Clamp(Vector3.Dot(faceForward,Vector3.up) * 1.5f, -1f, 1f);
+				float turn = Mathf.Clamp(Vector3.Dot(faceForward,Vector3.right) * 1.5f, -1f, 1f);
+				float tilt = Mathf.Clamp(Vector3.Dot(faceForward,Vector3.up) * 1.5f, -1f, 1f);
 
         		int row = -1;
         		int column = -1;
@@ -615,7 +615,7 @@ public class Level1005 : LevelBase1005
 
                 // Null cells are walls, so a move is taken only toward a face; when several
                 // directions pass, the last check wins and vertical beats horizontal.
-                if (size < -.4f && column > 0) 
+                if (turn < -.4f && column > 0) 
                 {
                     Element toJump = grid[row][column - 1];
 
@@ -627,7 +627,7 @@ public class Level1005 : LevelBase1005
 
                 // Every row has four cells, so the first row's length serves as the column limit
                 // for all rows.
-                if (size > .4f && column < (grid[0].Length - 1)) 
+                if (turn > .4f && column < (grid[0].Length - 1)) 
                 {
                     Element toJump = grid[row][column + 1];
 
@@ -639,7 +639,7 @@ public class Level1005 : LevelBase1005
 
                 // y is positive upward while row indices grow downward, so looking down moves to
                 // row + 1.
-                if (size2 < -.4f && row < (grid.Length - 1)) 
+                if (tilt < -.4f && row < (grid.Length - 1)) 
                 {
                     Element toJump = grid[row+1][column];
 
@@ -649,7 +649,7 @@ public class Level1005 : LevelBase1005
                     }
                 }
 
-                if (size2 > .4f && row > 0) 
+                if (tilt > .4f && row > 0) 
                 {
                     Element toJump = grid[row-1][column];
 
