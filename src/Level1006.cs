@@ -875,10 +875,10 @@ public class Level1006: LevelBase1006{
     /// "Up" at the rest pose selects the opposite arm once empXRoot has turned half way.
     /// </summary>
     static Element getFromPlus(Dir dir){
-        bool uNull = isAtStartCircular(empXRoot);
-        bool fNull = isAtStartCircular(empZ);
+        bool xRootAtStart = isAtStartCircular(empXRoot);
+        bool zAtStart = isAtStartCircular(empZ);
         if(dir == Dir.Up){
-            if(uNull){
+            if(xRootAtStart){
                 return LevelBase1006.secondBoxCrossGlow_2;
             }
             else{
@@ -886,7 +886,7 @@ public class Level1006: LevelBase1006{
             }
         }
         if(dir == Dir.Down){
-            if(uNull){
+            if(xRootAtStart){
                 return LevelBase1006.secondBoxCrossGlow_4;
             }
             else{
@@ -894,7 +894,7 @@ public class Level1006: LevelBase1006{
             }
         }
         if(dir == Dir.Left){
-            if(fNull){
+            if(zAtStart){
                 return LevelBase1006.secondBoxCrossGlow_3;
             }
             else{
@@ -902,7 +902,7 @@ public class Level1006: LevelBase1006{
             }
         }
         if(dir == Dir.Right){
-            if(fNull){
+            if(zAtStart){
                 return LevelBase1006.secondBoxCrossGlow_1;
             }
             else{
