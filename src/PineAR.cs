@@ -195,7 +195,7 @@ public class PineAR
             cam.transform.localPosition = Vector3.MoveTowards(cam.transform.localPosition, actualPos, camVelocity.magnitude);
             // Exponential damping keeps the smoothed camera from overshooting; at 60 fps each
             // frame keeps about exp(-10/60), roughly 0.85, of the velocity.
-            camVelocity *= Mathf.Exp(-10 * Time.deltaTime);
+            camVelocity *= Mathf.Exp(-camVelocityDecay * Time.deltaTime);
 
         }
 
