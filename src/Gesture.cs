@@ -63,11 +63,11 @@ public class Gesture
 
                 // calculate the absolute difference in direction between the current trailpoint
                 // and the direction it should be in
-                float randomAngle = 180f - Mathf.Abs(Mathf.Abs(angle - stepAngle) - 180f);
+                float angleDifference = 180f - Mathf.Abs(Mathf.Abs(angle - stepAngle) - 180f);
 
                 // A segment only counts when strictly under maxDelta; off-direction segments
                 // before the step starts are skipped and neither end nor count toward it.
-                if (randomAngle < step.maxDelta)
+                if (angleDifference < step.maxDelta)
                 {
                     // the movement takes part in the gesture, activate the step and accept the movement
                     // as part of the totoal matchrate of the gesture
