@@ -24,10 +24,10 @@ public class MathSwapPuzzle {
     public MathSwapPuzzle(List<Element> swapElements, List<int> swapValues, List<Element> places, List<int> initialPositions, List<MathSwapPuzzleConstraint> constraints, float lowerHeight, float heigherHeight, float swapSpeed) {
         // AR mode scales both heights and the speed to a quarter. For example, a higher height of
         // 2 becomes 0.5.
-        float magicNumber = (PlayerSave.current.gameMode == GameMode.AR ? 0.25f : 1);
-        lowerHeight *= magicNumber;
-        heigherHeight *= magicNumber;
-        swapSpeed *= magicNumber;
+        float gameModeMulti = (PlayerSave.current.gameMode == GameMode.AR ? 0.25f : 1);
+        lowerHeight *= gameModeMulti;
+        heigherHeight *= gameModeMulti;
+        swapSpeed *= gameModeMulti;
         this.lowerHeight = lowerHeight;
         this.heigherHeight = heigherHeight;
         this.swapSpeed = swapSpeed;
@@ -223,11 +223,11 @@ public class MathSwapPuzzle {
                     setHeight(nextHeight);
                 }
             }
-            var y2 = targetElement.gameObject.transform.position + element.gameObject.transform.forward * height;
+            var targetPosition = targetElement.gameObject.transform.position + element.gameObject.transform.forward * height;
             // When deltaTime is 0 (paused), the step is zero and nothing moves.
             element.gameObject.transform.position = Vector3.MoveTowards(
                 element.gameObject.transform.position, 
-                y2,
+                targetPosition,
                 Time.deltaTime * moveSpeed);
         }
     }
