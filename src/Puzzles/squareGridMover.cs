@@ -109,11 +109,11 @@ public class squareGridMover{
             if(mover.gameObject.transform.position == places[moverY, moverX].gameObject.transform.position){
                 solved = true;
                 // These loops use width for both axes, so they assume a square grid.
-                for(int y = 0; y < width; y++){
-                    for(int x = 0; x < width; x++){
-                        if(!walls[x, y]){
-                            if(!LevelBase.isAtEnd(elements[x, y])){
-                                if(y != moverX || x != moverY){
+                for(int x = 0; x < width; x++){
+                    for(int y = 0; y < width; y++){
+                        if(!walls[y, x]){
+                            if(!LevelBase.isAtEnd(elements[y, x])){
+                                if(x != moverX || y != moverY){
                                     solved = false;
                                     break;
                                 }
