@@ -93,15 +93,13 @@ public class SquareRotatorPuzzle{
                     }
                     if(LevelBase.hasEnded(buttons[i]) && LevelBase.isAtEnd(buttons[i])){
                         LevelBase.play(buttons[i], 1.0f, -1, 0.0f, 0, -1, false, false);
-                        Element block = blockers[i];
                         // Turns hotspot 0 into 1 and 1 into 0, so each press toggles the blocker
                         // to its other state.
                         int hs = LevelBase.getHotspot(blockers[i]) * -1 + 1;
-                        LevelBase.play(block, 1.0f, -1, 0.0f, hs, -1, false, false);
+                        LevelBase.play(blockers[i], 1.0f, -1, 0.0f, hs, -1, false, false);
                         foreach(Element blocker in autoBlockers){
-                            block = blocker;
                             hs = LevelBase.getHotspot(blocker) * -1 + 1;
-                            LevelBase.play(block, 1.0f, -1, 0.0f, hs, -1, false, false);
+                            LevelBase.play(blocker, 1.0f, -1, 0.0f, hs, -1, false, false);
                         }
                     }
                 }
