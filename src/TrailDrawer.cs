@@ -208,7 +208,6 @@ public class TrailDrawer : MonoBehaviour {
             GestureType result = GestureType.None;
 
             if (isDrawing) {
-                Vector2 point = Input.mousePosition;
 
                 Ray ray = mainCam.ScreenPointToRay(Input.mousePosition * CustomSizeRenderTarget.screenPercentage);
                 // The point lies drawDistance along the ray and is then stored in this object's
