@@ -2505,13 +2505,13 @@ public Camera sceneCamera;
                     UnityEngine.SceneManagement.SceneManager.sceneLoaded += OnSceneLoaded;
                     break;
 
-               case 999:
-               case 1007:
+               case TutorialLevelIndex:
+               case FDTutorialLevelIndex:
                     UnityEngine.SceneManagement.SceneManager.LoadScene("Birds/Owl/Owl", UnityEngine.SceneManagement.LoadSceneMode.Additive);
                     UnityEngine.SceneManagement.SceneManager.sceneLoaded += OnSceneLoaded;
                     break;
                 // Level secret
-                case 1000: // this index is the secret level.
+                case SecretLevelIndex: // this index is the secret level.
                     // The secret level has no bird scene, so the walkthrough is set up here from a
                     // hidden copy of the cage.
                     GameObject cageCopy2 = Instantiate(cage) as GameObject;

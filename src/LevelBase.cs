@@ -209,7 +209,7 @@ public class LevelBase
 
         // Level 501 keeps its soundtrack and ambient sounds playing. All other levels stop them
         // and clear the stored ids, so nothing later can stop a reused id.
-        if (Game.currentSelectedLevel != 501)
+        if (Game.currentSelectedLevel != Game.potLevelIndex)
         {
             Audio.stopSound(Game.soundtrackSoundId);
             Audio.stopSound(Game.ambientSoundId);
@@ -233,12 +233,12 @@ public class LevelBase
             Services.saveAchievement("ACHIEVEMENT_ID_ALL_LEVELS");
         }
 
-        if (Game.currentSelectedLevel == 501)
+        if (Game.currentSelectedLevel == Game.potLevelIndex)
         {
             Services.saveAchievement("ACHIEVEMENT_ID_TUTORIAL");
         }
 
-        if (Game.currentSelectedLevel == 1000)
+        if (Game.currentSelectedLevel == Game.SecretLevelIndex)
         {
             Services.saveAchievement("ACHIEVEMENT_ID_SECRET_NOTES");
         }
@@ -246,7 +246,7 @@ public class LevelBase
         Game.hideHud = true;
 
         // Tutorial level
-        if(Game.currentSelectedLevel == 999)
+        if(Game.currentSelectedLevel == Game.TutorialLevelIndex)
         {
             if(PlayerSave.current.gameMode == GameMode.Normal) {
                 PlayerSave.current.tutorialFinished = true;
@@ -264,7 +264,7 @@ public class LevelBase
         {
             // 1007 is the face-level tutorial. Finishing it marks the face tutorial done and then
             // moves on to the level after the tutorial.
-            if(Game.currentSelectedLevel == 1007) // From level tutorial
+            if(Game.currentSelectedLevel == Game.FDTutorialLevelIndex) // From level tutorial
             {
                 PlayerSave.current.tutorialFinishedFD = true;
                 PlayerSave.flush();
@@ -289,7 +289,7 @@ public class LevelBase
             }
         }
         // Epilogue level
-        else if(Game.currentSelectedLevel == 1000)
+        else if(Game.currentSelectedLevel == Game.SecretLevelIndex)
         {
             // Checks for already done epilogue
             var alreadyDone = PlayerSave.current.secretFinished;
@@ -392,7 +392,7 @@ public class LevelBase
                 {
                     if (PlayerSave.isEpilogueLevelUnlocked() && (!PlayerSave.current.secretFinished))
                     {
-                        Game.currentSelectedLevel = 1000; // Epilogue
+                        Game.currentSelectedLevel = Game.SecretLevelIndex; // Epilogue
                         Game.instance.fadeScreenRefrence.fadeToBlack(FadeTo.NextLevel, false, -8f, true);
                     }
                     else
@@ -1120,7 +1120,7 @@ public class LevelBase
                 // Slot 0 is kept free except in level 999 and face levels, where slot 1 is the
                 // first slot used.
                 var firstSlotToCheck = 0; // 0 is taken for the glasses
-                if (Game.currentSelectedLevel == 999) { firstSlotToCheck = 1; }
+                if (Game.currentSelectedLevel == Game.TutorialLevelIndex) { firstSlotToCheck = 1; }
 
                 // Check if face level
                 if(Game.isFaceLevel(Game.currentSelectedLevel - 1))

@@ -16,11 +16,11 @@ public class LoadCurrentLevelOnStart : MonoBehaviour
 			PlayerSave.current.gameMode = GameMode.Normal;
 			SceneManager.sceneLoaded += OnLevelFinishedLoading;
 			Game.currentEnvironment = environment;
-		}else if(Game.currentSelectedLevel == 1000){
+		}else if(Game.currentSelectedLevel == Game.SecretLevelIndex){
 			SceneManager.LoadScene("Level1001", LoadSceneMode.Additive);
 			SceneManager.sceneLoaded += OnLevelFinishedLoading;
 			Game.currentEnvironment = environment;
-		}else if(Game.currentSelectedLevel == 999){
+		}else if(Game.currentSelectedLevel == Game.TutorialLevelIndex){
 			SceneManager.LoadScene("Level1000", LoadSceneMode.Additive);
 			SceneManager.sceneLoaded += OnLevelFinishedLoading;
 			Game.currentEnvironment = environment;
