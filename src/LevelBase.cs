@@ -797,7 +797,7 @@ public class LevelBase
 
     /**
      * Rotate an element by click-dragging it. Use situations when you want secondary rotation. This is not named rotate because
-     * there is already a DOT3D extension with the same name.
+     * there is already a DOTween extension with the same name.
      */
     public static float spinRotate(Element element, float dragSpeed, InteractionEvent type, float deadZoneMin = 0, float deadZoneMax = float.PositiveInfinity, float limit = float.PositiveInfinity)
     {
